@@ -1,0 +1,9 @@
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Holds no members.
+/// </summary>
+public class GameRules
+{
+}

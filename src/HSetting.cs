@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Cycles through a list of text options and reports the chosen index through a callback.
+/// </summary>
+public class HSetting : MonoBehaviour 
+{
+    private HLabel label;
+
+    private int index;
+    private List<string> settings;
+
+    private Action<int> callback;
+
+	
+    public static void Create (Transform parent, int index, List<string> settings)
+    {
+        
+    }
+
+
+    private void Init(int index, List<string> settings)
+    {
+        this.settings = settings;
+
+        label = HLabel.CreateLabel(transform, string.Empty, HLabel.Alignments.Center);
+        Set(index);
+    }
+
+
+    /// <summary>
+    /// No bounds check and no wrap: the index must be inside settings. The callback must be set
+    /// before this runs.
+    /// </summary>
+    public void Set(int index)
+    {
+        this.index = index;
+
+        label.SetValue(settings[index]);
+
+        callback(index);
+    }
+
+    private void OnRightClicked()
+    {
+        Set(index + 1);
+    }
+
+    private void OnLeftClicked()
+    {
+        Set(index - 1);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no members and does nothing yet.
+/// </summary>
+public class HShipStats : MonoBehaviour 
+{
+	
+}

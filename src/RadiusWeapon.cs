@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds no members of its own; all behaviour comes from Weapon.
+/// </summary>
+public class RadiusWeapon : Weapon
+{
+
+}
