@@ -7,7 +7,7 @@ public struct AIMovementPacket
     public float speed;
     public short rank;
 
-    public AIMovementPacket(Vector3 dir, float speed, short rank)
+    public AIMovementPacket(Vector3 dir, float speed = 1f, short rank = 0)
     {
         this.dir = dir.normalized;
         this.speed = speed;

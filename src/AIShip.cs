@@ -905,7 +905,7 @@ public class AIShip : MonoBehaviour
             return;
         }
 
-        if (Ship.State != global::Ship.StateTypes.Idle) return;
+        if (Ship.State != global::Ship.StateTypes.Alive) return;
 
         ThinkTimer -= Time.deltaTime;
 
@@ -1656,7 +1656,7 @@ public class AIShip : MonoBehaviour
 
         // Leaving formation removes this ship from the leader's list so indices for later joiners
         // stay meaningful.
-        if (!FormationLeader || FormationLeader.State != Ship.StateTypes.Idle || FormationLeader.AI.AIMode == AIModes.Surrender)
+        if (!FormationLeader || FormationLeader.State != Ship.StateTypes.Alive || FormationLeader.AI.AIMode == AIModes.Surrender)
         {
             if (FormationLeader)
             {
@@ -2008,7 +2008,7 @@ public class AIShip : MonoBehaviour
     void Turret()
     {
         if (!ThinkThisFrame) return;
-        if (Ship.owner.State != Ship.StateTypes.Idle) return;
+        if (Ship.owner.State != Ship.StateTypes.Alive) return;
 
         if (!TargetData.IsValid || TargetData.TimeSinceContact > aiData.searchTime.value)
         {
@@ -2139,7 +2139,7 @@ public class AIShip : MonoBehaviour
     {
         if (!ThinkThisFrame) return;
 
-        if (!EscortTarget || EscortTarget.State != Ship.StateTypes.Idle)
+        if (!EscortTarget || EscortTarget.State != Ship.StateTypes.Alive)
         {
             escortTargetId = -1;
             SelectMode();
@@ -3318,7 +3318,7 @@ public class AIShip : MonoBehaviour
 
         if (TargetData.LastPrimaryFire.LastFireTime >= LastThinkTime && CanDodgeWeaponFire(TargetData.LastPrimaryFire))
         {
-            for (int i = 0; i < TargetData.LastPrimaryFire.FireDirections.Length; i++)
+            for (int i = 0; i < TargetData.LastPrimaryFire.FireDirections.Count; i++)
             {
                 Vector3 fireDir = TargetData.LastPrimaryFire.FireDirections[i];
                 if (CanWeaponHitMe(TargetData.LastPosition, fireDir, TargetData.LastPrimaryFire))
@@ -3330,7 +3330,7 @@ public class AIShip : MonoBehaviour
 
         if (TargetData.LastSecondaryFire.LastFireTime >= LastThinkTime && CanDodgeWeaponFire(TargetData.LastSecondaryFire))
         {
-            for (int i = 0; i < TargetData.LastSecondaryFire.FireDirections.Length; i++)
+            for (int i = 0; i < TargetData.LastSecondaryFire.FireDirections.Count; i++)
             {
                 Vector3 fireDir = TargetData.LastSecondaryFire.FireDirections[i];
                 if (CanWeaponHitMe(TargetData.LastPosition, fireDir, TargetData.LastSecondaryFire))
@@ -3342,7 +3342,7 @@ public class AIShip : MonoBehaviour
 
         if (TargetData.LastTurretFire.LastFireTime >= LastThinkTime && CanDodgeWeaponFire(TargetData.LastTurretFire))
         {
-            for (int i = 0; i < TargetData.LastTurretFire.FireDirections.Length; i++)
+            for (int i = 0; i < TargetData.LastTurretFire.FireDirections.Count; i++)
             {
                 Vector3 fireDir = TargetData.LastTurretFire.FireDirections[i];
                 if (CanWeaponHitMe(TargetData.LastPosition, fireDir, TargetData.LastTurretFire))
@@ -3355,7 +3355,7 @@ public class AIShip : MonoBehaviour
         // Uses a strict comparison, unlike the other weapon slots.
         if (TargetData.LastOrbitorFire.LastFireTime > LastThinkTime && CanDodgeWeaponFire(TargetData.LastOrbitorFire))
         {
-            for (int i = 0; i < TargetData.LastOrbitorFire.FireDirections.Length; i++)
+            for (int i = 0; i < TargetData.LastOrbitorFire.FireDirections.Count; i++)
             {
                 Vector3 fireDir = TargetData.LastOrbitorFire.FireDirections[i];
                 if (CanWeaponHitMe(TargetData.LastPosition, fireDir, TargetData.LastOrbitorFire))

@@ -79,9 +79,9 @@ public class Barrel : MonoBehaviour
 
 	private void InitModel(BarrelData bd)
 	{
-		body = Model.Create(bd.bodyMesh, transform.position, transform.rotation, transform);
+		body = Model.Create(bd.bodyMesh, transform.position, transform.rotation, transform, gameObject.layer);
 		body.transform.localScale = Vector3.one;
-		muzzle = Model.Create(bd.muzzleMesh, transform.position, transform.rotation, transform);
+		muzzle = Model.Create(bd.muzzleMesh, transform.position, transform.rotation, transform, gameObject.layer);
 		muzzle.transform.localScale = Vector3.one;
 		muzzle.transform.localPosition = bd.restPos;
 	}

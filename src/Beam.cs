@@ -130,7 +130,7 @@ public class Beam : Entity
 		{
 			var c = PhysicsHelper.cBuffers[0][i];
 
-			if (Projectile.CanHit(null, c, weaponPacket))
+			if (Projectile.CanHit(null, c, weaponPacket, false))
 			{
 				beamPositions[1] = WorldOrigin;
 				int lm = c.transform.gameObject.layer;
@@ -212,7 +212,7 @@ public class Beam : Entity
 					hitShield = true;
 					break;
 				}
-				else if (Projectile.CanHit(null, hit.collider, weaponPacket))
+				else if (Projectile.CanHit(null, hit.collider, weaponPacket, false))
 				{
 					if (damageTick)
 					{

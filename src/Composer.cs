@@ -24,7 +24,7 @@ public class Composer : Singleton<Composer>
             foreach (TALSALIX.Player player in Singleton<GameManager>.Instance.Players)
             {
                 // Ships in any state other than Alive are not counted.
-                if (player.Ship.State == ShipStates.Alive) playersAlive++;
+                if (player.Ship.State == Ship.StateTypes.Alive) playersAlive++;
             }
 
             return playersAlive;
@@ -340,7 +340,7 @@ public class Composer : Singleton<Composer>
 
         foreach (TALSALIX.Player player in Singleton<GameManager>.Instance.Players)
         {
-            if (player.Ship.State != ShipStates.Alive) continue;
+            if (player.Ship.State != Ship.StateTypes.Alive) continue;
 
             float distSqr = (player.Ship.transform.position - pos).sqrMagnitude;
             if (distSqr < minDist)

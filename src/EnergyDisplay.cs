@@ -16,7 +16,7 @@ public class EnergyDisplay : UIObject
         {
             // A ship that is not active reads as empty, so the bar drains even if MatterPercent
             // still holds a value.
-            float fuel = (player.Ship.State != ShipState.ACTIVE) ? 0 : player.Ship.MatterPercent;
+            float fuel = (player.Ship.State != Ship.StateTypes.Alive) ? 0 : player.Ship.MatterPercent;
 
             // The bar moves at most 1.2 of its length per second, so going from full to empty
             // takes about 0.83 s.

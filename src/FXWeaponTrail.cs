@@ -40,7 +40,7 @@ public class FXWeaponTrail : MonoBehaviour
 
     public static FXWeaponTrail Create(Vector3 pos, Transform parent, WeaponTrail wt, Color color)
     {
-        GameObject inst = PoolHelper.Get(pool).Spawn(PooledAssets.WeaponTrail, pos, Quaternion.identity);
+        Transform inst = PoolHelper.Get(pool).Spawn(PooledAssets.WeaponTrail, pos, Quaternion.identity);
         FXWeaponTrail trail = inst.GetComponent<FXWeaponTrail>();
         // Parent is set after spawning so the world position passed to Spawn is kept.
         trail.transform.parent = parent;

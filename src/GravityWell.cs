@@ -162,12 +162,12 @@ public class GravityWell : Entity
             {
                 Ship s = pulled.GetComponent<Ship>();
                 v *= s.MoveSpeed;
-                s.AddExternalForce(v);
+                s.AddExternalForce(v, false);
             }
             else if (((1 << pulled.layer) & projectileMask) != 0) {
                 Projectile pro = pulled.GetComponent<Projectile>();
                 v *= pro.MoveSpeed * 0.5f;
-                pro.AddForce(v); }
+                pro.AddForce(v, false); }
         }
 
         // The negative strength makes debris pull inward.

@@ -42,7 +42,7 @@ public class HLevel : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, 
         enemyRoot = new GameObject("Enemy Root").AddComponent<RectTransform>();
         enemyRoot.sizeDelta = Vector2.one * 200f;
         enemyRoot.SetParent(transform, false);
-        HorizontalLayoutGroup layout = enemyRoot.gameObject.AddHorizontalLayout();
+        HorizontalLayoutGroup layout = UIHelper.AddHorizontalLayout(enemyRoot.gameObject);
         layout.childControlWidth = true;
         layout.childControlHeight = true;
         foreach (ShipData shipData in level.enemyPool.GetEnemies())
@@ -80,12 +80,10 @@ public class HLevel : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, 
 
         switch (level.type)
         {
-            case Level.Types.Normal:
+            case Level.Types.Common:
                 break;
             case Level.Types.Elite:
                 image.color = Color.yellow.SetAlpha(0.25f);
-                break;
-            case Level.Types.Boss:
                 break;
             case Level.Types.Final:
                 image.color = Color.red.SetAlpha(0.25f);

@@ -217,6 +217,7 @@ public class HMenu : MonoBehaviour
 		HButton playButton = HButton.Create(buttonRoot, 0, Singleton<StringPool>.Instance.Get("UI", "tagButtonPlay"), OnButtonClicked);
 		HButton lbButton = HButton.Create(buttonRoot, 1, Singleton<StringPool>.Instance.Get("UI", "tagButtonLeaderboards"), OnButtonClicked);
 		lbButton.SetState(SteamManager.Initialized);
+		HButton statsButton = HButton.Create(buttonRoot, 2, Singleton<StringPool>.Instance.Get("UI", "tagButtonStats"), OnButtonClicked);
 		HButton optionsButton = HButton.Create(buttonRoot, 3, Singleton<StringPool>.Instance.Get("UI", "tagButtonOptions"), OnButtonClicked);
 		HButton exitButton = HButton.Create(buttonRoot, 4, Singleton<StringPool>.Instance.Get("UI", "tagButtonExit"), OnButtonClicked);
 
@@ -233,8 +234,7 @@ public class HMenu : MonoBehaviour
 		{
 			case 0:
 				Close();
-				Singleton<GameManager>.Instance.StartSession(Session.Modes.Global);
-				Create(MenuTypes.Loadout, null);
+				Create(MenuTypes.Play);
 				break;
 			case 1:
 				Close();

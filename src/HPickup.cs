@@ -256,7 +256,7 @@ public class HPickup : MonoBehaviour
 		SetWeaponLabel("Consumes 1 key");
 		Player player = Singleton<Composer>.Instance.Session.Players[0];
 		// The keys here are fixed text, not read from the input map as in the other displays.
-		if (player.inputType == Player.InputTypes.Keyboard)
+		if (player.inputType == InputTypes.MouseKeyboard)
 		{
 			labelHint.SetText("PRESS F TO ACTIVATE");
 		}

@@ -18,7 +18,7 @@ public class HomingWarning : UIObject
 	{
 		// The warning only updates for a live ship; on a missing or dead ship it keeps whatever
 		// state it last had.
-		if (!(Object)base.player.Ship || base.player.Ship.State != Ship.States.Alive)
+		if (!(Object)base.player.Ship || base.player.Ship.State != Ship.StateTypes.Alive)
 		{
 			return;
 		}

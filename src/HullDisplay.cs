@@ -15,7 +15,7 @@ public class HullDisplay : UIObject
 		if (player.Ship)
 		{
 			// A ship that is not alive drains the bar to empty.
-			float fillTarget = (player.Ship.State != TALSALIX.ShipStates.Alive ? 0 : player.Ship.HullPercent);
+			float fillTarget = (player.Ship.State != Ship.StateTypes.Alive ? 0 : player.Ship.HullPercent);
 			// Moves at most 1.2 of the full bar per second, so a full to empty drop takes under a
 			// second.
 			bar.fillAmount = Mathf.MoveTowards(bar.fillAmount, fillTarget, 1.2f * Time.deltaTime);

@@ -13,6 +13,8 @@ public class Level
         Final
     }
 
+    public enum NodeTags { Air = 0, Wall = PathingHelper.wallTag, Spawn = 2, Floor = PathingHelper.floorTag, Hole = PathingHelper.holeTag }
+
     #region Configuration
     /// <summary>
     /// seed and index identify the level, while difficulty and the levels set rival and weapon

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityStandardAssets.CinematicEffects;
-using MathHelper = TALSALIX.MathHelper;
 
 /// <summary>
 /// Renders loaded meshes on layer 9 with its own camera, lights and grid, and spins them by drag

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MEC;
 using System.Collections.Generic;
 
 

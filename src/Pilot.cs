@@ -80,7 +80,7 @@ public class Pilot : ScriptableObject
       LevelBuffer.Add(lvl + 1);
 
       //Security booster cannot get level up upgrades unlike the others
-      if (ship.ShipClass != ShipClass.Security)
+      if (ship.ShipClass != ShipClasses.Structure)
          OnPerkSelected(Extensions.GetRandomElement(GetPerks()));
    }
 

@@ -970,7 +970,7 @@ public class Projectile : Entity, IHittable
         foreach (var ship in this.proximityFuse.NearbyShips)
         {
             // Scouts trigger mines of any team. Other ships trigger only enemy mines.
-            if (ship.ShipClass == ShipClass.Scout || ship.Team != this.Team)
+            if (ship.ShipClass == ShipClasses.Human || ship.Team != this.Team)
             {
                 if (!ship.IsValidMineTarget) continue;
 
@@ -1134,7 +1134,7 @@ public class Projectile : Entity, IHittable
             if (this.weaponData.homingData.dotAffectsTurnSpeed)
                 turnSpeed *= MathHelper.Compress(dot, 0.2f, 1f, 0f);
 
-            Ship.TurnTowards(this.homingDir, this.transform.forward, ref this.rotationForces, turnSpeed, this.Movement.turnAccel);
+            Ship.TurnTowards(this.homingDir, this.transform.forward, ref this.rotationForces, turnSpeed, this.Movement.turnAccel, false);
         }
     }
 
@@ -1186,7 +1186,7 @@ public class Projectile : Entity, IHittable
         var turnAngle = Mathf.Sin((Time.time + ID) * turnDelay) * 90f;
 
         var dir = Quaternion.Euler(0f, turnAngle, 0f) * this.transform.forward;
-        Ship.TurnTowards(dir, transform.forward, ref rotationForces, TurnSpeed, Movement.turnAccel);
+        Ship.TurnTowards(dir, transform.forward, ref rotationForces, TurnSpeed, Movement.turnAccel, false);
     }
 
     private void ResetHoming()
@@ -1328,7 +1328,7 @@ public class Projectile : Entity, IHittable
         if (fragmentData.homing)
         {
             var oldDist = float.MaxValue;
-            var num = Ship.GetNearbyEnemyShips(impactPoint, this.Team, 50f);
+            var num = Ship.GetNearbyEnemyShips(impactPoint, this.Team, 50f, true, true);
             for (int i = 0; i < num; i++)
             {
                 if (PhysicsHelper.cBuffers[0][i])

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using MovementEffects;
 
 /// <summary>
 /// Per-projectile asset; the constants below are shared by all projectile types.

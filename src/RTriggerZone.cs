@@ -21,7 +21,7 @@ public class RTriggerZone : MonoBehaviour
 	{
 		Ship component = collider.GetComponent<Ship>();
 		// Only the Player1 ship fires the zone; any other ship is ignored.
-		if (component.ShipClass == Class.Player1)
+		if (component.ShipClass == ShipClasses.Player)
 		{
 			if (!enterTarget)
 			{

@@ -35,7 +35,7 @@ public class Room : MonoBehaviour
             foreach (var entity in LocalEntities)
             {
                 var ship = entity as Ship;
-                if (ship && ship.ShipClass == Ship.Classes.Player)
+                if (ship && ship.ShipClass == ShipClasses.Player)
                 {
                     return true;
                 }
@@ -171,7 +171,7 @@ public class Room : MonoBehaviour
                 var ship = entity as Ship;
                 if (ship && ship.AI && 
                     ship.Team == Composer.EnemyTeam && 
-                    ship.State == Ship.States.Alive)
+                    ship.State == Ship.StateTypes.Alive)
                 { count++; }
             }
             return count;
@@ -195,7 +195,7 @@ public class Room : MonoBehaviour
         foreach (var entity in LocalEntities)
         {
             var ship = entity as Ship;
-            if (ship && ship.ShipClass == Ship.Classes.Player)
+            if (ship && ship.ShipClass == ShipClasses.Player)
             {
                 shipBuffer.Add(ship);
             }
@@ -573,7 +573,7 @@ public class Room : MonoBehaviour
         LocalEntities.Add(e);
         UpdateSleep(e);
         var ship = e as Ship;
-        if (ship && ship.ShipClass == Ship.Classes.Player)
+        if (ship && ship.ShipClass == ShipClasses.Player)
         {
             Discover();
         }
@@ -593,7 +593,7 @@ public class Room : MonoBehaviour
     private void UpdateSleep(Entity e)
     {
         var ship = e as Ship;
-        if (ship && ship.ShipClass == Ship.Classes.Player)
+        if (ship && ship.ShipClass == ShipClasses.Player)
         {
             return;
         }
@@ -831,7 +831,7 @@ public class RoomCuller : MonoBehaviour
     private void OnTriggerEnter(Collider other)
     {
         Ship s = other.GetComponent<Ship>();
-        if (s.ShipClass == Ship.Classes.Player)
+        if (s.ShipClass == ShipClasses.Player)
         {
             OnRoomCullerChanged(EventTypes.PlayerEntered);
         }
@@ -840,7 +840,7 @@ public class RoomCuller : MonoBehaviour
     private void OnTriggerExit(Collider other)
     {
         var s = other.GetComponent<Ship>();
-        if (s.ShipClass == Ship.Classes.Player)
+        if (s.ShipClass == ShipClasses.Player)
         {
             OnRoomCullerChanged(EventTypes.PlayerExited);
         }

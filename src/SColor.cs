@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using ColorPakNS;
 
 /// <summary>
 /// Wraps one Color as an asset so several objects can share it; the colour is read-only after

@@ -1,4 +1,3 @@
-using HUD;
 using System;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;

@@ -4163,7 +4163,7 @@ public class Ship : Entity, IHittable
 
     if (p.Type == PickupTypes.Upgrade)
     {
-      Pickup prefab = Pickup.Create(p, transform.position);
+      Pickup prefab = Pickup.Create(p, transform.position, this);
       CollectPickup(prefab);
     }
     else
@@ -4252,7 +4252,7 @@ public class Ship : Entity, IHittable
 
   void DropConsumable()
   {
-    Pickup p = Pickup.Create(Consumable, transform.position);
+    Pickup p = Pickup.Create(Consumable, transform.position, this);
     p.Rigidbody.AddForce(transform.forward * 3.3f * 2f, ForceMode.VelocityChange);
     p.PickupLock = 2.5f;
     ResetConsumable();
@@ -5925,7 +5925,7 @@ public class Ship : Entity, IHittable
           pos = ModelRoot.transform.position + ModelRoot.transform.up * (Size.y / 2);
         }
 
-        damageTrail = FXFlameTrail.Create(pos, ModelRoot, size);
+        damageTrail = FXFlameTrail.Create(pos, ModelRoot, size, 1f);
       }
 
       damageTrail.SetSize(size);

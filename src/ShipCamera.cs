@@ -183,7 +183,7 @@ public class ShipCamera : MonoBehaviour
 
 		// Joystick play leads along ship facing by a fixed 1.25 * adjustStrength instead of the
 		// cursor offset.
-		if(player.inputType == InputTypes.Keyboard){
+		if(player.inputType == InputTypes.MouseKeyboard){
 			position += adjust;
 		}
 		else if(player.inputType == InputTypes.Joystick){

@@ -48,8 +48,8 @@ public class ShipDisplay : MonoBehaviour {
             }
             barHull.fillAmount = ship.HullPercent;
             lifetime -= Time.deltaTime;
-            // Any state other than Default ends the label on this frame, even if time is left.
-            if (ship.State != ShipStates.Default)
+            // Any state other than Alive ends the label on this frame, even if time is left.
+            if (ship.State != Ship.StateTypes.Alive)
                  lifetime = 0;
             if (lifetime > 0) {
                 // Raised 1.4 units along the camera's up so the label sits above the ship whatever

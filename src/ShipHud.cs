@@ -124,7 +124,7 @@ public class ShipHud : MonoBehaviour
 
         // The panels below read the ship's weapons, hull and similar members, so they only run for
         // an existing ship in the Active state.
-        if (!player.Ship || player.Ship.State != Ship.States.Active) return;
+        if (!player.Ship || player.Ship.State != Ship.StateTypes.Alive) return;
 
         UpdateCrosshair();
         UpdateHomingLock();
@@ -184,7 +184,7 @@ public class ShipHud : MonoBehaviour
         // up, even if the ship is inactive, not Active, or has jumped; otherwise any of those
         // three hides it.
         if (!player.Ship || (!player.Ship.IsShopping && !player.Ship.IsTeleporting && (!player.Ship.gameObject.activeSelf || 
-            player.Ship.State != Ship.States.Active || player.Ship.HasJumped)))
+            player.Ship.State != Ship.StateTypes.Alive || player.Ship.HasJumped)))
         {
             // These early returns stop the fade tween from being restarted every frame. A restart
             // would cancel it, reset it to its start value and replay the startup sound.
@@ -609,7 +609,7 @@ public class ShipHud : MonoBehaviour
 
         int hull = Mathf.RoundToInt(Ship.Hull);
 
-        if (Ship.State == Ship.States.Active)
+        if (Ship.State == Ship.StateTypes.Alive)
         {
             // While the ship is active it shows at least 1, so a fractional hull such as 0.4,
             // which rounds to 0, does not read as destroyed.

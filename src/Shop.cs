@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine.Assertions;
 using TALSALIX;
 
 public class Shop

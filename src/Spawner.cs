@@ -331,7 +331,7 @@ public class Spawner : MonoBehaviour
                 SpawnPoint spawn_point = GetStaticPoint(room);
                 if (spawn_point != null)
                 {
-                    Pickup barricadeKeyLocal = Pickup.Create(Loot.Instance.keyBarricadePrefab, spawn_point.Point);
+                    Pickup barricadeKeyLocal = Pickup.Create(Loot.Instance.keyBarricadePrefab, spawn_point.Point, null);
                     barricadeKeyLocal.Trigger.barricadeID = barricadeID;
                     barricadeKeyLocal.SetColor(Colors.Objective[barricadeID].Color);
 
@@ -349,7 +349,7 @@ public class Spawner : MonoBehaviour
                 SpawnPoint spawn_point = GetStaticPoint(room);
                 if (spawn_point != null)
                 {
-                    Pickup doorKeyLocal = Pickup.Create(Loot.Instance.keyDoorPrefab, spawn_point.Point);
+                    Pickup doorKeyLocal = Pickup.Create(Loot.Instance.keyDoorPrefab, spawn_point.Point, null);
                     doorKeyLocal.Trigger.doorID = doorID;
                     doorKeyLocal.SetColor(Colors.Objective[doorID].Color);
 
@@ -367,7 +367,7 @@ public class Spawner : MonoBehaviour
                 SpawnPoint spawn_point = GetStaticPoint(room);
                 if (spawn_point != null)
                 {
-                    Pickup key_tp = Pickup.Create(Loot.Instance.keyTeleportPrefab, spawn_point.Point);
+                    Pickup key_tp = Pickup.Create(Loot.Instance.keyTeleportPrefab, spawn_point.Point, null);
                     key_tp.Trigger.teleportID = t;
                     key_tp.SetColor(Colors.Objective[t].Color);
 
@@ -993,11 +993,11 @@ public class Spawner : MonoBehaviour
         WeaponData prim = null;
         if (prefab.altPrimary && RndHelper.Bool(0.25f))
         {
-            prim = pickupPool.GetWeightedWeapon(WeaponClass.Primary, (WeaponTechs)prefab.altPrimary.techType, level);
+            prim = pickupPool.GetWeightedWeapon(WeaponClass.Primary, (TechTypes)prefab.altPrimary.techType, level);
         }
         else if (prefab.primary)
         {
-            prim = pickupPool.GetWeightedWeapon(WeaponClass.Primary, (WeaponTechs)prefab.primary.techType, level);
+            prim = pickupPool.GetWeightedWeapon(WeaponClass.Primary, (TechTypes)prefab.primary.techType, level);
         }
         else
         {
@@ -1007,11 +1007,11 @@ public class Spawner : MonoBehaviour
         WeaponData sek = null;
         if (prefab.altSecondary && RndHelper.Bool(0.25f))
         {
-            sek = pickupPool.GetWeightedWeapon(WeaponClass.Secondary, (WeaponTechs)prefab.altSecondary.techType, level);
+            sek = pickupPool.GetWeightedWeapon(WeaponClass.Secondary, (TechTypes)prefab.altSecondary.techType, level);
         }
         else if (prefab.secondary)
         {
-            sek = pickupPool.GetWeightedWeapon(WeaponClass.Secondary, (WeaponTechs)prefab.secondary.techType, level);
+            sek = pickupPool.GetWeightedWeapon(WeaponClass.Secondary, (TechTypes)prefab.secondary.techType, level);
         }
         else
         {

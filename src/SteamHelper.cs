@@ -150,7 +150,7 @@ public class SteamHelper {
     avatarLoadedCallback();
   }
 
-  public static void UpdateStat(StatTypes stat, int val, bool additive) {
+  public static void UpdateStat(StatTypes stat, int val, bool additive = true) {
     // Steam stats cannot be read or written until the current stats have been received, so changes
     // made before then are dropped.
     if (!userStatsAvailable) return;
@@ -165,7 +165,7 @@ public class SteamHelper {
     SteamUserStats.SetStat(stat.ToString(), val);
   }
 
-  public static void UpdateStatAvg(StatTypes stat, float val, double length) {
+  public static void UpdateStatAvg(StatTypes stat, float val, double length = 1) {
     bool ok = SteamUserStats.UpdateAvgRateStat(stat.ToString(), val, length);
     if (!ok) Debug.LogError("Failed updating " + stat.ToString());
   }

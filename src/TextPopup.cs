@@ -488,7 +488,7 @@ public class TextPopup : MonoBehaviour {
         sb.Append(value.ToString());
 
         label.text = sb.ToString();
-        label.color = Ship.ShipClass != Ship.ShipClasses.Player ? GlobalColours.Get(GlobalColours.Types.UIText) : (Color.red + Color.white) / 2f;
+        label.color = Ship.ShipClass != ShipClasses.Player ? GlobalColours.Get(GlobalColours.Types.UIText) : (Color.red + Color.white) / 2f;
         image.enabled = false;
 
         lifetime = Duration;

@@ -317,7 +317,7 @@ public partial class Weapon : Entity
             {
                 if (wd.barrelData)
                 {
-                    Barrel barrel = Barrel.Create(attachedTo.position, attachedTo.rotation, attachedTo, this);
+                    Barrel barrel = Barrel.Create(attachedTo.position, attachedTo.rotation, attachedTo, this, owner.ShipData.modelData.barrelScale);
                     barrels.Add(barrel);
                 }
             }
@@ -926,7 +926,7 @@ public partial class Weapon : Entity
             ShipColors colors = Owner.Team == Composer.EnemyTeam ? Colors.EnemyCommon : Owner.ShipColors;
                         
             Ship spawn = Ship.Create(WeaponData.spawnData, spawnPos, Owner.transform.rotation, Owner.Team, colors);
-            spawn.SetSpawn(ID);
+            spawn.SetSpawn(ID, WeaponData.lifetime.value);
             spawn.AddExternalForce(forceDir * WeaponData.speed.value, false, false);
             barrels[barrelIndex].DoMuzzleFX(WeaponData.weaponClass, WeaponData.techType, Color);
         }
@@ -1201,7 +1201,7 @@ public partial class Weapon : Entity
         else if (e.gameObject.layer == 9)
         {
             Ship s = (e as Ship);
-            if (s.Team == sourceTeam || s.State != ShipActionStates.Normal || !s.IsValidHomingTarget)
+            if (s.Team == sourceTeam || s.State != Ship.StateTypes.Alive || !s.IsValidHomingTarget)
                 return false;
         }
 

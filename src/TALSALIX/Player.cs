@@ -86,7 +86,7 @@ namespace TALSALIX
 			Rewired.Player p = Rewired.ReInput.players.GetPlayer(id);
 			Rewired.ControllerMap cMap = null;
 
-			if (inputType == InputTypes.Keyboard)
+			if (inputType == InputTypes.MouseKeyboard)
 			{
 				// Uses the first map in category 0, layout 0. aMap is not null-checked, so an
 				// unmapped action throws.
