@@ -75,7 +75,7 @@ public static class Program
 		var text = new StringBuilder();
 		foreach (TMP_Text label in UnityEngine.Object.FindObjectsOfType<TMP_Text>())
 		{
-			if (!label.gameObject.activeInHierarchy || label.GetComponentInParent<Button>() || label.text.Length == 0)
+			if (!label.gameObject.activeInHierarchy || (label.transform.parent && label.transform.parent.GetComponent<Button>()) || label.text.Length == 0)
 				continue;
 			text.AppendLine(label.text);
 		}

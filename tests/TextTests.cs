@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-public class TextTests
+public class TextTests : GameTest
 {
-	public TextTests() { Host.Reset(); }
-
 	[Fact]
 	public void StringPool_loads_its_text_tables_on_Awake()
 	{
@@ -13,8 +11,7 @@ public class TextTests
 		go.SetActive(false);
 		var pool = go.AddComponent<StringPool>();
 		var asset = new TextAsset("tagButtonPlay=Play\ntagButtonExit=Exit\n") { name = "UI" };
-		typeof(StringPool).GetField("textAssets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-			.SetValue(pool, new List<TextAsset> { asset });
+		Set(pool, "textAssets", new List<TextAsset> { asset });
 		go.SetActive(true);
 
 		Assert.Equal("Play", Singleton<StringPool>.Instance.Get("UI", "tagButtonPlay"));

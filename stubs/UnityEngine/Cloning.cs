@@ -21,7 +21,8 @@ namespace UnityEngine
 		static readonly Dictionary<Type, FieldInfo[]> gameFields = new Dictionary<Type, FieldInfo[]>();
 		static readonly Assembly engine = typeof(Object).Assembly;
 
-		internal static Object Instantiate(Object original, Transform parent, bool worldSpace, (Vector3 pos, Quaternion rot)? pose)
+		// With a parent and no pose the clone keeps the original's local values under the parent.
+		internal static Object Instantiate(Object original, Transform parent, (Vector3 pos, Quaternion rot)? pose)
 		{
 			if (Object.IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject src = original as GameObject ?? (original as Component)?.gameObject;
@@ -48,11 +49,11 @@ namespace UnityEngine
 				t.position = pose.Value.pos;
 				t.rotation = pose.Value.rot;
 			}
-			else if (parent == null || worldSpace)
+			else if (parent == null)
 			{
 				t.position = st.position;
 				t.rotation = st.rotation;
-				t.localScl = Transform.Divide(st.lossyScale, parent != null ? parent.lossyScale : Vector3.one);
+				t.localScl = st.lossyScale;
 			}
 			if (root.activeInHierarchy) Host.HierarchyActiveChanged(root);
 			return original is GameObject ? root : map[original];

@@ -123,25 +123,6 @@ namespace UnityEngine
 				Collect(child, includeInactive || child.go.activeFlag, includeInactive, list);
 		}
 
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = transform; t != null; t = t.parentT)
-			{
-				if (!t.go.activeInHierarchy) continue;
-				T c = t.go.GetComponent<T>();
-				if (c != null) return c;
-			}
-			return default;
-		}
-
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			if (!Host.SendMessage(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
 		// Sends to this object and every active child.
 		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{

@@ -48,6 +48,7 @@ namespace UnityEngine
 			{
 				Time.fixedNow += Time.fixedDeltaTime;
 				Tick("FixedUpdate");
+				Physics.Simulate(Time.fixedDeltaTime);
 			}
 			Time.inFixedStep = false;
 			Tick("Update");
@@ -77,7 +78,12 @@ namespace UnityEngine
 		{
 			foreach (GameObject g in objects.ToArray())
 				if (!g.destroyed && g.transform.parentT == null) DestroyNow(g);
-			foreach (GameObject g in objects) g.destroyed = true;
+			// Objects made by those callbacks go too, without messages.
+			foreach (GameObject g in objects)
+			{
+				g.destroyed = true;
+				foreach (Component c in g.components) c.destroyed = true;
+			}
 			objects.Clear();
 			behaviours.Clear();
 			coroutines.Clear();
@@ -205,7 +211,7 @@ namespace UnityEngine
 		internal static bool Call(object target, string name, object arg = null)
 		{
 			Receiver r = Find(target.GetType(), name);
-			MethodInfo m = arg != null && r.one != null ? r.one : r.none ?? r.one;
+			MethodInfo m = arg != null ? r.one ?? r.none : r.none;
 			if (m == null) return false;
 			try { m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, m == r.one ? new[] { arg } : null, null); }
 			catch (Exception e) { Debug.LogException(e); }

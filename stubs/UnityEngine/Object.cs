@@ -6,14 +6,10 @@ namespace UnityEngine
 {
 	public class Object
 	{
-		static int nextId;
-		internal int instanceId = ++nextId;
 		internal bool destroyed;
 		string objName = "";
 
 		public virtual string name { get { return objName; } set { objName = value; } }
-
-		public int GetInstanceID() { return instanceId; }
 
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
@@ -33,7 +29,6 @@ namespace UnityEngine
 		internal Object RawClone()
 		{
 			Object c = (Object)MemberwiseClone();
-			c.instanceId = ++nextId;
 			c.destroyed = false;
 			return c;
 		}
@@ -41,7 +36,6 @@ namespace UnityEngine
 		// Destroy happens at the end of the current frame (Host.Frame), or after t seconds of game time.
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { if (!IsNull(obj)) Host.QueueDestroy(obj, t); }
-		public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Host.DestroyNow(obj); }
 
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -51,27 +45,22 @@ namespace UnityEngine
 
 		public static T Instantiate<T>(T original) where T : Object
 		{
-			return (T)Cloner.Instantiate(original, null, false, null);
+			return (T)Cloner.Instantiate(original, null, null);
 		}
 
 		public static T Instantiate<T>(T original, Transform parent) where T : Object
 		{
-			return (T)Cloner.Instantiate(original, parent, false, null);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
-		{
-			return (T)Cloner.Instantiate(original, parent, instantiateInWorldSpace, null);
+			return (T)Cloner.Instantiate(original, parent, null);
 		}
 
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
-			return (T)Cloner.Instantiate(original, null, true, (position, rotation));
+			return (T)Cloner.Instantiate(original, null, (position, rotation));
 		}
 
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
 		{
-			return (T)Cloner.Instantiate(original, parent, true, (position, rotation));
+			return (T)Cloner.Instantiate(original, parent, (position, rotation));
 		}
 
 		// Finds components (or GameObjects) on active objects only, as Unity does.

@@ -9,7 +9,7 @@ namespace UnityEngine
 		public Vector2 sizeDelta = new Vector2(100f, 100f);
 
 		// Plain layout: the anchored position is the local position's x and y.
-		public Vector2 anchoredPosition
+		Vector2 anchoredPosition
 		{
 			get { return new Vector2(localPos.x, localPos.y); }
 			set { localPos = new Vector3(value.x, value.y, localPos.z); }

@@ -15,8 +15,6 @@ namespace UnityEngine
 		public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frameDelta; } }
 		public static float unscaledTime { get { return (float)unscaledNow; } }
 		public static float unscaledDeltaTime { get { return unscaledFrameDelta; } }
-		public static float fixedTime { get { return (float)fixedNow; } }
-		public static float realtimeSinceStartup { get { return (float)unscaledNow; } }
 		public static int frameCount { get; internal set; }
 
 		internal static void Reset()

@@ -1,12 +1,11 @@
 // Stand-in for UnityEngine.Transform and Space: a real hierarchy with local position, rotation and scale and world maths.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public enum Space { World, Self }
 
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Vector3 localPos;
 		internal Quaternion localRot = Quaternion.identity;
@@ -36,9 +35,9 @@ namespace UnityEngine
 		// Ignores the skew that rotated non-uniform parents give, as Unity's lossyScale does.
 		public Vector3 lossyScale { get { return parentT == null ? localScl : Vector3.Scale(parentT.lossyScale, localScl); } }
 
-		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
-		public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
-		public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
+		public Vector3 forward { get { return rotation * Vector3.forward; } }
+		public Vector3 right { get { return rotation * Vector3.right; } }
+		public Vector3 up { get { return rotation * Vector3.up; } }
 
 		public Matrix4x4 localToWorldMatrix
 		{
@@ -71,6 +70,9 @@ namespace UnityEngine
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if (p == parentT) return;
+			// A transform cannot become its own parent or its descendant's child; such calls are ignored.
+			for (Transform a = p; a != null; a = a.parentT)
+				if (a == this) return;
 			Vector3 wp = position, ws = lossyScale;
 			Quaternion wr = rotation;
 			bool wasActive = go.activeInHierarchy;
@@ -122,12 +124,6 @@ namespace UnityEngine
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
-		public Vector3 TransformVector(Vector3 v)
-		{
-			Vector3 local = localRot * Vector3.Scale(localScl, v);
-			return parentT == null ? local : parentT.TransformVector(local);
-		}
-
 		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) { Turn(Quaternion.Euler(eulers), relativeTo); }
 		public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) { Turn(Quaternion.Euler(x, y, z), relativeTo); }
 		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) { Turn(Quaternion.AngleAxis(angle, axis), relativeTo); }
@@ -137,8 +133,6 @@ namespace UnityEngine
 			if (relativeTo == Space.Self) localRot = localRot * q;
 			else rotation = q * rotation;
 		}
-
-		public int GetSiblingIndex() { return parentT == null ? 0 : parentT.children.IndexOf(this); }
 
 		public void SetSiblingIndex(int index)
 		{
@@ -150,8 +144,6 @@ namespace UnityEngine
 
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
-		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
 		internal static Vector3 Divide(Vector3 a, Vector3 b)
 		{
