@@ -220,7 +220,7 @@ public class AIShip : MonoBehaviour
         {
             var baseLevel = Mathf.Min(1f, 0.25f + (Ship.Level * 0.1f));
 
-            return Ship.HullPercent * Mathf.Clamp((TargetData.Distance / minRange), 0f, 1f);
+            return Ship.HullPercent * Mathf.Clamp((TargetData.Distance / aiData.minRange.value), 0f, 1f);
         }
     }
 
@@ -1809,7 +1809,7 @@ public class AIShip : MonoBehaviour
                             // ship. Equal hull leaves it at tooClose + 12, while a target at a
                             // quarter of this ship's hull takes off 0.75 * tooClose.
                             burnDist -= tooClose * (1f - Mathf.Clamp((TargetData.Ship.HullPercent / Ship.HullPercent), 0.25f, 1f));
-                            burnAngle *= 30f * Mathf.Clamp(tooFar / TargetData.LastDistance, 0.5f, 3f);
+                            burnAngle *= Mathf.Clamp(tooFar / TargetData.LastDistance, 0.5f, 3f);
                         }
 
                         if (TargetData.Angle <= burnAngle && TargetData.Distance >= burnDist)

@@ -94,6 +94,9 @@ public class Buff : Entity {
 		base.OnDespawned();
 		// Reset so a pooled buff ticks immediately on reuse.
 		bonusTimer = 0;
-		RemoveModifiers();
+		// A ship that is gone keeps no modifiers to take back.
+		if(Ship){
+			RemoveModifiers();
+		}
 	}
 }

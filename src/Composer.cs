@@ -148,8 +148,9 @@ public class Composer : Singleton<Composer>
     }
 
     /// <summary>
-    /// This is re-entered as the perk menu callback. While any player still has a LevelBuffer entry
-    /// another perk menu opens. Only when none does is the level menu shown.
+    /// This is re-entered as the perk and shop menu callback. While any player still has a LevelBuffer
+    /// entry another perk menu opens. Then the shop opens once after an elite level, and only then
+    /// is the level menu shown.
     /// </summary>
     void OnLevelSummaryClosed()
     {
@@ -167,6 +168,13 @@ public class Composer : Singleton<Composer>
             {
                 player.Ship.IsShopping = false;
             }
+        }
+
+        if (showShop)
+        {
+            showShop = false;
+            HMenu.Create(HMenu.MenuTypes.Shop, OnLevelSummaryClosed);
+            return;
         }
 
         HMenu.Create(HMenu.MenuTypes.Level);

@@ -75,6 +75,10 @@ public class Door : MonoBehaviour
         // Scales the whole door by the level scale, so moveDist is measured in the scaled local
         // space.
         this.transform.localScale *= Singleton<LevelGenerator>.Instance.LevelScale;
+
+        // A keypad on the door spends a ship's key to unlock the door's padlock.
+        foreach (Keypad keypad in this.GetComponentsInChildren<Keypad>())
+            keypad.Init(this.Padlock);
     }
     #endregion// Core
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using DarkTonic.MasterAudio;
 
 public class EmoteHandler : MonoBehaviour 
 {
@@ -23,6 +24,32 @@ public class EmoteHandler : MonoBehaviour
 
 	public void Emote(EmoteTypes emoteType)
 	{
+		// As Ship.Emote: the alert plays once per life, the attack at most once per delay.
+		switch (emoteType)
+		{
+			case EmoteTypes.Alert:
+				if (hasPlayedAlertEmote)
+				{
+					return;
+				}
+
+				MasterAudio.PlaySound3DFollowTransformAndForget(alertSound, transform, 1f, pitch);
+				attackEmoteTimer += Random.Range(2f, 3f);
+				hasPlayedAlertEmote = true;
+				break;
+			case EmoteTypes.Attack:
+				if (attackEmoteTimer > 0)
+				{
+					return;
+				}
+
+				MasterAudio.PlaySound3DFollowTransformAndForget(attackSound, transform, 1f, pitch);
+				attackEmoteTimer = attackEmoteDelay + Random.Range(0f, attackEmoteDelay);
+				break;
+			case EmoteTypes.Death:
+				MasterAudio.PlaySound3DFollowTransformAndForget(deathSound, transform, 1f, pitch);
+				break;
+		}
 	}
 
 	/// <summary>

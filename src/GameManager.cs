@@ -141,6 +141,8 @@ public class GameManager : Singleton<GameManager>
 		// started again without showing the menu.
 		restartQueued = restart;
 		UIHelper.ShowCursor();
+		// The level's checks stop first: with the ships cleared they would end the run as lost.
+		Singleton<Composer>.Instance.enabled = false;
 		Entity.Clear();
 		LeanTween.cancelAll();
 		DarkTonic.MasterAudio.MasterAudio.StopEverything();

@@ -89,7 +89,7 @@ public class HIntro : MonoBehaviour
         string str = Singleton<StringPool>.Instance.Get("Level", level.location.name);
 
         location = HLabel.CreateLabel(transform, string.Empty, HLabel.Alignments.Center);
-        location.SetText(level.location.name, 0.5f);
+        location.SetText(str, 0.5f);
 
         location.transform.localPosition += Vector3.down * 15;
     }

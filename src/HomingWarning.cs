@@ -28,7 +28,7 @@ public class HomingWarning : UIObject
 		if (closestHomingProjectileDistance > 0f)
 		{
 			base.transform.position = base.player.ui.WorldToCanvasPoint(base.player.Ship.transform.position);
-			image.enabled = false;
+			image.enabled = true;
 			label.enabled = true;
 			// Scale follows distance over ten, clamped to 0.2..3; at distance 5 the image scale is
 			// 0.5.

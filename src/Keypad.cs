@@ -26,7 +26,7 @@ public class Keypad : Interactable
         this.gameObject.layer = 28;
     }
 
-    private void Init(Padlock padlock)
+    public void Init(Padlock padlock)
     {
         this.padlock = padlock;
 

@@ -755,8 +755,8 @@ public class LevelGenerator : Singleton<LevelGenerator>
     private List<GraphNode> GetCenterMask(Room r, float min, float max)
     {
         float minDistX = r.Size.x * min * 0.5f;
-        float maxDistX = r.Size.y * max * 0.5f;
-        float minDistZ = r.Size.x * min * 0.5f;
+        float maxDistX = r.Size.x * max * 0.5f;
+        float minDistZ = r.Size.y * min * 0.5f;
         float maxDistZ = r.Size.y * max * 0.5f;
         List<GraphNode> mask = new List<GraphNode>();
         Graph.GetNodes((n) => {

@@ -41,10 +41,9 @@ public class LocationPool : ScriptableObject
 			var list = new WeightedList<Entry>();
 			foreach (var entry in temp)
 			{
-				// Locations nearer the wanted difficulty weigh more: a gap of 1 gives weight 1 and
-				// a gap of 4 gives 0.25. A gap of 0 divides by zero, which gives an infinite
-				// weight.
-				var weight = 1f / Mathf.Abs(entry.item.difficulty - difficulty);
+				// Locations nearer the wanted difficulty weigh more: a gap of 0 gives weight 1 and
+				// a gap of 3 gives 0.25.
+				var weight = 1f / (1 + Mathf.Abs(entry.item.difficulty - difficulty));
 				list.AddItem(entry, weight);
 			}
 

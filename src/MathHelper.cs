@@ -8,9 +8,13 @@ public static class MathHelper
 {
 	public static readonly Vector3 Vector3NaN = new Vector3(float.NaN, float.NaN, float.NaN);
 
+	/// <summary>
+	/// Division that gives 0 for a zero divisor (an empty count shares nothing), where a / b would
+	/// give NaN or infinity.
+	/// </summary>
 	public static float FDiv(float a, float b)
 	{
-		return a / b;
+		return b == 0f ? 0f : a / b;
 	}
 
 	public static float FPow(float f, float p)

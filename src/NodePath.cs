@@ -18,9 +18,8 @@ public class NodePath
 
     public Node Goal
     {
-        // Graph.GetPath fills nodes goal first, so this returns the path's start node; it throws
-        // on an empty list.
-        get { return nodes[nodes.Count - 1]; }
+        // Graph.GetPath fills nodes goal first; it throws on an empty list.
+        get { return nodes[0]; }
     }
 
     public float TotalDistance

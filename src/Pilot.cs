@@ -79,8 +79,8 @@ public class Pilot : ScriptableObject
       // consumes entries oldest first.
       LevelBuffer.Add(lvl + 1);
 
-      //Security booster cannot get level up upgrades unlike the others
-      if (ship.ShipClass != ShipClasses.Structure)
+      // The player chooses the perk in the Perk menu; other pilots (rivals) take a random one
+      if (ship.ShipClass != ShipClasses.Player)
          OnPerkSelected(Extensions.GetRandomElement(GetPerks()));
    }
 

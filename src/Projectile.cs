@@ -59,7 +59,7 @@ public class Projectile : Entity, IHittable
 
     public bool IsPenetrable => true;
     public float AIAlertRadius => 10f;
-    public float LifetimeMax => -1f;
+    public float LifetimeMax => weaponData.lifetime ? weaponData.lifetime.value : -1f;
 
     public bool CanBeHitByOwner => this.Lifetime > 0.3f;
     public bool CanHitOwner { get; set; }

@@ -73,6 +73,7 @@ public class Roof : MonoBehaviour
 		{
 			LeanTween.cancel(gameObject);
 			state = State.FadingOut;
+			hiddenRoofs.Add(this);
 
 			// Swaps to the transparent mesh before fading out. The shadowcaster keeps shadows
 			// while it is see-through.
@@ -90,6 +91,7 @@ public class Roof : MonoBehaviour
 		{
 			LeanTween.cancel(gameObject);
 			state = State.FadingIn;
+			hiddenRoofs.Remove(this);
 
 			// The opaque mesh returns only when the fade completes, so the fade itself is visible.
 			var tween = LeanTween.value(transparentMaterials[0].GetColor("_Color").a, alpha, 1f / fadeSpeed);

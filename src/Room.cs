@@ -390,8 +390,8 @@ public class Room : MonoBehaviour
 
     public static Room GetRoom(int id)
     {
-        // Room ids are one-based here: id 1 maps to rooms[0].
-        return Composer.Level.rooms[id - 1];
+        // Room ids are the rooms' indices in Level.rooms (LevelGenerator gives them from 0).
+        return Composer.Level.rooms[id];
     }
 
     public static Room GetNearest(Vector3 pos)

@@ -29,9 +29,9 @@ public class SceneryPool : ScriptableObject
 
         foreach (Entry entry in entries)
         {
-            // Weight falls off with the gap between difficulty and prefab level: a gap of 2 with
-            // weight 1 gives 0.5.
-            float weight = (1f / Mathf.Abs(dif - entry.prefab.level)) * entry.weight;
+            // Weight falls off with the gap between difficulty and prefab level: a gap of 0 with
+            // weight 1 gives 1, a gap of 2 gives 1/3.
+            float weight = (1f / (1 + Mathf.Abs(dif - entry.prefab.level))) * entry.weight;
 
             list.AddItem(entry.prefab, weight);
         }

@@ -176,8 +176,9 @@ public class Session
             level.environment = gameData.EnvironmentPool.Get(LevelCount);
             level.combatMusic = level.type == Level.Types.Common ? gameData.CommonMusic : gameData.EliteMusic;
             level.peaceMusic = gameData.AmbientMusic;
-            // Each option gets its own seed from the clock, even in Daily or Weekly mode.
-            level.seed = System.Environment.TickCount;
+            // Each option's seed comes from the session's seed, so Daily and Weekly runs, seeded
+            // per day or week, get the same layouts for everyone.
+            level.seed = Seed + level.index * count + i;
 
             // Procedurally generate.
             Singleton<LevelGenerator>.Instance.GenerateMapLevel(level);
@@ -254,10 +255,10 @@ public class Session
             {
                 List<ShipData> pickups = level.enemyPool.GetWildcards();
 
-                // This loop ends only once enough wildcards with spawnParams.boss have been drawn.
-                // A pool with none flagged, or an empty pool, never exits, and a null draw is
+                // Draws until enough wildcards with spawnParams.boss are in; a wildcard that is no
+                // boss leaves the list, so a pool without bosses ends the draw. A null draw is
                 // logged and then dereferenced.
-                while (level.bosses.Count < bossCount)
+                while (level.bosses.Count < bossCount && pickups.Count > 0)
                 {
                     var boss = pickups.GetRandomElement();
 
@@ -266,6 +267,10 @@ public class Session
                     if (boss.spawnParams.boss)
                     {
                         level.bosses.Add(boss);
+                    }
+                    else
+                    {
+                        pickups.Remove(boss);
                     }
                 }
             }

@@ -3622,6 +3622,9 @@ public class Ship : Entity, IHittable
     {
       return;
     }
+
+    // 5% of the max hull per second.
+    Hull += MaxHull * biomechHullRegenRate * Time.deltaTime;
   }
   #endregion
 
@@ -3689,7 +3692,7 @@ public class Ship : Entity, IHittable
     DoSpawnFX();
     RefreshRoom();
 
-    if (AI)
+    if (AI && Room)
     {
       Ship target = Room.GetRandomPlayer();
 
@@ -4499,7 +4502,7 @@ public class Ship : Entity, IHittable
     {
       DriveData dd = p.PickupData as DriveData;
       string str = Singleton<StringPool>.Instance.Get("Equipment", dd.tag);
-      TextPopup.DoPickupPopup(p, dd.tag);
+      TextPopup.DoPickupPopup(p, str);
 
       if (Drive)
       {
@@ -4511,7 +4514,7 @@ public class Ship : Entity, IHittable
     else if (p.PickupData.Type == PickupTypes.Consumable)
     {
       ConsumableData cd = p.PickupData as ConsumableData;
-      TextPopup.DoPickupPopup(p, cd.tag);
+      TextPopup.DoPickupPopup(p, Singleton<StringPool>.Instance.Get("Equipment", cd.tag));
 
       if (Consumable)
       {
@@ -4828,9 +4831,9 @@ public class Ship : Entity, IHittable
 
   void RefreshRoom()
   {
-    // This takes the first room the point is inside.
+    // This takes the first room the point is inside, or none when the point is in no room.
     int overlapCount = Physics.OverlapSphereNonAlloc(transform.position, 0f, PhysicsHelper.cBuffers[0], 1 << 20);
-    Room room = PhysicsHelper.cBuffers[0][0].GetComponent<Room>();
+    Room room = overlapCount > 0 ? PhysicsHelper.cBuffers[0][0].GetComponent<Room>() : null;
     Room = room;
     nextRoom = null;
   }

@@ -39,10 +39,10 @@ public class ShipStatDisplay : MonoBehaviour {
   /// </summary>
   public static float GetShipStatValue(ShipData shipData, Types type) {
     float moveSpeed = shipData.movement.moveSpeed * (1 + shipData.modifier.moveSpeed);
-    float turnSpeed = shipData.modifier.turnSpeed * (1 + shipData.modifier.turnSpeed);
+    float turnSpeed = shipData.movement.turnSpeed * (1 + shipData.modifier.turnSpeed);
     float moveDeccel = shipData.movement.moveDecel * (1 + shipData.modifier.moveDecell);
-    float turnDeccel = shipData.modifier.turnDecell * (1 + shipData.modifier.turnDecell);
-    float turnAccel = shipData.modifier.turnAccell * (1 + shipData.modifier.turnAccell);
+    float turnDeccel = shipData.movement.turnDecel * (1 + shipData.modifier.turnDecell);
+    float turnAccel = shipData.movement.turnAccel * (1 + shipData.modifier.turnAccell);
 
     switch (type) {
       case Types.MoveSpeed:

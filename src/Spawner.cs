@@ -886,19 +886,18 @@ public class Spawner : MonoBehaviour
                         float expense = 0.0f;
                         if (ship.ShipClass == ShipClasses.Structure)
                         {
-                            expense -= spawnDensity;
+                            expense += spawnDensity;
                         }
                         else if (ship.ShipClass == ShipClasses.Rival)
                         {
-                            expense -= spawnDensity * 8.0f;
+                            expense += spawnDensity * 8.0f;
                         }
                         else
                         {
-                            expense -= Mathf.Pow(ship.CollisionRadius, 2.75f);
+                            expense += Mathf.Pow(ship.CollisionRadius, 2.75f);
                         }
 
-                        // Every ship costs at least 1.5 times the density, and since the branches
-                        // above give negatives, this floor is what every ship ends up costing.
+                        // Every ship costs at least 1.5 times the density.
                         expense = Mathf.Max(expense, spawnDensity * 1.5f);
                         roomSpawnPower -= expense;
                     }

@@ -40,8 +40,8 @@ public class SteamHelper {
   static Callback<AvatarImageLoaded_t> avatarImageLoaded;
   static Action avatarLoadedCallback;
 
-  // Steam app id
-  const ulong GameID = 0;
+  // The running app's game id; stats callbacks for other apps are dropped.
+  static ulong GameID { get { return (ulong)new CGameID(SteamUtils.GetAppID()); } }
 
   public const string status_mainMenu = "#Status_MainMenu";
   public const string status_loadout = "#Status_Loadout";

@@ -218,6 +218,9 @@ public class SteamStats : Singleton<SteamStats>
 
     void UploadScore()
     {
+        // A score can come before the first LateUpdate (a Daily's start), so the call result is
+        // made here too.
+        Initialize();
         isUploadingScore = true;
         // Details order is mission, ship, pilot, primary, secondary; readers of the leaderboard
         // must decode in this order.

@@ -10,8 +10,9 @@ using UnityEngine.UI;
 
 public static class Program
 {
-	// Frames run after each click or key, so that a menu's 0.125 s open or close tween is over.
-	const float Settle = 0.25f;
+	// Frames run after each click or key, so that a menu's 0.125 s open or close tween is over
+	// and its labels (one letter a frame) are typed out.
+	const float Settle = 0.5f;
 
 	public static int Main(string[] args)
 	{
@@ -45,18 +46,22 @@ public static class Program
 				else if (!button.IsInteractable())
 					Console.WriteLine("\"" + arg + "\" is not interactable");
 				else
-					button.onClick.Invoke();
+				{
+					// As Unity's event system does, an exception in a click is logged and the program goes on.
+					try { button.onClick.Invoke(); }
+					catch (Exception e) { Debug.LogException(e); }
+				}
 				Host.Run(Settle);
 				return true;
-			case "key":
+			case "key" when int.TryParse(arg, out int action):
 				Rewired.Player player = Rewired.ReInput.players.GetPlayer(0);
-				player.SetButton(int.Parse(arg), true);
+				player.SetButton(action, true);
 				Host.Frame();
-				player.SetButton(int.Parse(arg), false);
+				player.SetButton(action, false);
 				Host.Run(Settle);
 				return true;
-			case "wait":
-				Host.Run(float.Parse(arg, CultureInfo.InvariantCulture));
+			case "wait" when float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds):
+				Host.Run(seconds);
 				return true;
 			case "show":
 				Console.Write(Show());

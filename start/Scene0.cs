@@ -26,19 +26,27 @@ public static class Scene0
 			Set(strings, "textAssets", tables);
 		}
 
-		UIResources resources = Make<UIResources>("UIResources", made);
-		foreach (FieldInfo field in typeof(UIResources).GetFields(Fields))
-			if (field.GetValue(resources) == null && !typeof(Component).IsAssignableFrom(field.FieldType))
-				field.SetValue(resources, Blank(field.FieldType));
-		Set(resources, "slider", SliderPrefab(resources.transform));
-		Set(resources, "controlMapper", Make<Rewired.UI.ControlMapper.ControlMapper>("ControlMapper", made));
+		// Prefabs are not live scene objects: they wait under an inactive holder; a clone is not.
+		var prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+		UIResources resources = FillBlank(Make<UIResources>("UIResources", made));
+		Set(resources, "slider", SliderPrefab(prefabs.transform));
+		Set(resources, "controlMapper", ControlMapperPrefab(prefabs.transform));
+		FillBlank(Make<Colors>("Colors", made));
 
 		if (!UnityEngine.Object.FindObjectOfType<SteamManager>())
 			Make<SteamManager>("SteamManager", made);
 		Make<Canvas>("Canvas", made).gameObject.AddComponent<RectTransform>();
 		Make<EventSystem>("EventSystem", made);
+		// The settings apply to the mixer and to the menu camera's effects (after GameManager, whose
+		// first player the input preset is given to). They sit on the GameManager's object, which
+		// StartNewGame keeps, since scene 1 applies them again as it loads.
 		if (!UnityEngine.Object.FindObjectOfType<GameManager>())
-			Make<GameManager>("GameManager", made);
+			FillBlank(Make<GameManager>("GameManager", made).gameObject.AddComponent<GameSettings>());
+		Camera camera = Make<Camera>("Main Camera", made);
+		camera.gameObject.tag = "MainCamera";
+		camera.gameObject.AddComponent<AmplifyOcclusionEffect>();
+		camera.gameObject.AddComponent<UnityStandardAssets.CinematicEffects.AntiAliasing>();
 
 		foreach (GameObject go in made)
 			go.SetActive(true);
@@ -57,6 +65,15 @@ public static class Scene0
 		target.GetType().GetField(field, Fields).SetValue(target, value);
 	}
 
+	// Gives the component's empty asset fields blank placeholders.
+	static T FillBlank<T>(T component) where T : Component
+	{
+		foreach (FieldInfo field in typeof(T).GetFields(Fields))
+			if (field.GetValue(component) == null && !typeof(Component).IsAssignableFrom(field.FieldType))
+				field.SetValue(component, Blank(field.FieldType));
+		return component;
+	}
+
 	// A blank asset: sprites, fonts, materials, clips and colour assets hold nothing.
 	static object Blank(Type type)
 	{
@@ -65,6 +82,18 @@ public static class Scene0
 		if (type == typeof(Material))
 			return new Material(Shader.Find("Blank"));
 		return Activator.CreateInstance(type);
+	}
+
+	// A blank ControlMapper prefab with the plain parts the Bindings menu looks up: its Done
+	// button, its main page group and a scroll view.
+	static Rewired.UI.ControlMapper.ControlMapper ControlMapperPrefab(Transform holder)
+	{
+		var go = new GameObject("ControlMapper", typeof(RectTransform));
+		go.transform.SetParent(holder, false);
+		foreach (string part in new[] { "DoneButton", "MainPageGroup", "ScrollView" })
+			new GameObject(part, typeof(RectTransform)).transform.SetParent(go.transform, false);
+		go.transform.Find("ScrollView").gameObject.AddComponent<ScrollRect>();
+		return go.AddComponent<Rewired.UI.ControlMapper.ControlMapper>();
 	}
 
 	// A plain Slider prefab: the fill area with its fill, and a background, as HSlider reads them.

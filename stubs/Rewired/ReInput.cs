@@ -41,6 +41,8 @@ namespace Rewired
 		{
 			if (!buttons.TryGetValue(actionId, out Button b)) buttons[actionId] = b = new Button();
 			if (down && !b.held) b.pressFrame = Time.frameCount + 1;
+			// A release after the press was seen ends it, so a later frame of that number (after Host.Reset) reads no press.
+			if (!down && b.pressFrame <= Time.frameCount) b.pressFrame = -1;
 			b.held = down;
 		}
 

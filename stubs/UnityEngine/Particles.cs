@@ -13,6 +13,7 @@ namespace UnityEngine
 	public enum ParticleSystemRenderSpace { View, World, Local, Facing, Velocity }
 	public enum ParticleSystemVertexStream { Position, Normal, Tangent, Color, UV, UV2, UV3, UV4, AnimBlend, AnimFrame, Center, VertexID, SizeX, SizeXY, SizeXYZ, Rotation, Rotation3D, RotationSpeed, RotationSpeed3D, Velocity, Speed }
 
+	[RequireComponent(typeof(ParticleSystemRenderer))]
 	public class ParticleSystem : Component
 	{
 		[Serializable]

@@ -1,0 +1,122 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class OptionsTests : MenuTest
+{
+	static float Mixer(string name)
+	{
+		Assert.True(Get<UnityEngine.Audio.AudioMixer>(Singleton<GameSettings>.Instance, "masterMixer").GetFloat(name, out float value));
+		return value;
+	}
+
+	static AmplifyOcclusionEffect Occlusion => Camera.main.GetComponent<AmplifyOcclusionEffect>();
+
+	// The Audio menu's sliders (master, game, music), dragged as the player does.
+	static Slider[] Sliders()
+	{
+		return Object.FindObjectsOfType<Slider>().Where(s => s.gameObject.activeInHierarchy).ToArray();
+	}
+
+	[Fact]
+	public void Each_option_is_saved_through_GameSettings_applied_and_still_there_in_the_next_run()
+	{
+		Boot();
+
+		Type("click Options", "click Graphics", "click OFF", "click OFF", "click FXAA LOW", "click LOW");
+		Assert.Equal(new[] { "[30 FPS]", "[ON]", "[FXAA HIGH]", "[MEDIUM]", "[Back]" }, Screen()[^5..]);
+		Assert.Equal(30, Application.targetFrameRate);
+		Assert.Equal(1, QualitySettings.vSyncCount);
+		Assert.Same(UnityStandardAssets.CinematicEffects.FXAA.Preset.qualityPreset,
+			((UnityStandardAssets.CinematicEffects.FXAA)Camera.main.GetComponent<UnityStandardAssets.CinematicEffects.AntiAliasing>().current).preset);
+		Assert.Equal(AmplifyOcclusionBase.SampleCountLevel.Medium, Occlusion.SampleCount);
+
+		Type("click Back", "click Audio");
+		Sliders()[0].value = 50;
+		Assert.Equal(-20f, Mixer("masterVolume"), 3);
+		Assert.Contains("50", Screen());
+
+		Type("click Back", "click Controls", "click Relative to camera");
+		Assert.Contains("[RELATIVE TO SHIP]", Screen());
+		Type("click Bindings");
+		Assert.True(Object.FindObjectOfType<Rewired.UI.ControlMapper.ControlMapper>().isOpen);
+		Type("click Back");
+		Assert.Equal("CONTROLS", Screen()[0]);
+
+		// The next run reads the same PlayerPrefs file.
+		Host.Reset();
+		PlayerPrefs.filePath = PlayerPrefs.filePath;
+		QualitySettings.vSyncCount = 0;
+		Boot();
+		Assert.Equal(30, Application.targetFrameRate);
+		Assert.Equal(1, QualitySettings.vSyncCount);
+		Assert.Equal(-20f, Mixer("masterVolume"), 3);
+		Type("click Options", "click Graphics");
+		Assert.Equal(AmplifyOcclusionBase.SampleCountLevel.Medium, Occlusion.SampleCount);
+		Assert.Equal(new[] { "[30 FPS]", "[ON]", "[FXAA HIGH]", "[MEDIUM]", "[Back]" }, Screen()[^5..]);
+		Type("click Back", "click Controls");
+		Assert.Contains("[RELATIVE TO SHIP]", Screen());
+	}
+
+	[Fact]
+	public void Stored_values_past_their_max_are_cut_down_and_missing_ones_take_defaults()
+	{
+		PlayerPrefs.SetInt("FramerateLimit", 9);
+		PlayerPrefs.SetInt("AAQuality", 5);
+		PlayerPrefs.SetInt("MasterVolume", 150);
+		PlayerPrefs.SetInt("MusicVolume", 40);
+
+		Boot();
+
+		GameSettings settings = Singleton<GameSettings>.Instance;
+		Assert.Equal(5, settings.GetSetting(GameSettings.Types.FramerateLimit));
+		Assert.Equal(120, Application.targetFrameRate);
+		Assert.Equal(2, settings.GetSetting(GameSettings.Types.AAQuality));
+		Assert.Equal(100, settings.GetSetting(GameSettings.Types.MasterVolume));
+		Assert.Equal(40, settings.GetSetting(GameSettings.Types.MusicVolume));
+		Assert.Equal(100, settings.GetSetting(GameSettings.Types.GameVolume));
+		Assert.Equal(1, settings.GetSetting(GameSettings.Types.AOQuality));
+		Assert.Equal(AmplifyOcclusionBase.SampleCountLevel.Low, Occlusion.SampleCount);
+		Assert.Equal(0, PlayerPrefs.GetInt("ControlStyle", -1));
+	}
+
+	[Fact]
+	public void Cycling_a_setting_past_its_max_wraps_to_off()
+	{
+		Boot();
+		Type("click Options", "click Graphics");
+
+		Type("click LOW", "click MEDIUM", "click HIGH");
+		Assert.Equal("[OFF]", Screen()[^2]);
+		Assert.False(Occlusion.enabled);
+		Type("click OFF", "click 30 FPS", "click 45 FPS", "click 60 FPS", "click 90 FPS");
+		Assert.Equal(120, Application.targetFrameRate);
+		Type("click 120 FPS");
+		Assert.Equal("[OFF]", Screen()[^5]);
+		Assert.Equal(-1, Application.targetFrameRate);
+		Type("click FXAA LOW", "click FXAA HIGH");
+		Assert.Equal("[OFF]", Screen()[^3]);
+		Assert.False(Camera.main.GetComponent<UnityStandardAssets.CinematicEffects.AntiAliasing>().enabled);
+	}
+
+	// Each slider eases its value (2s - s^2) onto its mixer range, which ends below 0 dB for game and music.
+	[Theory]
+	[InlineData(100, 0f, -5.6f, -9f)]
+	[InlineData(50, -20f, -24.2f, -26.75f)]
+	[InlineData(0, -80f, -80f, -80f)]
+	public void The_volume_sliders_set_the_mixer(int value, float master, float game, float music)
+	{
+		Boot();
+		Type("click Options", "click Audio");
+		Slider[] sliders = Sliders();
+		Assert.Equal(3, sliders.Length);
+		foreach (Slider slider in sliders)
+			slider.value = value;
+
+		Assert.Equal(master, Mixer("masterVolume"), 3);
+		Assert.Equal(game, Mixer("gameplayVolume"), 3);
+		Assert.Equal(music, Mixer("musicVolume"), 3);
+		Assert.Equal(value, PlayerPrefs.GetInt("MusicVolume"));
+	}
+}
