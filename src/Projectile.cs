@@ -1259,6 +1259,7 @@ public class Projectile : Entity, IHittable
 
     private void Reflect(int sourceId, short team, ImpactPacket ip)
     {
+        this.weaponPacket.Reflect();
         MasterAudio.PlaySound3DAtVector3AndForget("Barrier Impact", this.transform.position);
 
         var rot = Quaternion.LookRotation(Quaternion.AngleAxis(180f, ip.Normal) * -this.transform.forward);

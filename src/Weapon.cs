@@ -1439,8 +1439,8 @@ public partial class Weapon : Entity
                     }
 
                     // Angle grows with the paired fan index; e.g. count 3, amount 10: index 0
-                    // gives 0, index 1 gives -(0/3*20+5) = -5, index 2 gives 1/3*20+5 = about
-                    // 11.7.
+                    // gives 0, indices 1 and 2 (fan index 1) give -(1/3*20+5) and +(1/3*20+5),
+                    // about -11.7 and 11.7.
                     float val = MathHelper.FDiv(fanIndex, projectileCount) * spread.amount * 2;
 
                     if (projectileIndex > 0 && isOdd)

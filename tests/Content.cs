@@ -5,8 +5,8 @@ using UnityEngine;
 /// </summary>
 public static class Content
 {
-	// SharedAssets (the scene's effect prefabs): each prefab field holds a blank, inactive prefab
-	// with that component, each material field a blank material.
+	// A level's SharedAssets, PooledAssets and Colors (the effect prefabs and colours): each
+	// prefab field holds a blank prefab with that component (see Fill), each material a blank one.
 	public static SharedAssets Assets()
 	{
 		if (Object.FindObjectOfType<SharedAssets>()) return SharedAssets.Instance;
@@ -30,9 +30,9 @@ public static class Content
 		return assets;
 	}
 
-	// Fills each prefab field (public or serialized private) of a holder with a blank prefab of
-	// its type (when prefabs) or else, for an engine part, a child holding it, each material field with a blank material, each asset field with a
-	// blank asset (whose materials are blank).
+	// Fills each empty field (public or serialized private) of a holder: a prefab field with a
+	// blank prefab of its type (when prefabs) or else, for an engine part (light, particles, text),
+	// a child holding it; a material with a blank one; an asset with a blank asset.
 	static void Fill(object holder, bool prefabs = true, int depth = 0)
 	{
 		foreach (var field in holder.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
@@ -368,6 +368,9 @@ public static class Content
 		gm.playerPrefabs.input = Active<ShipControls>("Input").gameObject;
 		gm.playerPrefabs.shipCamera = Active<ShipCamera>("Ship Camera");
 		var main = gm.playerPrefabs.shipCamera.gameObject;
+		var shakeRoot = new GameObject("Shake Root").transform;
+		shakeRoot.SetParent(main.transform, false);
+		Scene0.Set(gm.playerPrefabs.shipCamera, "shakeRoot", shakeRoot);
 		main.tag = "MainCamera";
 		main.AddComponent<Camera>();
 		main.AddComponent<AmplifyColorBase>();

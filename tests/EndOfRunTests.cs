@@ -103,13 +103,17 @@ public class EndOfRunTests : GameTest, IDisposable
 
 	// A run as the player plays it: scene 0 with the run's content (Content.Run, with a fourth
 	// common location so that the second mission has three to offer, and the ship camera's
-	// damage effect), Play, Normal, the loadout's Play, then the first mission offered,
-	// generated and flown to its start.
-	GameManager Begin()
+	// damage and pause blur effects), Play, Normal, the loadout's Play, then the first mission
+	// offered, generated and flown until the player's ship is in it (after the intro's teleport)
+	// and may jump out.
+	void Begin()
 	{
 		gm = Content.Run();
 		Set(gm, "commonLevels", Content.Places(new[] { "Dock", "Yard", "Vault", "Pier" }.Select(n => Content.Place(n, 1, Content.Layout(2))).ToArray()));
-		gm.playerPrefabs.shipCamera.gameObject.AddComponent<DamageAberration>();
+		GameObject camera = gm.playerPrefabs.shipCamera.gameObject;
+		camera.AddComponent<DamageAberration>();
+		camera.AddComponent<UnityStandardAssets.ImageEffects.Blur>();
+		camera.AddComponent<BlurController>();
 		var scene1 = Host.sceneBuilder;
 		Host.sceneBuilder = index => { if (index == 0) Scene0.Build(); else scene1(index); };
 		Host.Run(0.25f);
@@ -117,15 +121,7 @@ public class EndOfRunTests : GameTest, IDisposable
 		Program.Run("click Normal");
 		Program.Run("click Play");
 		Host.Run(1f);
-		Fly();
-		return gm;
-	}
-
-	// The first mission offered is chosen, and the level runs until the player's ship is in it
-	// (after the intro's teleport) and may jump out.
-	void Fly()
-	{
-		UnityEngine.Object.FindObjectsOfType<HLevel>()[0].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+		UnityEngine.Object.FindObjectsOfType<HLevel>()[0].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 		Ship Ready() => gm.Players[0].Ship && gm.Players[0].Ship.CanJump && gm.Players[0].Ship.gameObject.activeSelf ? gm.Players[0].Ship : null;
 		for (int i = 0; i < 1200 && !Ready(); i++) Host.Frame();
 		Assert.NotNull(Ready());
@@ -149,6 +145,7 @@ public class EndOfRunTests : GameTest, IDisposable
 		Program.Run("click Exit");
 		Assert.Equal(0, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
 		Assert.Contains("[Play]", Program.Show());
+		NoExceptions();
 	}
 
 	// On a level the pause action opens the Pause menu, which pauses the game; its Exit uploads
@@ -168,6 +165,7 @@ public class EndOfRunTests : GameTest, IDisposable
 		Assert.Contains("[Play]", Program.Show());
 		Assert.Equal(1, SteamHelper.GetStatInt(StatTypes.NumRuns));
 		Assert.Equal(1, Entry("Global").details[0]);
+		NoExceptions();
 	}
 
 	// Holding jump takes the ship out; once every player has jumped the level ends, its summary
@@ -186,6 +184,7 @@ public class EndOfRunTests : GameTest, IDisposable
 
 		Program.Run("click Continue");
 		Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<HLevel>().Length);
+		NoExceptions();
 	}
 
 	// Resume unpauses (at the end of the frame); Options and its Back return to the Pause menu,
@@ -215,6 +214,40 @@ public class EndOfRunTests : GameTest, IDisposable
 		Assert.Equal(0, Composer.Instance.Session.LevelCount);
 		Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<HLevel>().Length);
 		Assert.Equal(1, SteamHelper.GetStatInt(StatTypes.NumRuns));
+		NoExceptions();
+	}
+
+	// The trackers count what the player's ship does, frame by frame: each kill by the class of
+	// the ship destroyed, the data picked up, the time flown until the level is cleared, and the
+	// mission.
+	[Fact]
+	public void Trackers_count_the_kills_data_and_time_of_the_players_ship()
+	{
+		Playing(Session.Modes.Global);
+		var player = gm.Players[0];
+		Ship ship = player.Ship;
+		foreach (var shipClass in new[] { ShipClasses.Common, ShipClasses.Elite, ShipClasses.Elite, ShipClasses.Boss })
+			Kill(Ship.Create(Content.Ship(shipClass), Vector3.right * 5, Quaternion.identity, Composer.EnemyTeam), ship, 0.25f);
+		var data = ScriptableObject.CreateInstance<BonusData>();
+		data.bonusType = BonusTypes.Data;
+		data.bonusValue = 25;
+		data.model = Content.Mesh();
+		var pickup = Pickup.Create(data, ship.transform.position, null);
+		ship.GetComponentInChildren<PickupDetector>(true).gameObject.BroadcastMessage("OnTriggerEnter", pickup.GetComponent<Collider>());
+		Host.Run(0.5f);
+		float flown = Time.time;
+		// The level is cleared (Composer.OnSpawnerCompleted lets the players jump).
+		ship.CanJump = true;
+		Host.Run(0.5f);
+
+		foreach (Tracker tracker in new[] { player.trackerSession, player.trackerLevel })
+		{
+			Assert.Equal(new[] { 1, 2, 1, 0 }, new[] { tracker.KillsCommon, tracker.KillsElite, tracker.KillsBoss, tracker.KillsRival });
+			Assert.Equal(25f, tracker.DataCollected);
+			Assert.Equal(1, tracker.Mission);
+		}
+		Assert.InRange(player.trackerSession.GameTime, flown - 0.05f, flown);
+		NoExceptions();
 	}
 
 	// The stats add up every player's kills and a run; the averages take the data of all players,
@@ -317,17 +350,17 @@ public class EndOfRunTests : GameTest, IDisposable
 		NoExceptions();
 	}
 
-	// An enemy's shot destroys the ship (the call a projectile makes on a hit), and the wreck
-	// goes as its death runs out.
-	static void Kill(Ship ship)
+	// A shot of the other ship (an enemy by default) destroys the ship (the call a projectile
+	// makes on a hit), and the wreck goes as its death runs out.
+	static void Kill(Ship ship, Ship by = null, float death = 6f)
 	{
-		var enemy = Ship.Create(Content.Ship(ShipClasses.Common, Content.Gun()), Vector3.right * 5, Quaternion.identity, Composer.EnemyTeam);
+		by = by ?? Ship.Create(Content.Ship(ShipClasses.Common, Content.Gun()), Vector3.right * 5, Quaternion.identity, Composer.EnemyTeam);
 		var wd = Content.Gun();
 		wd.damage = Content.Value(10000);
 		var wp = new WeaponPacket();
-		wp.Update(wd, enemy.ShipData, enemy.ShipClass, new WeaponModifier(), enemy.ID, 0, enemy.Team, false, Color.white, 0f, false);
+		wp.Update(wd, by.ShipData, by.ShipClass, new WeaponModifier(), by.ID, 0, by.Team, false, Color.white, 0f, false);
 		ship.ReceiveDamage(wp, new ImpactPacket(ship.transform.position, Vector3.forward, Vector3.back, 9, ship.transform.position, 20f));
-		Host.Run(6f);
+		Host.Run(death);
 	}
 
 	void NoExceptions() => Assert.DoesNotContain(log, l => l.StartsWith("Exception"));

@@ -48,8 +48,7 @@ public class LevelTests : GameTest, IDisposable
 		string screen = Program.Show();
 		Assert.Contains("MISSION 1", screen);
 		Assert.Contains("DRY DOCK", screen);
-		// (The ship camera's shake, flying's part, throws while its shakeRoot is never set.)
-		var errors = log.Where(l => l.StartsWith("Exception") && !l.Contains("ApplyShake")).Distinct().ToList();
+		var errors = log.Where(l => l.StartsWith("Exception")).Distinct().ToList();
 		Assert.True(errors.Count == 0, string.Join("\n", errors));
 	}
 

@@ -49,8 +49,7 @@ public class RunTests : GameTest, IDisposable
 		var options = UnityEngine.Object.FindObjectsOfType<HLevel>().Select(h => Get<Level>(h, "level")).ToList();
 		Assert.Equal(3, options.Count);
 		Assert.All(options, level => Assert.Equal(1, level.index));
-		// (The ship camera's shake, flying's part, throws while its shakeRoot is never set.)
-		var errors = log.Where(l => l.StartsWith("Exception") && !l.Contains("ApplyShake")).Distinct().ToList();
+		var errors = log.Where(l => l.StartsWith("Exception")).Distinct().ToList();
 		Assert.True(errors.Count == 0, string.Join("\n", errors));
 	}
 
