@@ -307,7 +307,7 @@ public static class Content
 		var texts = new System.Collections.Generic.Dictionary<string, string>
 		{
 			{ "Actors", "Ava=Ava\nBo=Bo\nPlayer ship=Dart\n" },
-			{ "Level", "Dock=Dry Dock\nYard=Ship Yard\nVault=Vault\nBay=Bay\nCore=Core\nSpire=Spire\nGate=Gate\nPit=Pit\n" },
+			{ "Level", "Dock=Dry Dock\nYard=Ship Yard\nVault=Bank Vault\nBay=Cargo Bay\nCore=Reactor Core\nSpire=Signal Spire\nGate=Star Gate\nPit=Tar Pit\n" },
 		};
 		foreach (string file in System.IO.Directory.GetFiles(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Text"), "*.txt"))
 		{

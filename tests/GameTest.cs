@@ -14,6 +14,10 @@ public abstract class GameTest
 	protected GameTest()
 	{
 		Host.Reset();
+		Random.InitState(0);
+		// The game keeps times in statics; a new world's clock starts again at 0.
+		foreach (string field in new[] { "lastDeathTime", "lastIdleEmoteTime" })
+			typeof(Ship).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
 		Steamworks.SteamAPI.Shutdown();
 		PlayerPrefs.filePath = Path.GetTempFileName();
 		Debug.onLog = log.Add;

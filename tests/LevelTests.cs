@@ -24,10 +24,11 @@ public class LevelTests : GameTest, IDisposable
 		Click("Normal");
 		Click("Play");
 		Host.Run(1f);
-		HLevel card = UnityEngine.Object.FindObjectsOfType<HLevel>().First(c => Get<Level>(c, "level").location.name == "Dock");
+		HLevel card = UnityEngine.Object.FindObjectsOfType<HLevel>().First(c => !Get<Level>(c, "level").isHidden);
 		Level level = Get<Level>(card, "level");
 
 		// Selecting a card (pointer or pad) shows its map: an image per room.
+		EventSystem.current.SetSelectedGameObject(null);
 		EventSystem.current.SetSelectedGameObject(card.gameObject);
 		Host.Run(0.25f);
 		Map map = UnityEngine.Object.FindObjectOfType<HMap>().GetComponentInChildren<Map>();
@@ -47,7 +48,8 @@ public class LevelTests : GameTest, IDisposable
 		Host.Run(2f);
 		string screen = Program.Show();
 		Assert.Contains("MISSION 1", screen);
-		Assert.Contains("DRY DOCK", screen);
+		// The location's name from the Level table, not its raw name.
+		Assert.Contains(Singleton<StringPool>.Instance.Get("Level", level.location.name).ToUpper(), screen);
 		var errors = log.Where(l => l.StartsWith("Exception")).Distinct().ToList();
 		Assert.True(errors.Count == 0, string.Join("\n", errors));
 	}

@@ -7,7 +7,6 @@ namespace UnityEngine
 	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
 	public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
 	public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-	public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
 	[Flags]
 	public enum RigidbodyConstraints
