@@ -926,7 +926,7 @@ public partial class Weapon : Entity
             ShipColors colors = Owner.Team == Composer.EnemyTeam ? Colors.EnemyCommon : Owner.ShipColors;
                         
             Ship spawn = Ship.Create(WeaponData.spawnData, spawnPos, Owner.transform.rotation, Owner.Team, colors);
-            spawn.SetSpawn(ID, WeaponData.lifetime.value);
+            spawn.SetSpawn(ID, WeaponData.lifetime ? WeaponData.lifetime.value : -1f);
             spawn.AddExternalForce(forceDir * WeaponData.speed.value, false, false);
             barrels[barrelIndex].DoMuzzleFX(WeaponData.weaponClass, WeaponData.techType, Color);
         }
