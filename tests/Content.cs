@@ -320,14 +320,7 @@ public static class Content
 		Scene0.Set(strings, "textAssets", tables);
 		strings.gameObject.SetActive(true);
 		Scene0.Build();
-		Assets();
-		// The effect prefabs' parts (a level's start shows the teleport effect).
-		foreach (var field in typeof(SharedFX).GetFields())
-			if (field.GetValue(SharedAssets.Instance.fx) is Component prefab) Dress(prefab);
-		foreach (var field in typeof(PooledAssets).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
-			if (field.GetValue(PooledAssets.Instance) is Component prefab) Dress(prefab);
-		for (int i = SharedAssets.Instance.fx.teleportFX.transform.childCount; i < 6; i++)
-			new GameObject("Particles").AddComponent<ParticleSystem>().transform.SetParent(SharedAssets.Instance.fx.teleportFX.transform, false);
+		DressedAssets();
 		var gm = Object.FindObjectOfType<GameManager>();
 		var resources = Object.FindObjectOfType<UIResources>();
 		Scene0.Set(resources, "meshViewer", Active<MeshViewer>("Mesh Viewer"));
@@ -525,19 +518,26 @@ public static class Content
 			}
 	}
 
+	// The assets with their effect prefabs' parts, and the teleport effect's particle systems
+	// (CreateTeleport reads the sixth child; a level's start shows it).
+	public static SharedAssets DressedAssets()
+	{
+		SharedAssets assets = Assets();
+		foreach (var field in typeof(SharedFX).GetFields())
+			if (field.GetValue(assets.fx) is Component prefab) Dress(prefab);
+		foreach (var field in typeof(PooledAssets).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+			if (field.GetValue(PooledAssets.Instance) is Component prefab) Dress(prefab);
+		for (int i = assets.fx.teleportFX.transform.childCount; i < 6; i++)
+			new GameObject("Particles").AddComponent<ParticleSystem>().transform.SetParent(assets.fx.teleportFX.transform, false);
+		return assets;
+	}
+
 	// Player 1 (GameManager.Start made it) flying a ship of the class with the pilot and its
 	// weapons, as SetupPlayer makes it, with the effect prefabs dressed (popups, shockwaves) and
 	// the canvas that the popups go to.
 	public static global::Ship Flying(PilotData pd, ShipClasses shipClass = ShipClasses.Player)
 	{
-		Assets();
-		foreach (var field in typeof(SharedFX).GetFields())
-			if (field.GetValue(SharedAssets.Instance.fx) is Component prefab) Dress(prefab);
-		foreach (var field in typeof(PooledAssets).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
-			if (field.GetValue(PooledAssets.Instance) is Component prefab) Dress(prefab);
-		// The teleport effect's particle systems (CreateTeleport reads the sixth child).
-		for (int i = SharedAssets.Instance.fx.teleportFX.transform.childCount; i < 6; i++)
-			new GameObject("Particles").AddComponent<ParticleSystem>().transform.SetParent(SharedAssets.Instance.fx.teleportFX.transform, false);
+		DressedAssets();
 		var ship = global::Ship.Create(Ship(shipClass, pd.primary ?? Gun(), pd.secondary ?? Gun()), Vector3.zero, Quaternion.identity, Composer.PlayerTeam);
 		ship.AddPilot(Pilot.Create(pd, ship));
 		TALSALIX.Player player = Singleton<GameManager>.Instance.Players[0];

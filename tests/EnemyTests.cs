@@ -111,14 +111,8 @@ public class EnemyTests : GameTest
 		strings.gameObject.SetActive(true);
 		Scene0.Build();
 		Host.Frame();
-		var fx = Content.Assets().fx;
-		foreach (var field in typeof(SharedFX).GetFields())
-			if (field.GetValue(fx) is Component prefab) Content.Dress(prefab);
-		foreach (var field in typeof(PooledAssets).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
-			if (field.GetValue(PooledAssets.Instance) is Component prefab) Content.Dress(prefab);
+		var fx = Content.DressedAssets().fx;
 		Get<List<MeshData>>(fx.debris, "models").Add(Content.Mesh());
-		for (int i = 0; i < 6; i++) // the teleport effect's particle systems
-			new GameObject("Particles").AddComponent<ParticleSystem>().transform.SetParent(fx.teleportFX.transform, false);
 		fx.blast.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Blank"));
 		Content.Palette();
 		var grid = AstarPath.active.data.gridGraph;
