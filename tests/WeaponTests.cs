@@ -407,4 +407,53 @@ public class WeaponTests : GameTest, System.IDisposable
 		Host.Run(3f);
 		Assert.Equal(Ship.StateTypes.Despawned, enemy.State);
 	}
+
+	// A fire weapon's hit bursts into three fires that slide apart from it, slowing down, each
+	// burning its lifetime (3 s, give or take a quarter) on the floor, then fading out over 1 s;
+	// over a hole a fire's life is cut to about 1 s.
+	[Fact]
+	public void A_fire_shot_bursts_into_fires_that_burn_out_and_die_sooner_over_a_hole()
+	{
+		var gun = Content.Gun();
+		gun.fireData = ScriptableObject.CreateInstance<FireData>();
+		gun.fireData.lifetime = Content.Value(3f);
+		gun.fireData.color = SColor.Create(Color.red);
+		gun.fireData.burstSound = ScriptableObject.CreateInstance<StringValue>();
+		var aoe = gun.fireData.areaOfEffectData = ScriptableObject.CreateInstance<AreaOfEffectData>();
+		aoe.radius = aoe.lifetime = aoe.damage = Content.Value(1f);
+		aoe.playerColor = aoe.enemyColor = SColor.Create(Color.red);
+		aoe.hitSound = ScriptableObject.CreateInstance<StringValue>();
+		Ship player = Make(ShipClasses.Player, Vector3.zero, Composer.PlayerTeam, gun);
+		Ship enemy = Make(ShipClasses.Common, new Vector3(0, 0, 2), Composer.EnemyTeam);
+		var grid = AstarPath.active.data.gridGraph;
+		grid.SetDimensions(20, 20, 1f);
+		grid.Scan();
+		System.Func<Fire[]> fires = () => Object.FindObjectsOfType<Fire>().Where(f => f.gameObject.activeInHierarchy).ToArray();
+
+		foreach (uint tag in new uint[] { PathingHelper.floorTag, PathingHelper.holeTag })
+		{
+			grid.GetNodes(n => n.Tag = tag);
+			Host.Run(0.5f);
+			Assert.True(player.Primary.Fire());
+			Strike(Shots().Single(), enemy);
+			Fire[] burst = fires();
+			Assert.Equal(3, burst.Length);
+			Host.Run(0.2f);
+			Vector3[] at = burst.Select(f => f.transform.position).ToArray();
+			float[] speed = burst.Select(f => f.GetComponent<Rigidbody>().velocity.magnitude).ToArray();
+			Assert.All(at, p => Assert.True(Vector3.Distance(p, enemy.transform.position) > 1f));
+			Assert.True(Vector3.Distance(at[0], at[1]) > 0.1f && Vector3.Distance(at[1], at[2]) > 0.1f);
+			Assert.NotEmpty(Object.FindObjectsOfType<AreaOfEffect>());
+			Host.Run(0.5f);
+			for (int i = 0; i < 3; i++)
+				Assert.True(burst[i].GetComponent<Rigidbody>().velocity.magnitude < speed[i]);
+			// At 3.2 s a floor fire (lifetime 2.25 s or more) burns or fades still; one over a
+			// hole (1.25 s at most) is gone; a floor fire is gone by 4.9 s (3.75 s and the fade).
+			Host.Run(2.5f);
+			Assert.Equal(tag == PathingHelper.floorTag ? 3 : 0, fires().Length);
+			Host.Run(1.7f);
+			Assert.Empty(fires());
+		}
+		Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+	}
 }
