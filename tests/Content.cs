@@ -518,6 +518,18 @@ public static class Content
 			}
 	}
 
+	// Scene 1's Composer, woken but not running its level checks (Start, which begins the next
+	// level, waits for it to be enabled).
+	public static Composer IdleComposer()
+	{
+		var go = new GameObject("Composer");
+		go.SetActive(false);
+		var composer = go.AddComponent<Composer>();
+		composer.enabled = false;
+		go.SetActive(true);
+		return composer;
+	}
+
 	// The assets with their effect prefabs' parts, and the teleport effect's particle systems
 	// (CreateTeleport reads the sixth child; a level's start shows it).
 	public static SharedAssets DressedAssets()
@@ -568,11 +580,7 @@ public static class Content
 		if (credits > 0) ship.AddCredits(ship.transform, credits);
 
 		Scene1();
-		var go = new GameObject("Composer");
-		go.SetActive(false);
-		var composer = go.AddComponent<Composer>();
-		composer.enabled = false;
-		go.SetActive(true);
+		var composer = IdleComposer();
 		composer.LoadSession(session);
 		var level = new Level { type = type, location = Place("Core", 1, Layout(2)) };
 		level.enemyPool = session.GetGameData.EnemyLibrary.GetPool(1);

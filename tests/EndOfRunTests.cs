@@ -58,11 +58,7 @@ public class EndOfRunTests : GameTest, IDisposable
 			player.trackerSession = Tracker.Create(ship.ID, player, session, true, true);
 			player.canvas = UnityEngine.Object.FindObjectOfType<Canvas>();
 		}
-		var go = new GameObject("Composer");
-		go.SetActive(false);
-		var composer = go.AddComponent<Composer>();
-		composer.enabled = false;
-		go.SetActive(true);
+		var composer = Content.IdleComposer();
 		composer.LoadSession(session);
 		Select();
 	}

@@ -15,11 +15,7 @@ public class HudTests : GameTest
 		Scene0.Build();
 		Host.Frame();
 		// Scene 1's Composer with a level under way.
-		var composer = new GameObject("Composer");
-		composer.SetActive(false);
-		composer.AddComponent<Composer>().enabled = false;
-		composer.SetActive(true);
-		Set(Composer.Instance, "level", new Level());
+		Set(Content.IdleComposer(), "level", new Level());
 		var pd = Content.PilotType("Ava", Content.Gun(), Content.Gun());
 		Ship ship = Content.Flying(pd);
 		TALSALIX.Player player = Singleton<GameManager>.Instance.Players[0];

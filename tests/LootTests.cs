@@ -46,11 +46,7 @@ public class LootTests : GameTest
 		loot.dataMediumPrefab = Bonus(BonusTypes.Data, 5);
 		loot.dataLargePrefab = Bonus(BonusTypes.Data, 10);
 		loot.dataSuperPrefab = Bonus(BonusTypes.Data, 50);
-		var go = new GameObject("Composer");
-		go.SetActive(false);
-		go.AddComponent<Composer>().enabled = false;
-		go.SetActive(true);
-		Set(Composer.Instance, "level", new Level());
+		Set(Content.IdleComposer(), "level", new Level());
 		log.Clear();
 		return ship;
 	}

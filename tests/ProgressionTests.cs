@@ -32,10 +32,7 @@ public class ProgressionTests : GameTest
 	{
 		Scene0.Build();
 		Host.Frame();
-		var composer = new GameObject("Composer");
-		composer.SetActive(false);
-		composer.AddComponent<Composer>().enabled = false;
-		composer.SetActive(true);
+		Content.IdleComposer();
 		return Content.Flying(pd);
 	}
 
