@@ -10,7 +10,7 @@ using UnityEngine.UI;
 
 public static class Program
 {
-	// Frames run after each click or key, so that a menu's 0.125 s open or close tween is over
+	// Frames run after each click, slide or key, so that a menu's 0.125 s open or close tween is over
 	// and its labels (one letter a frame) are typed out.
 	const float Settle = 0.5f;
 
@@ -53,6 +53,21 @@ public static class Program
 				}
 				Host.Run(Settle);
 				return true;
+			case "slide" when arg.Split(' ') is [string number, string text] && int.TryParse(number, out int n)
+				&& float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float value):
+				Slider[] sliders = UnityEngine.Object.FindObjectsOfType<Slider>().Where(s => s.gameObject.activeInHierarchy).ToArray();
+				if (n < 1 || n > sliders.Length)
+					Console.WriteLine("no slider " + n);
+				else if (!sliders[n - 1].IsInteractable())
+					Console.WriteLine("slider " + n + " is not interactable");
+				else
+				{
+					// A drag sets the value; the slider's listeners hear of it.
+					try { sliders[n - 1].value = value; }
+					catch (Exception e) { Debug.LogException(e); }
+				}
+				Host.Run(Settle);
+				return true;
 			case "key" when int.TryParse(arg, out int action):
 				Rewired.Player player = Rewired.ReInput.players.GetPlayer(0);
 				player.SetButton(action, true);
@@ -69,7 +84,7 @@ public static class Program
 			case "quit":
 				return false;
 			default:
-				Console.WriteLine("commands: click <button text>, key <action id>, wait <seconds>, show, quit");
+				Console.WriteLine("commands: click <button text>, slide <n> <value>, key <action id>, wait <seconds>, show, quit");
 				return true;
 		}
 	}

@@ -546,8 +546,12 @@ public class EnemyTests : GameTest
 		{
 			foreach (var ship in Object.FindObjectsOfType<Ship>())
 				foreach (var room in level.rooms)
-					if (ship.Room != room && room.Collider.bounds.Contains(new Vector3(ship.transform.position.x, 0, ship.transform.position.z)))
+				{
+					Bounds b = room.Collider.bounds;
+					Vector3 p = ship.transform.position;
+					if (ship.Room != room && p.x >= b.min.x && p.x <= b.max.x && p.z >= b.min.z && p.z <= b.max.z)
 						Enter(ship, room);
+				}
 			Host.Frame();
 		}
 	}

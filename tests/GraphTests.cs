@@ -47,7 +47,7 @@ public class GraphTests : GameTest
 		Assert.True(path.isValid);
 		Assert.Equal("GcbaS", Route(path));
 		Assert.Same(nodes["G"], path.Goal);
-		Assert.Equal(2.5f * 2 + 2 * Mathf.Sqrt(2.5f * 2.5f + 1), path.TotalDistance, 3);
+		Assert.Equal(2.5f * 2 + 2 * System.Math.Sqrt(2.5f * 2.5f + 1), path.TotalDistance, 3);
 
 		// Back the other way, over the connections the other rooms made.
 		Assert.Equal("SabcG", Route(graph.GetPath(nodes["G"], nodes["S"])));

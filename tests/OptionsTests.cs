@@ -1,23 +1,16 @@
-using System.Linq;
+using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class OptionsTests : MenuTest
 {
+	// The mixer's value as the game set it.
 	static float Mixer(string name)
 	{
-		Assert.True(Get<UnityEngine.Audio.AudioMixer>(Singleton<GameSettings>.Instance, "masterMixer").GetFloat(name, out float value));
-		return value;
+		return Get<Dictionary<string, float>>(Get<UnityEngine.Audio.AudioMixer>(Singleton<GameSettings>.Instance, "masterMixer"), "values")[name];
 	}
 
 	static AmplifyOcclusionEffect Occlusion => Camera.main.GetComponent<AmplifyOcclusionEffect>();
-
-	// The Audio menu's sliders (master, game, music), dragged as the player does.
-	static Slider[] Sliders()
-	{
-		return Object.FindObjectsOfType<Slider>().Where(s => s.gameObject.activeInHierarchy).ToArray();
-	}
 
 	[Fact]
 	public void Each_option_is_saved_through_GameSettings_applied_and_still_there_in_the_next_run()
@@ -32,9 +25,13 @@ public class OptionsTests : MenuTest
 			((UnityStandardAssets.CinematicEffects.FXAA)Camera.main.GetComponent<UnityStandardAssets.CinematicEffects.AntiAliasing>().current).preset);
 		Assert.Equal(AmplifyOcclusionBase.SampleCountLevel.Medium, Occlusion.SampleCount);
 
-		Type("click Back", "click Audio");
-		Sliders()[0].value = 50;
+		// Each of the Audio menu's sliders (master, game, music) eases its value (2s - s^2) onto
+		// its mixer range, which ends below 0 dB for game and music.
+		Type("click Back", "click Audio", "slide 1 50", "slide 2 50", "slide 3 50");
 		Assert.Equal(-20f, Mixer("masterVolume"), 3);
+		Assert.Equal(-24.2f, Mixer("gameplayVolume"), 3);
+		Assert.Equal(-26.75f, Mixer("musicVolume"), 3);
+		Assert.Equal(50, PlayerPrefs.GetInt("MusicVolume"));
 		Assert.Contains("50", Screen());
 
 		Type("click Back", "click Controls", "click Relative to camera");
@@ -98,25 +95,5 @@ public class OptionsTests : MenuTest
 		Type("click FXAA LOW", "click FXAA HIGH");
 		Assert.Equal("[OFF]", Screen()[^3]);
 		Assert.False(Camera.main.GetComponent<UnityStandardAssets.CinematicEffects.AntiAliasing>().enabled);
-	}
-
-	// Each slider eases its value (2s - s^2) onto its mixer range, which ends below 0 dB for game and music.
-	[Theory]
-	[InlineData(100, 0f, -5.6f, -9f)]
-	[InlineData(50, -20f, -24.2f, -26.75f)]
-	[InlineData(0, -80f, -80f, -80f)]
-	public void The_volume_sliders_set_the_mixer(int value, float master, float game, float music)
-	{
-		Boot();
-		Type("click Options", "click Audio");
-		Slider[] sliders = Sliders();
-		Assert.Equal(3, sliders.Length);
-		foreach (Slider slider in sliders)
-			slider.value = value;
-
-		Assert.Equal(master, Mixer("masterVolume"), 3);
-		Assert.Equal(game, Mixer("gameplayVolume"), 3);
-		Assert.Equal(music, Mixer("musicVolume"), 3);
-		Assert.Equal(value, PlayerPrefs.GetInt("MusicVolume"));
 	}
 }

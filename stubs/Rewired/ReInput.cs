@@ -32,7 +32,6 @@ namespace Rewired
 		public readonly ControllerHelper controllers = new ControllerHelper();
 		readonly Dictionary<int, Button> buttons = new Dictionary<int, Button>();
 		readonly Dictionary<int, float> axes = new Dictionary<int, float>();
-		readonly Dictionary<string, float> namedAxes = new Dictionary<string, float>();
 
 		public Player(int id) { this.id = id; }
 
@@ -47,11 +46,11 @@ namespace Rewired
 		}
 
 		public void SetAxis(int actionId, float value) { axes[actionId] = value; }
-		public void SetAxis(string actionName, float value) { namedAxes[actionName] = value; }
 
 		public bool GetButton(int actionId) => buttons.TryGetValue(actionId, out Button b) && b.held;
 		public bool GetButtonDown(int actionId) => buttons.TryGetValue(actionId, out Button b) && b.pressFrame == Time.frameCount;
 		public float GetAxis(int actionId) => axes.TryGetValue(actionId, out float v) ? v : 0f;
-		public float GetAxis(string actionName) => namedAxes.TryGetValue(actionName, out float v) ? v : 0f;
+		// The host sets axes by id only, so a named axis reads 0.
+		public float GetAxis(string actionName) => 0f;
 	}
 }

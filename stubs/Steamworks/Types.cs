@@ -15,20 +15,14 @@ namespace Steamworks
 	{
 		public uint m_AppId;
 		public AppId_t(uint id) { m_AppId = id; }
-		public static explicit operator uint(AppId_t a) => a.m_AppId;
 	}
 
 	// A game id for an app is the app id itself.
 	public struct CGameID
 	{
 		public ulong m_GameID;
-		public CGameID(ulong id) { m_GameID = id; }
 		public CGameID(AppId_t app) { m_GameID = app.m_AppId; }
 		public static explicit operator ulong(CGameID g) => g.m_GameID;
-		public static bool operator ==(CGameID a, CGameID b) => a.m_GameID == b.m_GameID;
-		public static bool operator !=(CGameID a, CGameID b) => a.m_GameID != b.m_GameID;
-		public override bool Equals(object o) => o is CGameID g && g == this;
-		public override int GetHashCode() => m_GameID.GetHashCode();
 	}
 
 	public struct SteamAPICall_t
@@ -100,6 +94,5 @@ namespace Steamworks
 	public struct AvatarImageLoaded_t
 	{
 		public CSteamID m_steamID;
-		public int m_iImage;
 	}
 }

@@ -41,7 +41,6 @@ namespace UnityEngine.Audio
 		readonly Dictionary<string, float> values = new Dictionary<string, float>();
 
 		public bool SetFloat(string name, float value) { values[name] = value; return true; }
-		public bool GetFloat(string name, out float value) { return values.TryGetValue(name, out value); }
 	}
 
 	public class AudioMixerGroup : Object { }

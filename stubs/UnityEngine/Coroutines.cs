@@ -9,13 +9,12 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
-		internal IEnumerator root;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal bool done;
-		// What the routine waits for: the frame it yielded in, end of frame, a game or real time, another routine.
+		// What the routine waits for: the frame it yielded in, end of frame, a game time, another routine.
 		internal int frame;
 		internal bool endOfFrame;
-		internal double until, untilReal;
+		internal double until;
 		internal Coroutine waitFor;
 	}
 
@@ -23,12 +22,6 @@ namespace UnityEngine
 	{
 		internal readonly float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
-	}
-
-	public sealed class WaitForSecondsRealtime : YieldInstruction
-	{
-		internal readonly float seconds;
-		public WaitForSecondsRealtime(float time) { seconds = time; }
 	}
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }

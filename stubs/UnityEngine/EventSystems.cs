@@ -31,8 +31,6 @@ namespace UnityEngine.EventSystems
 		GameObject selected;
 		bool selecting;
 
-		public GameObject currentSelectedGameObject => selected;
-
 		void OnEnable()
 		{
 			enabledSystems.Add(this);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Gradient, GradientColorKey, GradientAlphaKey: colour ramps with real interpolation.
+// Stand-in for UnityEngine.Gradient, GradientColorKey, GradientAlphaKey: colour and alpha keys kept, sorted by time.
 using System;
 
 namespace UnityEngine
@@ -51,41 +51,6 @@ namespace UnityEngine
 			T[] a = (T[])keys.Clone();
 			Array.Sort(a, (p, q) => time(p).CompareTo(time(q)));
 			return a;
-		}
-
-		public Color Evaluate(float t)
-		{
-			Color c = Color.white;
-			if (colors.Length > 0)
-			{
-				int i = Find(colors.Length, k => colors[k].time, t, out float f);
-				c = f <= 0f ? colors[i].color : Color.LerpUnclamped(colors[i].color, colors[i + 1].color, f);
-			}
-			float alpha = 1f;
-			if (alphas.Length > 0)
-			{
-				int i = Find(alphas.Length, k => alphas[k].time, t, out float f);
-				alpha = f <= 0f ? alphas[i].alpha : alphas[i].alpha + (alphas[i + 1].alpha - alphas[i].alpha) * f;
-			}
-			c.a = alpha;
-			return c;
-		}
-
-		// Index of the key at or before t and the blend fraction towards the next.
-		int Find(int n, Func<int, float> time, float t, out float f)
-		{
-			f = 0f;
-			if (t <= time(0)) return 0;
-			for (int i = 0; i < n - 1; i++)
-			{
-				if (t < time(i + 1))
-				{
-					float span = time(i + 1) - time(i);
-					f = span > 0f ? (t - time(i)) / span : 0f;
-					return i;
-				}
-			}
-			return n - 1;
 		}
 	}
 }

@@ -20,7 +20,6 @@ namespace UnityEngine
 			public MonoBehaviour owner;
 			public string method;
 			public double time;
-			public float rate;
 			public bool done;
 		}
 
@@ -39,7 +38,6 @@ namespace UnityEngine
 			Time.frameCount++;
 			Time.unscaledFrameDelta = frameStep;
 			Time.frameDelta = frameStep * Time.timeScale;
-			Time.unscaledNow += frameStep;
 			Time.now += Time.frameDelta;
 
 			Tick("Start");
@@ -248,7 +246,7 @@ namespace UnityEngine
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
-			Coroutine c = new Coroutine { owner = owner, root = routine };
+			Coroutine c = new Coroutine { owner = owner };
 			c.stack.Push(routine);
 			owner.routines.Add(c);
 			coroutines.Add(c);
@@ -275,11 +273,10 @@ namespace UnityEngine
 				object y = top.Current;
 				c.frame = Time.frameCount;
 				c.endOfFrame = false;
-				c.until = c.untilReal = 0;
+				c.until = 0;
 				c.waitFor = null;
 				if (y is IEnumerator inner) { c.stack.Push(inner); continue; }
 				if (y is WaitForSeconds w) c.until = Time.now + w.seconds;
-				else if (y is WaitForSecondsRealtime r) c.untilReal = Time.unscaledNow + r.seconds;
 				else if (y is WaitForEndOfFrame) c.endOfFrame = true;
 				else if (y is Coroutine other) c.waitFor = other;
 				return;
@@ -301,22 +298,16 @@ namespace UnityEngine
 				if (c.endOfFrame != endOfFrame) continue;
 				if (!endOfFrame && c.frame >= Time.frameCount) continue;
 				if (c.waitFor != null && !c.waitFor.done) continue;
-				if (Time.now < c.until || Time.unscaledNow < c.untilReal) continue;
+				if (Time.now < c.until) continue;
 				Step(c);
 			}
 		}
 
 		// ---- Invoke ----
 
-		internal static void AddInvoke(MonoBehaviour owner, string method, float time, float rate)
+		internal static void AddInvoke(MonoBehaviour owner, string method, float time)
 		{
-			invokes.Add(new Invocation { owner = owner, method = method, time = Time.now + time, rate = rate });
-		}
-
-		internal static void CancelInvoke(MonoBehaviour owner, string method)
-		{
-			foreach (Invocation inv in invokes)
-				if (inv.owner == owner && (method == null || inv.method == method)) inv.done = true;
+			invokes.Add(new Invocation { owner = owner, method = method, time = Time.now + time });
 		}
 
 		static void RunInvokes()
@@ -327,8 +318,7 @@ namespace UnityEngine
 				Invocation inv = invokes[i];
 				if (inv.done || Time.now < inv.time) continue;
 				if (Object.IsNull(inv.owner)) { inv.done = true; continue; }
-				if (inv.rate > 0) inv.time += inv.rate;
-				else inv.done = true;
+				inv.done = true;
 				if (!Call(inv.owner, inv.method))
 					Debug.LogError("Trying to Invoke method: " + inv.owner.GetType().Name + "." + inv.method + " couldn't be called.");
 			}

@@ -13,7 +13,6 @@ namespace UnityEngine
 		public static float Sin(float f) => (float)Math.Sin(f);
 		public static float Cos(float f) => (float)Math.Cos(f);
 		public static float Tan(float f) => (float)Math.Tan(f);
-		public static float Sqrt(float f) => (float)Math.Sqrt(f);
 		public static float Abs(float f) => Math.Abs(f);
 		public static int Abs(int i) => Math.Abs(i);
 		public static float Pow(float f, float p) => (float)Math.Pow(f, p);
@@ -26,14 +25,6 @@ namespace UnityEngine
 		public static int Min(int a, int b) => a < b ? a : b;
 		public static float Max(float a, float b) => a > b ? a : b;
 		public static int Max(int a, int b) => a > b ? a : b;
-
-		public static float Min(params float[] v)
-		{
-			if (v.Length == 0) return 0f;
-			float m = v[0];
-			foreach (float f in v) if (f < m) m = f;
-			return m;
-		}
 
 		public static int Min(params int[] v)
 		{
@@ -48,14 +39,6 @@ namespace UnityEngine
 			if (v.Length == 0) return 0f;
 			float m = v[0];
 			foreach (float f in v) if (f > m) m = f;
-			return m;
-		}
-
-		public static int Max(params int[] v)
-		{
-			if (v.Length == 0) return 0;
-			int m = v[0];
-			foreach (int f in v) if (f > m) m = f;
 			return m;
 		}
 

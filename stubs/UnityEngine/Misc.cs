@@ -9,7 +9,6 @@ namespace UnityEngine
 	{
 		public string text;
 
-		public TextAsset() { }
 		public TextAsset(string text) { this.text = text; }
 	}
 

@@ -20,17 +20,6 @@ namespace UnityEngine
 			return Host.StartCoroutine(this, routine);
 		}
 
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine != null) routine.done = true;
-		}
-
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine c in routines)
-				if (c.root == routine) c.done = true;
-		}
-
 		public void StopAllCoroutines()
 		{
 			foreach (Coroutine c in routines) c.done = true;
@@ -38,10 +27,7 @@ namespace UnityEngine
 		}
 
 		// Calls the named method after `time` seconds of game time.
-		public void Invoke(string methodName, float time) { Host.AddInvoke(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Host.AddInvoke(this, methodName, time, repeatRate); }
-		public void CancelInvoke() { Host.CancelInvoke(this, null); }
-		public void CancelInvoke(string methodName) { Host.CancelInvoke(this, methodName); }
+		public void Invoke(string methodName, float time) { Host.AddInvoke(this, methodName, time); }
 
 		public static void print(object message) { Debug.Log(message); }
 	}

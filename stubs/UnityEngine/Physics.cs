@@ -89,10 +89,7 @@ namespace UnityEngine
 		public override Bounds bounds { get { return new Bounds(transform.TransformPoint(center), Vector3.one * (2f * radius * transform.lossyScale.x)); } }
 	}
 
-	public class MeshCollider : Collider
-	{
-		public Mesh sharedMesh;
-	}
+	public class MeshCollider : Collider { }
 
 	public class Rigidbody : Component
 	{

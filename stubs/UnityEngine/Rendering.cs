@@ -122,8 +122,6 @@ namespace UnityEngine
 			offsets = new Dictionary<int, Vector2>(source.offsets);
 		}
 
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-
 		T Get<T>(int id) { object v; return values.TryGetValue(id, out v) && v is T ? (T)v : default(T); }
 
 		public void SetColor(string name, Color value) { values[Shader.PropertyToID(name)] = value; }

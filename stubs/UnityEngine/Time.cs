@@ -3,7 +3,7 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		internal static double now, unscaledNow, fixedNow;
+		internal static double now, fixedNow;
 		internal static float frameDelta, unscaledFrameDelta;
 		internal static bool inFixedStep;
 
@@ -13,13 +13,11 @@ namespace UnityEngine
 		// Inside FixedUpdate, time and deltaTime give the fixed step's values, as in Unity.
 		public static float time { get { return (float)(inFixedStep ? fixedNow : now); } }
 		public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frameDelta; } }
-		public static float unscaledTime { get { return (float)unscaledNow; } }
-		public static float unscaledDeltaTime { get { return unscaledFrameDelta; } }
 		public static int frameCount { get; internal set; }
 
 		internal static void Reset()
 		{
-			now = unscaledNow = fixedNow = 0;
+			now = fixedNow = 0;
 			frameDelta = unscaledFrameDelta = 0f;
 			inFixedStep = false;
 			timeScale = 1f;
