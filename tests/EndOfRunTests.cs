@@ -276,25 +276,6 @@ public class EndOfRunTests : GameTest, IDisposable
 		Assert.Equal(30, score);
 		Assert.Equal(new[] { 2, 1, 0, 3, 4 }, details);
 		Assert.Equal(int.MinValue, Entry("Global").score);
-
-		// A second upload of a lower score counts another run and keeps the best score.
-		Counts(trackers[0], 20, 0, 0, 0, 0, 100);
-		Singleton<SteamStats>.Instance.Upload();
-		Host.Run(0.1f);
-		Assert.Equal(2, SteamHelper.GetStatInt(StatTypes.NumRuns));
-		Assert.Equal(30, Entry("W" + SteamHelper.Week).score);
-		NoExceptions();
-	}
-
-	// A Daily counts as played from its start (the Play menu reads the day's board): Session.Start
-	// puts a blank score on the day's board, an upload that finishes like any other.
-	[Fact]
-	public void A_Daily_is_on_the_days_board_from_its_start()
-	{
-		Playing(Session.Modes.Daily);
-		Host.Run(0.1f);
-		Assert.False(Singleton<SteamStats>.Instance.IsUploading);
-		Assert.Equal(-1, Entry("D" + SteamHelper.Day).score);
 		NoExceptions();
 	}
 

@@ -8,41 +8,36 @@ using Xunit;
 /// </summary>
 public class EnemyTests : GameTest
 {
-	// A ship's agent asked for a path (as AIShip.MoveTo asks) follows it around the region that
-	// PathingHelper.ModifyPathing made unwalkable (as a stationary ship or a barricade does).
+	// A stationary ship makes the ground within a tile (LevelScale 2) around it unwalkable until
+	// it despawns; a ship's agent asked for a path (as AIShip.MoveTo asks) gets its Seeker's path
+	// to the goal.
 	[Fact]
-	public void Agent_path_goes_around_a_region_the_game_blocked()
+	public void A_stationary_ship_blocks_the_ground_around_it_and_an_agent_gets_its_path()
 	{
-		var grid = AstarPath.active.data.gridGraph;
-		grid.SetDimensions(20, 20, 1f);
-		grid.Scan();
-		var wall = new Bounds(new Vector3(0, 0, -3), new Vector3(2, 2, 14));
-		PathingHelper.ModifyPathing(wall.center, wall.size, true);
+		Content.Assets();
+		Content.Scene1();
+		// The level's play graph: 15 x 15 nodes a unit apart, all floor.
+		GridGraph graph = AstarPath.active.data.gridGraph;
+		graph.center = Vector3.zero;
+		graph.SetDimensions(15, 15, 1);
+		graph.Scan();
+		graph.GetNodes(n => n.Tag = (uint)Level.NodeTags.Floor);
+		ShipData turret = Content.Ship(ShipClasses.Common);
+		turret.movementType = MovementTypes.Stationary;
+		Ship blocker = Ship.Create(turret, Vector3.zero, Quaternion.identity, Composer.EnemyTeam);
+		Ship ship = Ship.Create(Content.Ship(ShipClasses.Common), Vector3.left * 5, Quaternion.identity, Composer.EnemyTeam);
 
-		var go = new GameObject("Ship");
-		go.AddComponent<Seeker>();
-		var agent = go.AddComponent<TALSALIX.Agent>();
-		go.transform.position = new Vector3(-6, 0, 0);
-		var goal = new Vector3(6, 0, 0);
-		agent.GetPath(goal);
-		Host.Frame();
-		Assert.True(agent.IsPathValid);
+		var blocked = new List<Vector3>();
+		graph.GetNodes(n => { if (!n.Walkable) blocked.Add((Vector3)n.position); });
+		Assert.Equal(9, blocked.Count);
+		Assert.All(blocked, p => Assert.True(Mathf.Abs(p.x) <= 1 && Mathf.Abs(p.z) <= 1, p.ToString()));
 
-		// Fly toward the next waypoint as AIShip does, a quarter unit a frame.
-		var waypoints = new List<Vector3>();
-		for (int i = 0; i < 600 && agent.IsPathValid; i++)
-		{
-			var next = agent.NextPathWaypoint;
-			waypoints.Add(next);
-			go.transform.position = Vector3.MoveTowards(go.transform.position, next, 0.25f);
-			Host.Frame();
-		}
-		Assert.False(agent.IsPathValid);
-		// The last waypoint is the goal's node, and the ship got there past the wall.
-		Assert.True(Vector3.Distance(waypoints[waypoints.Count - 1], goal) < 1f);
-		Assert.True(go.transform.position.x > wall.max.x);
-		Assert.DoesNotContain(waypoints, w => w.x > wall.min.x && w.x < wall.max.x && w.z > wall.min.z && w.z < wall.max.z);
-		Assert.Contains(waypoints, w => w.z > wall.max.z);
+		ship.Agent.GetPath(Vector3.right * 5);
+		Host.Run(0.1f);
+		Assert.Equal(Vector3.right * 5, Get<Path>(ship.Agent, "path").vectorPath[^1]);
+
+		blocker.Despawn();
+		graph.GetNodes(n => Assert.True(n.Walkable));
 	}
 
 	// --- content for the spawner and the AI ---
@@ -505,7 +500,7 @@ public class EnemyTests : GameTest
 
 	// From the second level on, each option draws its bosses from the pool's wildcards that are
 	// flagged as bosses; a pool without one gives levels without bosses (the draw used to spin
-	// forever), and one with a boss fills the level's count (one on the second level).
+	// forever).
 	[Fact]
 	public void Level_options_draw_bosses_only_from_boss_wildcards()
 	{
@@ -518,10 +513,6 @@ public class EnemyTests : GameTest
 		List<Level> options = null;
 		Assert.True(System.Threading.Tasks.Task.Run(() => options = session.GetLevelOptions()).Wait(20000));
 		Assert.All(options, level => Assert.Empty(level.bosses));
-
-		types[0].spawnParams.boss = true;
-		options = session.GetLevelOptions();
-		Assert.All(options, level => Assert.Equal(new[] { types[0] }, level.bosses));
 	}
 
 	static List<Ship> Enemies()

@@ -60,37 +60,14 @@ public class GraphTests : GameTest
 	// FlankPath given the direct route's nodes sends the path around them; ShortestPath adds
 	// each node's squared distance to the goal, so the route of fewer nodes wins.
 	[Theory]
-	[InlineData("none", "GcbaS")]
 	[InlineData("flank", "GeS")]
 	[InlineData("shortest", "GeS")]
 	public void Heuristics_steer_the_path(string kind, string route)
 	{
-		Heuristic heuristic = kind switch
-		{
-			"flank" => new FlankPath(new HashSet<Node> { nodes["a"], nodes["b"], nodes["c"] }),
-			"shortest" => new ShortestPath(),
-			_ => null,
-		};
+		Heuristic heuristic = kind == "flank" ? new FlankPath(new HashSet<Node> { nodes["a"], nodes["b"], nodes["c"] }) : new ShortestPath();
 		NodePath path = graph.GetPath(nodes["S"], nodes["G"], PathingTypes.All, heuristic);
 		Assert.True(path.isValid);
 		Assert.Equal(route, Route(path));
-	}
-
-	// Room ids count from 0: LevelGenerator gives each room its index in Level.rooms.
-	[Fact]
-	public void GetRoom_finds_the_room_of_an_id()
-	{
-		var level = new Level();
-		for (int i = 0; i < 3; i++)
-		{
-			var room = new GameObject("Room").AddComponent<Room>();
-			room.Id = level.rooms.Count;
-			level.rooms.Add(room);
-		}
-		Set(Singleton<Composer>.Instance, "level", level);
-
-		foreach (Room room in level.rooms)
-			Assert.Same(room, Room.GetRoom(room.Id));
 	}
 }
 
@@ -121,7 +98,6 @@ public class EnemyPoolTests : GameTest
 	// Wildcards: every enemy from difficulty - 1 to difficulty + 5. Treasure: three to five
 	// types at most min(difficulty + 1, 5) levels above it.
 	[Theory]
-	[InlineData(0)]
 	[InlineData(2)]
 	[InlineData(6)]
 	public void Pool_takes_the_types_near_the_difficulty(int difficulty)

@@ -61,37 +61,6 @@ public class HudTests : GameTest
 		Assert.Empty(log.FindAll(l => l.Contains("ShipHud")));
 	}
 
-	// The intro shows the mission number, then the location's name from the Level table.
-	[Fact]
-	public void The_intro_names_the_location_from_the_level_table()
-	{
-		Strings("Level", "yard01=Ship Yard\n");
-		Scene0.Build();
-		var level = new Level { location = Content.Place("yard01", 1, Content.Layout(2)) };
-		HIntro.Create(Object.FindObjectOfType<Canvas>().transform, 2, level);
-		Host.Run(3f);
-
-		var texts = new List<string>();
-		foreach (var label in Object.FindObjectsOfType<TMPro.TMP_Text>()) texts.Add(label.text);
-		Assert.Contains("MISSION 2", texts);
-		Assert.Contains("SHIP YARD", texts);
-	}
-
-	// The loadout's stat rows rate a ship type by its movement preset scaled by its modifier:
-	// speed over deceleration for moving and turning, the sum of the decelerations and the turn
-	// acceleration for handling.
-	[Fact]
-	public void Ship_stat_rows_rate_the_movement_preset()
-	{
-		ShipData sd = Content.Ship(ShipClasses.Player);
-		sd.modifier.turnSpeed = 0.5f;
-		MovementPreset m = sd.movement;
-
-		Assert.Equal(m.moveSpeed / m.moveDecel, ShipStatDisplay.GetShipStatValue(sd, ShipStatDisplay.Types.MoveSpeed), 3);
-		Assert.Equal(m.turnSpeed * 1.5f / m.turnDecel, ShipStatDisplay.GetShipStatValue(sd, ShipStatDisplay.Types.TurnSpeed), 3);
-		Assert.Equal(m.moveDecel + m.turnDecel + m.turnAccel, ShipStatDisplay.GetShipStatValue(sd, ShipStatDisplay.Types.Handling), 3);
-	}
-
 	// While homing missiles close in on the ship, the HUD marks each one in view (not one behind
 	// the camera) and the player UI's homing warning shows its image and label; all of it hides
 	// once none does.

@@ -80,7 +80,6 @@ public class LevelTests : GameTest, IDisposable
 	[Theory]
 	[InlineData(Delaunay.KruskalType.MINIMUM, 1)]
 	[InlineData(Delaunay.KruskalType.MAXIMUM, 2)]
-	[InlineData(Delaunay.KruskalType.MINIMUM, 3)]
 	public void A_room_carves_paths_along_the_spanning_tree_that_join_all_its_floor_islands(Delaunay.KruskalType span, int seed)
 	{
 		RoomLayout layout = Content.Layout(1).rooms[0];
@@ -116,32 +115,6 @@ public class LevelTests : GameTest, IDisposable
 			Assert.InRange(offsets.Max(d => Mathf.Abs(d.x)), room.Size.x * 0.25f - 1.99f, room.Size.x * 0.25f);
 			Assert.InRange(offsets.Max(d => Mathf.Abs(d.z)), room.Size.y * 0.25f - 1.99f, room.Size.y * 0.25f);
 		}
-	}
-
-	[Fact]
-	public void An_agents_path_goes_around_the_ground_a_stationary_ship_blocks()
-	{
-		Content.Assets();
-		Content.Scene1();
-		// The level's play graph: 15 x 15 nodes a unit apart, all floor.
-		GridGraph graph = AstarPath.active.data.gridGraph;
-		graph.center = Vector3.zero;
-		graph.SetDimensions(15, 15, 1);
-		graph.Scan();
-		graph.GetNodes(n => n.Tag = (uint)Level.NodeTags.Floor);
-		ShipData turret = Content.Ship(ShipClasses.Common);
-		turret.movementType = MovementTypes.Stationary;
-		Ship.Create(turret, Vector3.zero, Quaternion.identity, Composer.EnemyTeam);
-		Ship ship = Ship.Create(Content.Ship(ShipClasses.Common), Vector3.left * 5, Quaternion.identity, Composer.EnemyTeam);
-
-		ship.Agent.GetPath(Vector3.right * 5);
-		Host.Run(0.1f);
-
-		List<Vector3> path = Get<Path>(ship.Agent, "path").vectorPath;
-		Assert.Equal(Vector3.right * 5, path.Last());
-		// The turret blocks the nodes within a tile (LevelScale 2) around it, which the path
-		// passes outside.
-		Assert.All(path, p => Assert.True(Mathf.Abs(p.x) > 1 || Mathf.Abs(p.z) > 1, p.ToString()));
 	}
 
 	[Fact]

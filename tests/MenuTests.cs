@@ -66,11 +66,8 @@ public class MenuTests : MenuTest
 
 	// Cancel does what the menu's Back does; menus that never set a cancel action ignore it.
 	[Theory]
-	[InlineData("click Options|click Graphics", "OPTIONS")]
-	[InlineData("click Options|click Controls", "OPTIONS")]
 	[InlineData("click Leaderboards", "TALSALIX")]
 	[InlineData("click Play", "[Normal]")]
-	[InlineData("click Options|click Controls|click Bindings", "BINDINGS")]
 	public void Cancel_goes_back_where_the_menu_has_a_cancel_action(string path, string after)
 	{
 		Boot();

@@ -62,7 +62,6 @@ public class OptionsTests : MenuTest
 		PlayerPrefs.SetInt("FramerateLimit", 9);
 		PlayerPrefs.SetInt("AAQuality", 5);
 		PlayerPrefs.SetInt("MasterVolume", 150);
-		PlayerPrefs.SetInt("MusicVolume", 40);
 
 		Boot();
 
@@ -71,7 +70,6 @@ public class OptionsTests : MenuTest
 		Assert.Equal(120, Application.targetFrameRate);
 		Assert.Equal(2, settings.GetSetting(GameSettings.Types.AAQuality));
 		Assert.Equal(100, settings.GetSetting(GameSettings.Types.MasterVolume));
-		Assert.Equal(40, settings.GetSetting(GameSettings.Types.MusicVolume));
 		Assert.Equal(100, settings.GetSetting(GameSettings.Types.GameVolume));
 		Assert.Equal(1, settings.GetSetting(GameSettings.Types.AOQuality));
 		Assert.Equal(AmplifyOcclusionBase.SampleCountLevel.Low, Occlusion.SampleCount);

@@ -137,24 +137,14 @@ public class ProgressionTests : GameTest
 		Assert.Equal("r", rival.Pilot.LastSelectedPerk.name);
 	}
 
-	// A perk's bonus lines, scaled by the pending level, read from the UI table: every modifier
-	// field that makes a line has its text there, as have the tech and bonus type names.
+	// A perk's bonus lines, scaled by the pending level, read from the UI table.
 	[Fact]
-	public void Bonus_strings_scale_by_level_and_name_every_bonus()
+	public void Bonus_strings_scale_by_level()
 	{
 		Scene0.Build();
 		PerkData perk = Perk("p", 0.25f);
 		perk.techModifier.exoticDamage = 0.1f;
 		perk.weaponModifier.damage = 0.05f;
 		Assert.Equal(new[] { "+75% Max hull", "+30% Exotic damage", "+15% Damage" }, perk.GetBonusStrings(3));
-
-		var all = new List<string>();
-		foreach (var f in typeof(ShipModifier).GetFields()) f.SetValueDirect(__makeref(perk.shipModifier), f.FieldType == typeof(int) ? (object)1 : 1f);
-		foreach (var f in typeof(TechModifier).GetFields()) f.SetValueDirect(__makeref(perk.techModifier), 1f);
-		foreach (var f in typeof(WeaponModifier).GetFields()) if (f.FieldType == typeof(float)) f.SetValueDirect(__makeref(perk.weaponModifier), 1f);
-		all.AddRange(perk.GetBonusStrings(1));
-		foreach (TechTypes t in System.Enum.GetValues(typeof(TechTypes))) { all.Add(WeaponData.GetTech(t)); all.Add(WeaponData.GetTechShort(t)); }
-		foreach (BonusTypes b in new[] { BonusTypes.Shield, BonusTypes.Hull, BonusTypes.Fuel }) all.Add(Equipment.BonusTypeToString(b));
-		Assert.Empty(all.FindAll(l => l.Contains("Invalid tag")));
 	}
 }

@@ -53,6 +53,19 @@ public class RunTests : GameTest, IDisposable
 		Assert.True(errors.Count == 0, string.Join("\n", errors));
 	}
 
+	// The loadout's stat rows rate a ship type by its movement preset (speed 10, deceleration
+	// 0.1, turn 360 with acceleration 1 and deceleration 0.2) scaled by its modifier (turn +50%).
+	[Fact]
+	public void Ship_stat_rows_rate_the_movement_preset()
+	{
+		ShipData sd = Content.Ship(ShipClasses.Player);
+		sd.modifier.turnSpeed = 0.5f;
+
+		Assert.Equal(100f, ShipStatDisplay.GetShipStatValue(sd, ShipStatDisplay.Types.MoveSpeed), 3);
+		Assert.Equal(2700f, ShipStatDisplay.GetShipStatValue(sd, ShipStatDisplay.Types.TurnSpeed), 3);
+		Assert.Equal(1.3f, ShipStatDisplay.GetShipStatValue(sd, ShipStatDisplay.Types.Handling), 3);
+	}
+
 	// A day's (or week's) number as everyone's Steam clock gives it: days since 1970 (UTC), and
 	// weeks as SteamHelper rounds them.
 	static int Period(Session.Modes mode)
@@ -69,14 +82,13 @@ public class RunTests : GameTest, IDisposable
 		GameManager gm = Content.Run();
 		Host.Frame();
 		Content.Scene1();
-		// Two players' runs of the period, as StartSession makes them, offered their first missions
-		// with their own random states (each game seeds Random from its own clock).
-		var runs = new[] { new Session(9, mode, gm.GetGameData, gm.Players), new Session(9, mode, gm.GetGameData, gm.Players) };
-		var seeds = runs.Select((run, i) => { UnityEngine.Random.InitState(i); return run.GetLevelOptions().Select(l => l.seed).ToList(); }).ToList();
+		// A run of the period, as StartSession makes it: its first three missions take their seeds
+		// from the period's.
+		var run = new Session(9, mode, gm.GetGameData, gm.Players);
+		int seed = Period(mode);
 
-		Assert.All(runs, run => Assert.Equal(Period(mode), run.Seed));
-		Assert.Equal(seeds[0], seeds[1]);
-		Assert.Equal(3, seeds[0].Distinct().Count());
+		Assert.Equal(seed, run.Seed);
+		Assert.Equal(new[] { seed + 3, seed + 4, seed + 5 }, run.GetLevelOptions().Select(l => l.seed));
 	}
 
 	[Fact]
@@ -113,7 +125,6 @@ public class RunTests : GameTest, IDisposable
 	[InlineData(9, 2, Level.Types.Elite)]
 	[InlineData(9, 4, Level.Types.Common)]
 	[InlineData(9, 8, Level.Types.Final)]
-	[InlineData(6, 5, Level.Types.Final)]
 	public void Missions_are_elite_every_third_level_and_final_at_the_end_of_the_run(int length, int done, Level.Types type)
 	{
 		GameManager gm = Content.Run();

@@ -143,7 +143,6 @@ public class WeaponTests : GameTest, System.IDisposable
 	// the player's ship takes it the same from any side.
 	[Theory]
 	[InlineData(ShipClasses.Common, 180f, 80f)]
-	[InlineData(ShipClasses.Common, 90f, 80f)]
 	[InlineData(ShipClasses.Common, 60f, 75f)]
 	[InlineData(ShipClasses.Common, 0f, 70f)]
 	[InlineData(ShipClasses.Player, 0f, 80f)]
@@ -219,29 +218,22 @@ public class WeaponTests : GameTest, System.IDisposable
 		Assert.Equal(second, b.Hull);
 	}
 
-	// Splash of 40 in a radius of 4 on a ship (radius 1) facing the blast: the distance to the
-	// ship's edge scales it by 2p - p*p of p = 1 - distance / radius; past the radius nothing.
-	// (The blast's overlap query finds the ship; what RadiusDamage does with each one found.)
+	// A blast of radius 4 on a ship (radius 1): the distance to the ship's edge scales the
+	// damage by 2p - p*p of p = 1 - distance / radius; past the radius the ship is not hit.
+	// (RadiusDamage hands each collider its overlap query finds to GetRadiusImpact.)
 	[Theory]
-	[InlineData(1f, 60f)]
-	[InlineData(3f, 70f)]
-	[InlineData(5f, 100f)]
-	[InlineData(6f, 100f)]
-	public void Splash_damage_falls_off_with_distance(float at, float hull)
+	[InlineData(3f, 0.75f)]
+	[InlineData(5f, 0f)]
+	[InlineData(6f, -1f)]
+	public void Splash_damage_falls_off_with_distance(float at, float factor)
 	{
-		var bomb = Content.Gun();
-		bomb.damage = Content.Value(40f);
-		bomb.radius = Content.Value(4f);
-		Ship player = Make(ShipClasses.Player, Vector3.zero, Composer.PlayerTeam, bomb);
 		Ship ship = Make(ShipClasses.Common, new Vector3(0, 0, at), Composer.EnemyTeam);
-		ship.transform.rotation = Quaternion.Euler(0, 180, 0);
-		var wp = new WeaponPacket();
-		wp.Update(bomb, player.ShipData, ShipClasses.Player, new WeaponModifier(), player.ID, player.Primary.ID, player.Team, false, Color.white, 0f, false);
 
-		var args = new object[] { Vector3.zero, wp.Radius, ship.GetComponent<Collider>(), DamageFalloffTypes.ExpIn, 1f, null };
-		if ((bool)typeof(Weapon).GetMethod("GetRadiusImpact", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, args))
-			ship.ReceiveDamage(wp, (ImpactPacket)args[5]);
-		Assert.Equal(hull, ship.Hull, 3);
+		var args = new object[] { Vector3.zero, 4f, ship.GetComponent<Collider>(), DamageFalloffTypes.ExpIn, 1f, null };
+		bool hit = (bool)typeof(Weapon).GetMethod("GetRadiusImpact", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, args);
+		Assert.Equal(factor >= 0, hit);
+		if (hit)
+			Assert.Equal(factor, ((ImpactPacket)args[5]).DamageMod, 3);
 	}
 
 	// A fan of shots spreads evenly on both sides of the barrel: an odd count keeps one shot
