@@ -31,13 +31,13 @@ public class AlignToSize : MonoBehaviour
 			// e.g. a target 100 wide and this 40 wide, both with pivot 0.5 and spacing 10, gives
 			// an offset of 50+20+10=80.
 			xtarget = alignTarget.sizeDelta.x * (1 - alignTarget.pivot.x) //The left side of the target 
-			          + rectTransform.sizeDelta.x * (1 - rectTransform.pivot.x) //The right side of this obj
+			          + rectTransform.sizeDelta.x * rectTransform.pivot.x //The left side of this obj
 			          + spacing; //Distance between this obj and target
 		}
 		//Else, we pivot to the left
 		else 
 		{
-			xtarget = alignTarget.sizeDelta.x * (alignTarget.pivot.x - 1) //The right side of the target 
+			xtarget = -alignTarget.sizeDelta.x * alignTarget.pivot.x //The left side of the target 
 			          + rectTransform.sizeDelta.x * (rectTransform.pivot.x - 1) //The left side of this obj
 			          - spacing; //Distance between this obj and target
 		}
