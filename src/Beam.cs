@@ -159,8 +159,12 @@ public class Beam : Entity
 				else
 				{
 					var hitT = c.transform.GetComponent<IHittable>();
-					var impactPacket = new ImpactPacket(WorldOrigin, dir, -dir, lm, c.transform.position, 10, 0.0375f);
-					hitT.ReceiveDamage(weaponPacket, impactPacket);
+
+					if (damageTick)
+					{
+						var impactPacket = new ImpactPacket(WorldOrigin, dir, -dir, lm, c.transform.position, 10, 0.0375f);
+						hitT.ReceiveDamage(weaponPacket, impactPacket);
+					}
 
 					if (!weaponData.damageFlags.penetrate)
 					{
