@@ -10,6 +10,7 @@ public class Bulletcasing : MonoBehaviour {
 	const PoolHelper.Types pool = PoolHelper.Types.Bulletcasing;
 	Vector3 lastVel;
 	Vector3 lastTorque;
+	bool pausedSleep;
 	Rigidbody rigidbody;
 	BoxCollider collider;
 	Model model;
@@ -48,7 +49,7 @@ public class Bulletcasing : MonoBehaviour {
 		// The mesh is parented to this transform, so it must be despawned in OnDespawned or the
 		// pool keeps a stray child.
 		model = Model.Create (data.meshData, transform.position, transform.rotation, transform, 12);
-		collider.size = model.LocalBounds.extents;
+		collider.size = model.LocalBounds.size;
 		// Mass grows with mesh size, e.g. extents (0.1, 0.2, 0.1) give a mass of about 0.245.
 		rigidbody.mass = model.LocalBounds.extents.magnitude;
 
@@ -68,11 +69,13 @@ public class Bulletcasing : MonoBehaviour {
 				lastVel = rigidbody.velocity;
 				lastTorque = rigidbody.angularVelocity;
 				rigidbody.Sleep ();
+				pausedSleep = true;
 			}
 		} else {
-			// Restores the velocity saved at pause time; a body that fell asleep by itself is also
-			// woken and given those saved values.
-			if (rigidbody.IsSleeping ()) {
+			// Restores the velocity saved at pause time; a body that fell asleep by itself is left
+			// to rest.
+			if (pausedSleep) {
+				pausedSleep = false;
 				rigidbody.WakeUp ();
 				rigidbody.velocity = lastVel;
 				rigidbody.angularVelocity = lastTorque;
@@ -85,6 +88,7 @@ public class Bulletcasing : MonoBehaviour {
 		model.Despawn ();
 		// Cleared so a reused casing cannot resume an earlier casing's motion.
 		lastTorque = lastVel = Vector3.zero;
+		pausedSleep = false;
 		rigidbody.velocity = Vector3.zero;
 		rigidbody.angularVelocity = Vector3.zero;
 	}
