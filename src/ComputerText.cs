@@ -20,12 +20,13 @@ public class ComputerText : MonoBehaviour
 	StringBuilder sb = new StringBuilder();
 
 	/// <summary>
-	/// The builder is never cleared, so each new text is appended after earlier ones.
+	/// The builder is cleared, so each new text replaces earlier ones.
 	/// </summary>
 	public void DisplayText(string text)
 	{
 		this.text = text;
 		curIndex = 0;
+		sb.Length = 0;
 		StartCoroutine(UpdateText());
 	}
 	
