@@ -37,11 +37,11 @@ public class Crosshair : UIObject
 		aimPos = player.ui.ViewportToCanvasPoint(aimPos);
 		aimPos.Set(aimPos.x, aimPos.y, crossPos.z);
 
-		var aimDir = Camera.main.WorldToViewportPoint(player.Ship.transform.forward);
+		var aimDir = Camera.main.WorldToViewportPoint(player.Ship.transform.position + player.Ship.transform.forward);
 		aimDir = player.ui.ViewportToCanvasPoint(aimDir);
 		aimDir.Set(aimDir.x, aimDir.y, crossPos.z);
 		// The aim marker sits half a screen height from the ship, toward its facing.
-		aimDir = aimDir.normalized * Screen.height / 2f;
+		aimDir = (aimDir - aimPos).normalized * Screen.height / 2f;
 
 		aim.transform.position = aimPos + aimDir;
 
