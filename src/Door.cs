@@ -91,7 +91,7 @@ public class Door : MonoBehaviour
     {
         // Cancels any tween still running so opening and closing never fight over position.
         LeanTween.cancel(this.gameObject);
-        var t = LeanTween.value(0.0f, 1.0f, moveTime);
+        var t = LeanTween.value(this.gameObject, 0.0f, 1.0f, moveTime);
         t.setOnUpdate(OnValueUpdate);
         t.setOnComplete(OnOpened);
 
@@ -101,7 +101,7 @@ public class Door : MonoBehaviour
     public void Close()
     {
         LeanTween.cancel(this.gameObject);
-        var t = LeanTween.value(1.0f, 0.0f, moveTime);
+        var t = LeanTween.value(this.gameObject, 1.0f, 0.0f, moveTime);
         t.setOnUpdate(OnValueUpdate);
         t.setOnComplete(OnClosed);
 
