@@ -185,8 +185,8 @@ public class EnvironmentGenerator : Singleton<EnvironmentGenerator>
 
         this.Fog.startDistance = this.environment.fogStartDistance;
 
-        // With roofMod 1.45 the wind factor is 1 − 1.16 = −0.16, so the wind comes out negative.
-        float windAmount = atmosphere.windStrength * (1.0f - this.roofMod * 0.8f);
+        // With roofMod 1.45 the wind factor is 1 − 1.16 = −0.16, so it is held at zero and no wind blows.
+        float windAmount = atmosphere.windStrength * Mathf.Max(0.0f, 1.0f - this.roofMod * 0.8f);
         this.WindZone.windMain = windAmount;
 
         this.AmbientOcclusion.Tint = atmosphere.skyboxColorTop.Normalize() / 2.0f;
