@@ -274,10 +274,11 @@ public abstract class Equipment : MonoBehaviour
 
 				return;
 			}
-			else if(Rigidbody.IsSleeping())
+			else if(Rigidbody.IsSleeping() && lastVel != Vector3.zero)
 			{
 				Rigidbody.WakeUp();
 				Rigidbody.velocity = lastVel;
+				lastVel = Vector3.zero;
 			}
 
 			PickupPhysics();
@@ -623,10 +624,13 @@ public abstract class Equipment : MonoBehaviour
 				}
 			}
 
-			Vector3 scale = worldModel.transform.localScale;
-			// Lerps toward a fraction of the current scale, not the original, so the model keeps
-			// shrinking each frame; OnDespawned restores worldModelScale for pooled reuse.
-			worldModel.transform.localScale = Vector3.Lerp(scale, scale * (lifetime / dropLifetime), Time.deltaTime * 4.0f);
+			if(worldModel)
+			{
+				Vector3 scale = worldModel.transform.localScale;
+				// Lerps toward a fraction of the current scale, not the original, so the model keeps
+				// shrinking each frame; OnDespawned restores worldModelScale for pooled reuse.
+				worldModel.transform.localScale = Vector3.Lerp(scale, scale * (lifetime / dropLifetime), Time.deltaTime * 4.0f);
+			}
 		}
 
 		// Despawn goes back to the "Equipment" pool, and the parented expire FX is returned to
