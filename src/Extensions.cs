@@ -38,7 +38,7 @@ public static class Extensions
     public static void AddValue<T>(this Dictionary<T, int> dict, T key, int value)
     {
         if (dict.ContainsKey(key))
-            dict[key] += 1;
+            dict[key] += value;
         else
             dict.Add(key, value);
     }
@@ -99,6 +99,7 @@ public static class Extensions
         sol.enabled = true;
         var curve = sol.size;
         curve.curve = new AnimationCurve(new Keyframe(0, startSize), new Keyframe(1, endSize));
+        sol.size = curve;
     }
 
     /// <summary>
@@ -120,9 +121,12 @@ public static class Extensions
             new GradientAlphaKey(startAlpha, 0),
             new GradientAlphaKey(endAlpha, 1)
         };
-        mod.color.gradient.SetKeys(colorKeys, alphaKeys);
+        Gradient gradient = new Gradient();
+        gradient.SetKeys(colorKeys, alphaKeys);
+        grad.gradient = gradient;
 
         grad.mode = ParticleSystemGradientMode.Gradient;
+        mod.color = grad;
         mod.enabled = true;
     }
     #endregion
