@@ -100,7 +100,7 @@ public class FXMuzzleFlash : MonoBehaviour
 		flare.Lifetime = mf.lifetime;
 		flare.Size = mf.size;
 		flare.SizeDecay = mf.decay;
-		muzzleRenderer.material = mf.muzzleMaterial;
+		muzzleRenderer.sharedMaterial = mf.muzzleMaterial;
 		// The mesh stays hidden at zero scale until Play is called.
 		muzzleRenderer.transform.localScale = Vector3.zero;
 	}
@@ -108,7 +108,10 @@ public class FXMuzzleFlash : MonoBehaviour
 	{
 		flare.Color = color;
 		// The mesh is tinted at half alpha, while the flare keeps the full colour alpha.
-		muzzleRenderer.material.SetColor(ShaderHelper.TintColorID, color.SetAlpha(0.5f));
+		MaterialPropertyBlock block = new MaterialPropertyBlock();
+		muzzleRenderer.GetPropertyBlock(block);
+		block.SetColor(ShaderHelper.TintColorID, color.SetAlpha(0.5f));
+		muzzleRenderer.SetPropertyBlock(block);
 	}
 	public void Play()
 	{

@@ -50,6 +50,18 @@ namespace UnityEngine
 			set { sharedMaterial = value; ownMaterial = false; }
 		}
 		[System.NonSerialized] bool ownMaterial;
+
+		// The values of the block last set on this renderer; Get copies them into the caller's block.
+		[System.NonSerialized] Dictionary<int, object> block;
+		public void GetPropertyBlock(MaterialPropertyBlock dest) { dest.values = block == null ? new Dictionary<int, object>() : new Dictionary<int, object>(block); }
+		public void SetPropertyBlock(MaterialPropertyBlock properties) { block = new Dictionary<int, object>(properties.values); }
+	}
+
+	// Per-renderer overrides of material values, kept per property id.
+	public class MaterialPropertyBlock
+	{
+		internal Dictionary<int, object> values = new Dictionary<int, object>();
+		public void SetColor(int id, Color value) { values[id] = value; }
 	}
 
 	public class MeshRenderer : Renderer { }
