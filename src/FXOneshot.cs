@@ -8,6 +8,8 @@ public class FXOneshot : MonoBehaviour
 {
 	private ParticleSystem[] particles;
 
+	private float? teleportLifetime;
+
 	public static void CreateTeleport(Vector3 pos, float size, Color color, float simulationSpeed = 1f)
 	{
 		FXOneshot fXOneshot = FXOneshot.CreateFX(pos, Singleton<SharedAssets>.Instance.fx.teleportFX);
@@ -18,8 +20,12 @@ public class FXOneshot : MonoBehaviour
 		// prefab's hierarchy order breaks this.
 		ParticleSystem component = ((Component)fXOneshot.transform.GetChild(5)).GetComponent<ParticleSystem>();
 		ParticleSystem.MainModule main = component.main;
+		if (!fXOneshot.teleportLifetime.HasValue)
+		{
+			fXOneshot.teleportLifetime = main.startLifetime.constant;
+		}
 		// Divides the lifetime by the speed; with speed 2 and lifetime 1 this gives 0.5.
-		main.startLifetime = (ParticleSystem.MinMaxCurve)(main.startLifetime.constant / simulationSpeed);
+		main.startLifetime = (ParticleSystem.MinMaxCurve)(fXOneshot.teleportLifetime.Value / simulationSpeed);
 		LightFX.Create(pos, new LightFX.Params(1.6f * simulationSpeed, size * 4f, 2f), Colors.Blast.Color, false, null, true);
 	}
 	private static FXOneshot CreateFX(Vector3 pos, FXOneshot prefab)
