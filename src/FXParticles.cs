@@ -166,7 +166,7 @@ public class FXParticles : MonoBehaviour
 				{
 					// A particle that would reach zero size is given zero lifetime instead, so it
 					// is removed.
-					particleBuffer[i].startLifetime = 0f;
+					particleBuffer[i].remainingLifetime = 0f;
 				}
 				else
 				{

@@ -70,7 +70,7 @@ namespace UnityEngine
 		{
 			public Vector3 position;
 			public Color32 startColor;
-			public float startSize, startLifetime;
+			public float startSize, remainingLifetime;
 		}
 
 		public struct EmitParams
