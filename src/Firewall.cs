@@ -43,18 +43,19 @@ public class Firewall : MonoBehaviour {
     if (IsWeaponActive) {
       if (delayTimer > 0.0f) {
         delayTimer -= Time.deltaTime;
-      }
-      if (delayTimer <= 0.0f) {
-        burstTimer = firingData.burstTime;
-      }
-      if (burstTimer > 0.0f) {
+        if (delayTimer <= 0.0f) {
+          burstTimer = firingData.burstTime;
+        }
+      } else if (burstTimer > 0.0f) {
         burstTimer -= Time.deltaTime;
         foreach (var weapon in weapons) {
           weapon.Fire(true);
         }
-      }
-      if (burstTimer <= 0.0f) {
-        delayTimer = firingData.burstDelay;
+        if (burstTimer <= 0.0f) {
+          delayTimer = firingData.burstDelay;
+        }
+      } else {
+        burstTimer = firingData.burstTime;
       }
     }
   }
