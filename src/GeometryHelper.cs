@@ -10,9 +10,9 @@ public static class GeometryHelper
         Vector3[] vertices = new Vector3[vertexCount];
         for (int i = 0; i < vertexCount; i++)
         {
-            // The angle step is doubled, e.g. 4 vertices give angles of 0, 180, 360 and 540
+            // The angle step is even, e.g. 4 vertices give angles of 0, 90, 180 and 270
             // degrees.
-            float angle = 360f / vertexCount * i * 2f;
+            float angle = 360f / vertexCount * i;
             vertices[i] = Quaternion.Euler(new Vector3(0f, 0f, angle)) * Vector3.right * radius;
         }
 
