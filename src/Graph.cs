@@ -448,8 +448,9 @@ public class Graph : ScriptableObject
         // Convex hull path
         List<Node> hull = ConvexHull(nodes);
         Segment maxSegment = null;
-        // Each pass checks the edge from hull[0] to hull[1]. The closing edge from the last hull
-        // node back to the first is never checked.
+        // Each pass checks the edge from hull[0] to hull[1]. The first hull node is appended so the
+        // closing edge from the last hull node back to the first is also checked.
+        hull.Add(hull[0]);
         while (hull.Count >= 2)
         {
             List<Node> path = new List<Node> { hull[0], hull[1] };
