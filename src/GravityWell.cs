@@ -47,8 +47,8 @@ public class GravityWell : Entity
     {
         this.data = data;
         this.owner = owner;
-        // The owner's radius modifier is applied here, but the pull, AI danger and visuals all use
-        // the unscaled data radius.
+        // The owner's radius modifier is applied here; the pull and AI danger use the scaled radius,
+        // while the visuals use the unscaled data radius.
         radius = data.radius.value;
         // Owner may not be a ship, in which case the base radius is kept.
         Ship ship = Get(owner) as Ship;
@@ -57,7 +57,7 @@ public class GravityWell : Entity
             radius *= (1 + ship.WeaponModifier.radius);
         }
         lifetime = data.lifetime.value;
-        danger.Radius = data.radius.value;
+        danger.Radius = radius;
 
         light.intensity = 6;
         light.color = data.color.Color;
@@ -144,7 +144,7 @@ public class GravityWell : Entity
         // Uses a shared buffer, so the hit count is capped by its size and the buffer must not be
         // reused during this loop.
         int hits = Physics.OverlapSphereNonAlloc(transform.position,
-            data.radius.value, PhysicsHelper.cBuffers[0],
+            radius, PhysicsHelper.cBuffers[0],
             shipMask | projectileMask);
 
         for (int i = 0; i < hits; i++)
@@ -155,7 +155,7 @@ public class GravityWell : Entity
 
             float dist = Vector3.Distance(transform.position, pulled.transform.position);
 
-            float mag = GetMagnitude(dist, data.radius.value);
+            float mag = GetMagnitude(dist, radius);
             // Pull strength scales with the target's move speed; projectiles receive half.
             Vector3 v = dir * mag * pullMod * 1.5f;
             if (((1 << pulled.layer) & shipMask) != 0)
@@ -171,7 +171,7 @@ public class GravityWell : Entity
         }
 
         // The negative strength makes debris pull inward.
-        Debris.PushDebris(transform.position, data.radius.value, pullMod * -2.5f);
+        Debris.PushDebris(transform.position, radius, pullMod * -2.5f);
     }
 
     /// <summary>
