@@ -74,6 +74,8 @@ public class HDiscreteBar : MonoBehaviour
 
             bars.Add(bar);
         }
+
+        activeCount = bars.Count;
     }
 
     private void SetBars(int count)
