@@ -36,12 +36,12 @@ public class HJourney : MonoBehaviour
             if (i < nodes.Count - 1)
             {
                 // A connector is 800 / count wide, so each is 200 for four nodes. It is centred
-                // half its width to the left of node i, and the last node gets none.
+                // half its width to the right of node i, and the last node gets none.
                 float connectorSize = (width * 2) / nodes.Count;
 
                 var connector = HImage.Create (transform, null, new Vector2 (connectorSize, 5));
 
-                connector.transform.localPosition = pos - Vector3.right * connectorSize / 2;
+                connector.transform.localPosition = pos + Vector3.right * connectorSize / 2;
 
                 connectors.Add (connector);
             }
