@@ -122,10 +122,12 @@ public class HLabel : MonoBehaviour
     {
         this.letterRate = letterRate;
 
-        // Empty text is written at once, but letters still queued from an earlier call stay in the
-        // buffer and keep typing.
+        // Empty text is written at once, and letters still queued from an earlier call are
+        // dropped.
         if (text.Length == 0)
         {
+            this.text.Remove(0, this.text.Length);
+            buffer.Remove(0, buffer.Length);
             label.text = string.Empty;
         }
         else
