@@ -13,6 +13,8 @@ public class HLeaderboard : MonoBehaviour
 {
     private const int entriesPerPage = 10;
     private Transform entryRoot;
+    private string leaderboardName = "Global";
+    private Coroutine loadRoutine;
     private bool waitingForAvatar;
     private int avatarIndex;
     /// <summary>
@@ -77,17 +79,16 @@ public class HLeaderboard : MonoBehaviour
         switch (action)
         {
             case 0:
-                // The filter buttons always query the board named "Global", whatever board Display
-                // was last given.
-                SteamHelper.GetLeaderboardScores("Global", ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal, 0, entriesPerPage, DisplayEntries);
+                // The filter buttons query the board Display was last given, "Global" before that.
+                SteamHelper.GetLeaderboardScores(leaderboardName, ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal, 0, entriesPerPage, DisplayEntries);
                 break;
 
             case 1:
-                SteamHelper.GetLeaderboardScores("Global", ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobalAroundUser, 0, entriesPerPage, DisplayEntries);
+                SteamHelper.GetLeaderboardScores(leaderboardName, ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobalAroundUser, 0, entriesPerPage, DisplayEntries);
                 break;
 
             case 2:
-                SteamHelper.GetLeaderboardScores("Global", ELeaderboardDataRequest.k_ELeaderboardDataRequestFriends, 0, entriesPerPage, DisplayEntries);
+                SteamHelper.GetLeaderboardScores(leaderboardName, ELeaderboardDataRequest.k_ELeaderboardDataRequestFriends, 0, entriesPerPage, DisplayEntries);
                 break;
 
         }
@@ -95,6 +96,7 @@ public class HLeaderboard : MonoBehaviour
 
     public void Display(string leaderboard)
     {
+        leaderboardName = leaderboard;
         SteamHelper.GetLeaderboardScores(leaderboard, ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal, 0, entriesPerPage, DisplayEntries);
     }
 
@@ -110,7 +112,8 @@ public class HLeaderboard : MonoBehaviour
             Destroy(entryRoot.GetChild(i).gameObject);
         }
 
-        StartCoroutine(LoadEntries(entries));
+        if (loadRoutine != null) { StopCoroutine(loadRoutine); }
+        loadRoutine = StartCoroutine(LoadEntries(entries));
     }
 
     private IEnumerator LoadEntries(LeaderboardScoresDownloaded_t entries)

@@ -20,6 +20,12 @@ namespace UnityEngine
 			return Host.StartCoroutine(this, routine);
 		}
 
+		public void StopCoroutine(Coroutine routine)
+		{
+			routine.done = true;
+			routines.Remove(routine);
+		}
+
 		public void StopAllCoroutines()
 		{
 			foreach (Coroutine c in routines) c.done = true;
