@@ -1513,7 +1513,8 @@ public class HMenu : MonoBehaviour
 		if (onClose != null)
 			onClose();
 
-		Destroy(gameObject);
+		if (!returnToMainMenu)
+			Destroy(gameObject);
 	}
 
 	void OnDestroy()

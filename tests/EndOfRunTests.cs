@@ -327,6 +327,27 @@ public class EndOfRunTests : GameTest, IDisposable
 		NoExceptions();
 	}
 
+	// Exit while Steam has yet to answer the score upload: the summary closes and waits for the
+	// answer, then the run returns to the main menu.
+	[Fact]
+	public void Session_summary_Exit_waits_for_a_slow_upload_then_returns_to_the_main_menu()
+	{
+		Playing(Session.Modes.Global);
+		HMenu.Create(HMenu.MenuTypes.SummarySession);
+		Host.Frame();
+		SteamManager.Instance.enabled = false;
+		Host.Run(2f);
+		Program.Run("click Exit");
+		Host.Run(1f);
+		Assert.True(Singleton<SteamStats>.Instance.IsUploading);
+		Assert.DoesNotContain("[Play]", Program.Show());
+
+		SteamManager.Instance.enabled = true;
+		Host.Run(0.5f);
+		Assert.Contains("[Play]", Program.Show());
+		NoExceptions();
+	}
+
 	// A shot of the other ship (an enemy by default) destroys the ship (the call a projectile
 	// makes on a hit), and the wreck goes as its death runs out.
 	static void Kill(Ship ship, Ship by = null, float death = 6f)
