@@ -114,9 +114,9 @@ public class HPilot : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, 
 	{
 		if ((bool)selector)
 		{
-			// Closing the selector this way leaves the portrait hidden until a pilot is picked
-			// again.
+			// Closing the selector this way shows the portrait again without picking a pilot.
 			Object.Destroy(selector.gameObject);
+			portrait.enabled = true;
 		}
 		else
 		{
