@@ -46,11 +46,11 @@ public class HSetting : MonoBehaviour
 
     private void OnRightClicked()
     {
-        Set(index + 1);
+        Set((index + 1) % settings.Count);
     }
 
     private void OnLeftClicked()
     {
-        Set(index - 1);
+        Set((index - 1 + settings.Count) % settings.Count);
     }
 }
