@@ -92,7 +92,7 @@ public class HShopItem : MonoBehaviour, UnityEngine.EventSystems.IPointerEnterHa
     {
         onMouseover(this);
         LeanTween.cancel(gameObject);
-        LeanTween.scale(gameObject, Vector3.one * 1.15f, 0.05f).setEase(LeanTweenType.easeInOutCubic);
+        LeanTween.scale(gameObject, Vector3.one * 1.15f, 0.05f).setEase(LeanTweenType.easeInOutCubic).setOnComplete(Refresh);
         MasterAudio.PlaySound("Click 03");
     }
 
@@ -102,7 +102,7 @@ public class HShopItem : MonoBehaviour, UnityEngine.EventSystems.IPointerEnterHa
         // argument.
         onMouseover(this);
         LeanTween.cancel(gameObject);
-        LeanTween.scale(gameObject, Vector3.one, 0.05f).setEase(LeanTweenType.easeInOutCubic);
+        LeanTween.scale(gameObject, Vector3.one, 0.05f).setEase(LeanTweenType.easeInOutCubic).setOnComplete(Refresh);
     }
 
 }
