@@ -55,11 +55,13 @@ public class HSlider : MonoBehaviour
         Image background = slider.gameObject.transform.Find("Background").GetComponent<Image>();
         background.color = UIResources.Text.Color.SetAlpha(32 / 255.0f);
 
-        // A new ColorBlock leaves pressed and colorMultiplier at zero. Disabled is clear, so a
-        // slider that isn't interactable shows no handle tint.
+        // A new ColorBlock leaves every field at zero, so pressed and colorMultiplier are set too.
+        // Disabled is clear, so a slider that isn't interactable shows no handle tint.
         ColorBlock cb = new ColorBlock();
         cb.normalColor = UIResources.Text.Color;
         cb.highlightedColor = UIResources.Text.Color;
+        cb.pressedColor = UIResources.Text.Color;
+        cb.colorMultiplier = 1f;
         cb.fadeDuration = 0.05f;
         cb.disabledColor = Color.clear;
 

@@ -37,7 +37,9 @@ namespace UnityEngine.UI
 	{
 		public Color normalColor;
 		public Color highlightedColor;
+		public Color pressedColor;
 		public Color disabledColor;
+		public float colorMultiplier;
 		public float fadeDuration;
 	}
 
