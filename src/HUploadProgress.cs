@@ -12,6 +12,7 @@ public class HUploadProgress : MonoBehaviour
 	public HUploadProgress Create(Transform transform)
 	{
 		var instance = new GameObject("Upload Progress").AddComponent<HUploadProgress>();
+		instance.transform.SetParent(transform, false);
 		instance.Init();
 		return instance;
 	}
