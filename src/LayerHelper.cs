@@ -44,7 +44,7 @@ public class LayerHelper
     public const int hittableMask = (1 << level) | (1 << ship) | (1 << projectile);
     public const int hittableNoProjectilesMask = (1 << level) | (1 << ship);
     public const int damageBlockMask = (1 << level) | (1 << dynamicLevel);
-    public const int visibilityMask = (1 << level) | (1 << dynamicLevel) | visibilityBlocker;
+    public const int visibilityMask = (1 << level) | (1 << dynamicLevel) | (1 << visibilityBlocker);
     public const int levelMask = 1 << level;
     public const int gamePlaneMask = 1 << gamePlane;
     public const int nodeMask = 1 << node;
