@@ -404,6 +404,9 @@ public class Loot : Singleton<Loot>
             case ShipClasses.Rival:
                 dropRate *= rivalWeaponDroprate;
                 break;
+            default:
+                dropRate *= commonWeaponDroprate;
+                break;
         }
 
         // Higher level weapons are rarer: level 20 halves the chance.
