@@ -64,11 +64,11 @@ public class Model : MonoBehaviour {
   }
 
   /// <summary>
-  /// Only hit flashes cancel their tween here; the parent and layer are cleared so a reused
+  /// Hit and spawn flashes cancel their tween here; the parent and layer are cleared so a reused
   /// instance does not inherit them.
   /// </summary>
   public void Despawn() {
-    if (type == Types.HitFlash) {
+    if (type == Types.HitFlash || type == Types.SpawnFlash) {
       LeanTween.cancel(gameObject);
     }
     transform.parent = null;
@@ -99,7 +99,7 @@ public class Model : MonoBehaviour {
     // despawns itself.
     var from = 0.5f;
     var to = hitFlashDuration;
-    LeanTween.value(from, to, hitFlashDuration).setEaseOutCubic().setOnUpdate(OnHitFlashUpdate).setOnComplete(Despawn);
+    LeanTween.value(gameObject, from, to, hitFlashDuration).setEaseOutCubic().setOnUpdate(OnHitFlashUpdate).setOnComplete(Despawn);
   }
 
   /// <summary>
@@ -113,7 +113,7 @@ public class Model : MonoBehaviour {
     var duration = 0.5f;
     var from = 1.5f;
     var to = 0.0f;
-    LeanTween.value(from, to, duration).setEaseOutCubic().setOnUpdate(OnHitFlashUpdate).setOnComplete(Despawn);
+    LeanTween.value(gameObject, from, to, duration).setEaseOutCubic().setOnUpdate(OnHitFlashUpdate).setOnComplete(Despawn);
   }
 
   private void InitFreezeShell(Model source) {
