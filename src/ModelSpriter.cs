@@ -46,8 +46,10 @@ public class ModelSpriter {
         // Scene lights and ambient light are turned off so that only the preview light shades the
         // model; both are restored afterwards.
         Light[] lights = GameObject.FindObjectsOfType<Light>();
-        foreach (var light in lights) {
-            light.enabled = false;
+        bool[] lightsEnabled = new bool[lights.Length];
+        for (int i = 0; i < lights.Length; i++) {
+            lightsEnabled[i] = lights[i].enabled;
+            lights[i].enabled = false;
         }
 
         var ambientIntensity = RenderSettings.ambientIntensity;
@@ -76,8 +78,8 @@ public class ModelSpriter {
         c.targetTexture = null;
         RenderTexture.active = null;
         rt.Release();
-        foreach (var light in lights) {
-            light.enabled = true;
+        for (int i = 0; i < lights.Length; i++) {
+            lights[i].enabled = lightsEnabled[i];
         }
         RenderSettings.ambientIntensity = ambientIntensity;
 
