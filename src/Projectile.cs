@@ -542,7 +542,7 @@ public class Projectile : Entity, IHittable
 
         // Terrain is ray-cast over one step's travel (MoveSpeed × deltaTime) so fast shots cannot
         // skip through walls between steps. Mines and grenades use their collider instead.
-        if (!hasHit || (!hasDetonated))
+        if (!hasHit)
         {
             if (this.Type != ProjectileTypes.Mine && this.Type != ProjectileTypes.Grenade)
             {
@@ -615,10 +615,9 @@ public class Projectile : Entity, IHittable
 
                 hittable.ReceiveDamage(this.weaponPacket, ip);
 
-                // The final value depends only on the penetrate flag and the terrain layer.
-                // Terrain always stops the projectile, and a non-penetrating weapon always
-                // detonates.
-                canPenetrate = !weaponData.damageFlags.penetrate || ip.Layer == Layers.ValueToID[Layers.Value.Terrain];
+                // A bounced projectile survives. Otherwise terrain always stops the projectile,
+                // and a non-penetrating weapon always detonates.
+                canPenetrate = canPenetrate && (!weaponData.damageFlags.penetrate || ip.Layer == Layers.ValueToID[Layers.Value.Terrain]);
                 if (canPenetrate) this.hasDetonated = true;
 
                 Weapon.SplashDamage(ip.Point, this.weaponPacket, 0.25f);
@@ -1298,12 +1297,11 @@ public class Projectile : Entity, IHittable
         if (this.weaponData.decalData)
             FXDecal.Create(this.transform.position + Singleton<LevelGenerator>.Instance.FloorOffset, Vector3.up, this.weaponData.decalData, this.Color);
 
-        // Capture the fragment point before DestroySelf, because DestroySelf moves the transform
-        // and despawns this instance; fragments are spawned after it so they are not affected by
-        // this projectile's teardown.
+        // Fragments are spawned before DestroySelf, because DestroySelf despawns this instance
+        // and resets its rotation and data.
         var fragmentPoint = this.Position;
-        DestroySelf(this.Position, false);
         Fragment(fragmentPoint, impactNormal, -1, this.weaponData.fragmentData);
+        DestroySelf(this.Position, false);
     }
 
     private static List<Ship> targetBuffer = new List<Ship>(32);
