@@ -40,8 +40,8 @@ public class RDetailer : MonoBehaviour
 				break;
 			}
 
-			pos += transform.right * size.x;
-			length += size.x;
+			pos += transform.right * (size.x * mesh.bounds.size.x);
+			length += size.x * mesh.bounds.size.x;
 
 			// Stops before any piece would run past the box's right edge.
 			if (length > transform.lossyScale.x)
