@@ -47,7 +47,7 @@ public abstract class RObject : MonoBehaviour
 
 			if (delayTimer <= 0)
 			{
-				Activate();
+				OnActivated();
 			}
 		}
 	}
@@ -65,8 +65,8 @@ public abstract class RObject : MonoBehaviour
 		if (delay > 0)
 		{
 			delayTimer = delay;
-			// Setting delay to -1 makes it one-shot: the timer's later Activate call runs
-			// OnActivated at once.
+			// Setting delay to -1 makes it one-shot: when the timer expires it runs
+			// OnActivated directly.
 			delay = -1;
 		}
 		else
