@@ -16,8 +16,8 @@ public class Rangefinder : MonoBehaviour
 	float lightIntensityMin = 0.25f;
 
 	/// <summary>
-	/// Spawns from the FX pool, so Init runs again on every reuse and adds another Light and Ray
-	/// child each time.
+	/// Spawns from the FX pool, so Init runs again on every reuse and reuses the Light and Ray
+	/// children made on first use.
 	/// </summary>
 	public static Rangefinder Create(Vector3 pos, Transform parent, Color color)
 	{
@@ -37,15 +37,21 @@ public class Rangefinder : MonoBehaviour
 	void Init(Color color)
 	{
 		// Set up Light
-		light = new GameObject("Light").AddComponent<Light>();
-		light.gameObject.AddComponent<AlloyAreaLight>();
-		light.transform.SetParent(transform, false);
-		light.shadows = LightShadows.None;
+		if (light == null)
+		{
+			light = new GameObject("Light").AddComponent<Light>();
+			light.gameObject.AddComponent<AlloyAreaLight>();
+			light.transform.SetParent(transform, false);
+			light.shadows = LightShadows.None;
+		}
 		light.color = color;
 
 		// Set up Ray
-		ray = new GameObject("Ray").AddComponent<LineRenderer>();
-		ray.transform.SetParent(transform, false);
+		if (ray == null)
+		{
+			ray = new GameObject("Ray").AddComponent<LineRenderer>();
+			ray.transform.SetParent(transform, false);
+		}
 		ray.SetPosition(0, Vector3.zero);
 		ray.SetPosition(1, Vector3.forward * range);
 		ray.material = rayMaterial;
