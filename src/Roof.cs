@@ -83,7 +83,7 @@ public class Roof : MonoBehaviour
 
 			// Each fade starts from the current alpha, so a reversed fade carries on smoothly. A
 			// full fade takes 1/fadeSpeed = 0.25 s.
-			var tween = LeanTween.value(transparentMaterials[0].GetColor("_Color").a, alpha, 1f / fadeSpeed);
+			var tween = LeanTween.value(gameObject, transparentMaterials[0].GetColor("_Color").a, alpha, 1f / fadeSpeed);
 			tween.setEase(LeanTweenType.easeOutSine);
 			tween.setOnUpdate(OnValueCallback);
 			tween.setOnComplete(OnTransparentFadeCompleted);
@@ -94,7 +94,7 @@ public class Roof : MonoBehaviour
 			hiddenRoofs.Remove(this);
 
 			// The opaque mesh returns only when the fade completes, so the fade itself is visible.
-			var tween = LeanTween.value(transparentMaterials[0].GetColor("_Color").a, alpha, 1f / fadeSpeed);
+			var tween = LeanTween.value(gameObject, transparentMaterials[0].GetColor("_Color").a, alpha, 1f / fadeSpeed);
 			tween.setEase(LeanTweenType.easeOutSine);
 			tween.setOnUpdate(OnValueCallback);
 			tween.setOnComplete(OnOpaqueFadeCompleted);
