@@ -301,7 +301,7 @@ public class Room : MonoBehaviour
             closed.Add(rm.Id);
 
             //Check for target room
-            if (IsRoomAccesibleFromThisRoom(target)) { return true; }
+            if (rm.IsRoomAccesibleFromThisRoom(target)) { return true; }
 
             //Recursively check all connecting rooms
             foreach (var c in rm.connections)
@@ -503,7 +503,7 @@ public class Room : MonoBehaviour
     public bool IsReachable(Room r)
     {
         //Check if forcefields are down
-        foreach (var group in r.forcefieldGroups)
+        foreach (var group in forcefieldGroups)
         {
             if (group.Key == r.Id && group.Value[0].IsFieldActive)
             {
@@ -513,7 +513,7 @@ public class Room : MonoBehaviour
         //Check if barricades are down
         foreach (var group in barricadeGroups)
         {
-            if (group.Key == r.Id && !group.Value[0].gameObject.activeSelf)
+            if (group.Key == r.Id && group.Value[0].gameObject.activeSelf)
             {
                 return false;
             }
