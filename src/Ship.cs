@@ -2047,7 +2047,7 @@ public class Ship : Entity, IHittable
 
       foreach (AIShip turret in Turrets)
       {
-        turret.Ship.AddExternalTorque(torque, useMass, true);
+        turret.Ship.AddOwnerTorque(torque);
       }
     }
   }
@@ -5432,8 +5432,8 @@ public class Ship : Entity, IHittable
 
     // Firing, charging, jumping or interacting breaks the cloak. Cloak must be called every frame
     // to keep it.
-    if (Primary.LastWeaponFire.LastFireTime == Time.time || Primary.ChargedThisFrame ||
-      Secondary.LastWeaponFire.LastFireTime == Time.time ||
+    if ((Primary && (Primary.LastWeaponFire.LastFireTime == Time.time || Primary.ChargedThisFrame)) ||
+      (Secondary && Secondary.LastWeaponFire.LastFireTime == Time.time) ||
       jumpChargedThisFrame || InteractedThisFrame)
     {
       Decloak();

@@ -189,6 +189,26 @@ public class WeaponTests : GameTest, System.IDisposable
 		Assert.Equal(100f, other.Hull);
 	}
 
+	// A head-on hit yaws the ship, which hands the turn on to the turret it carries (a ship of its
+	// own that follows the hull) and takes the hit.
+	[Fact]
+	public void A_ship_carrying_a_turret_takes_a_head_on_hit()
+	{
+		var gun = Content.Gun();
+		gun.damage = Content.Value(20f);
+		gun.impactForce = Content.Value(10f);
+		ShipData carrier = Content.Ship(ShipClasses.Common);
+		ShipData turret = Content.Ship(ShipClasses.Common);
+		turret.aiData = ScriptableObject.CreateInstance<AIData>();
+		carrier.turrets.Add(new TurretParams { prefab = turret });
+		Ship player = Make(ShipClasses.Player, Vector3.zero, Composer.PlayerTeam, gun);
+		Ship enemy = Ship.Create(carrier, new Vector3(0, 0, 4), Quaternion.Euler(0, 180, 0), Composer.EnemyTeam);
+		Assert.True(player.Primary.Fire());
+		Strike(Shots().Single(), enemy);
+		Assert.Equal(80f, enemy.Hull);
+		Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+	}
+
 	// A penetrating shot goes on through a ship, damaging it once while it passes; a plain shot
 	// ends on the first ship it hits.
 	[Theory]
