@@ -119,12 +119,13 @@ public class ShipCamera : MonoBehaviour
 
 		if(player.Ship.gameObject.activeSelf){
 			RaycastHit hit;
+			playerLook = player.Ship.transform.position;
 			if (Physics.Raycast(ray, out hit, Mathf.Infinity, 1 << 18))
 			{
 				playerLook = hit.point;
 			}
 
-			Vector3 dir = (hit.point - player.Ship.transform.position);
+			Vector3 dir = (playerLook - player.Ship.transform.position);
 			float lookStrength = dir.magnitude;
 			const int minLook = 0;
 			const int maxLook = 15;
