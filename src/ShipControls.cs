@@ -52,15 +52,18 @@ public class ShipControls : MonoBehaviour
             return;
 
         // determine input type by checking type of last interaction
-        if (player.inputType == InputTypes.MouseKeyboard)
+        // The controller follows the type of the most recently active device. With no joystick
+        // attached it always falls back to mouse and keyboard.
+        Rewired.Controller lastActive = rPlayer.controllers.GetLastActiveController();
+        if (rPlayer.controllers.joystickCount == 0)
         {
-            // The controller is switched as soon as a joystick is attached and any controller
-            // reports recent activity. It only switches back to mouse and keyboard when no
-            // joystick remains.
-            if (rPlayer.controllers.joystickCount > 0 && rPlayer.controllers.GetLastActiveController() != null)
-                player.inputType = InputTypes.Joystick;
+            player.inputType = InputTypes.MouseKeyboard;
         }
-        else if (rPlayer.controllers.joystickCount == 0)
+        else if (lastActive != null && lastActive.type == Rewired.ControllerType.Joystick)
+        {
+            player.inputType = InputTypes.Joystick;
+        }
+        else if (lastActive != null && (lastActive.type == Rewired.ControllerType.Mouse || lastActive.type == Rewired.ControllerType.Keyboard))
         {
             player.inputType = InputTypes.MouseKeyboard;
         }

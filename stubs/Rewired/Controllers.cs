@@ -3,10 +3,13 @@ using System.Collections.Generic;
 
 namespace Rewired
 {
-	public enum ControllerType { Keyboard, Joystick }
+	public enum ControllerType { Keyboard, Mouse, Joystick }
 	public enum ControllerElementType { Button, Axis }
 
-	public class Controller { }
+	public class Controller
+	{
+		public ControllerType type;
+	}
 
 	public class ActionElementMap
 	{
