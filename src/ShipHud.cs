@@ -545,7 +545,7 @@ public class ShipHud : MonoBehaviour
             Vector3 direction = Ship.transform.InverseTransformPoint(o.transform.position);
             // With the crosshair showing (mouse and keyboard), the dots ring the crosshair;
             // otherwise they ring the ship's screen position.
-            Vector3 anchor = crosshair.gameObject.activeSelf ? crosshair.transform.localPosition : player.ui.WorldToCanvasPoint(Ship.transform.position);
+            Vector3 anchor = crosshair.gameObject.activeSelf ? crosshair.transform.localPosition : transform.InverseTransformPoint(player.ui.WorldToCanvasPoint(Ship.transform.position));
             // Each dot sits 21 units from the anchor along the normalized direction, so distance
             // from the ship does not matter.
             orbitors[i].transform.localPosition = anchor + direction.normalized * 21;
