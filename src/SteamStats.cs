@@ -125,7 +125,8 @@ public class SteamStats : Singleton<SteamStats>
         float dataPercent = 0;
         foreach (TALSALIX.Player player in Session.Players)
         {
-            dataPercent += player.trackerSession.DataCollected / player.trackerSession.DataDropped / Session.Players.Count;
+            if (player.trackerSession.DataDropped != 0)
+                dataPercent += player.trackerSession.DataCollected / player.trackerSession.DataDropped / Session.Players.Count;
         }
         SteamHelper.UpdateStatAvg(StatTypes.AvgDataPercent, dataPercent);
 

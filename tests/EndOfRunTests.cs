@@ -303,6 +303,18 @@ public class EndOfRunTests : GameTest, IDisposable
 		NoExceptions();
 	}
 
+	// A run in which no data was dropped adds none collected to the uploaded average.
+	[Fact]
+	public void No_dropped_data_counts_as_none_collected()
+	{
+		Playing(Session.Modes.Global);
+		session.LevelCompleted(level);
+		Singleton<SteamStats>.Instance.Upload();
+		Host.Run(0.1f);
+		Assert.Equal(0f, SteamHelper.GetStatFloat(StatTypes.AvgDataPercent));
+		NoExceptions();
+	}
+
 	// The session summary uploads the run; a run lost in Normal or Weekly mode may restart, a
 	// won run or a Daily only exits.
 	[Theory]
