@@ -11,6 +11,7 @@ public class TextDecrypter : MonoBehaviour {
   private TextMeshProUGUI label;
   private string text;
   StringBuilder sb = new StringBuilder();
+  private Coroutine typing;
 
   void Awake() {
     label = GetComponent<TextMeshProUGUI>();
@@ -22,7 +23,8 @@ public class TextDecrypter : MonoBehaviour {
     label.alpha = 1;
     sb.Remove(0, sb.Length);
     // The total time is split evenly over all characters; an empty string divides by zero.
-    StartCoroutine(Timer(time / text.Length));
+    if (typing != null) StopCoroutine(typing);
+    typing = StartCoroutine(Timer(time / text.Length));
   }
 
   public void FadeOut() {
