@@ -501,6 +501,7 @@ public class TextPopup : MonoBehaviour {
     {
         if (wp.Damage * ip.DamageMod <= 0)
         {
+            Despawn();
             return;
         }
         type = Types.Impact;
