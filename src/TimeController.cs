@@ -12,7 +12,7 @@ public class TimeController : Singleton<TimeController>
     private float cachedFixedTimeScale;
 
     // Cache the current time scale in order to restore on Resume
-    private float lastTimeScale;
+    private float lastTimeScale = 1.0f;
 
     private float resumeTimeScale;
 
