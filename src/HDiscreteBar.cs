@@ -105,7 +105,7 @@ public class HDiscreteBar : MonoBehaviour
 
         // The tween always starts from 0, so each call refills from empty over 0.15 s; SetValue(3)
         // clicks as the count steps up to 1, 2 and 3.
-        var tween = LeanTween.value(0, val, 0.15f);
+        var tween = LeanTween.value(gameObject, 0, val, 0.15f);
 
         tween.setEase(LeanTweenType.easeInOutCubic);
 

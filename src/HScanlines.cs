@@ -64,7 +64,7 @@ public class HScanlines : MonoBehaviour
 
         // Drives the vertical scale from 1 to 0 over 0.125 s, squashing the lines toward the
         // centre.
-        LTDescr l = LeanTween.value(1, 0, 0.125f);
+        LTDescr l = LeanTween.value(gameObject, 1, 0, 0.125f);
         l.setEaseInOutCubic();
         l.setOnUpdate(OnShiftUpdate);
         l.setOnComplete(OnShiftOutComplete);

@@ -60,7 +60,7 @@ public class HTransition : MonoBehaviour
 	{
 		// Cancels any running tween on this object so two fades never fight over alpha.
 		LeanTween.cancel(gameObject);
-		LTDescr lt = LeanTween.value(0, 1, duration);
+		LTDescr lt = LeanTween.value(gameObject, 0, 1, duration);
 		lt.setEase(LeanTweenType.easeInOutCubic);
 		lt.setOnUpdate(OnAlphaUpdate);
 		lt.setOnComplete(OnComplete);
@@ -70,7 +70,7 @@ public class HTransition : MonoBehaviour
 	{
 		LeanTween.cancel(gameObject);
 		// Starts from the current alpha, so a fade out begun mid fade in has no jump.
-		LTDescr lt = LeanTween.value(group.alpha, 0, duration);
+		LTDescr lt = LeanTween.value(gameObject, group.alpha, 0, duration);
 		lt.setEase(LeanTweenType.easeInOutCubic);
 		lt.setOnUpdate(OnAlphaUpdate);
 		lt.setOnComplete(OnComplete);

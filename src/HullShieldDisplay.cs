@@ -28,7 +28,7 @@ public class HullShieldDisplay : UIObject
             {
                 lastValue = player.Ship.TotalHealth;
                 LeanTween.cancel(gameObject);
-                lt = LeanTween.value(internalValue, player.Ship.TotalHealth, 0.5f);
+                lt = LeanTween.value(gameObject, internalValue, player.Ship.TotalHealth, 0.5f);
                 lt.setEase(LeanTweenType.easeOutSine);
                 lt.setOnUpdate(OnUpdateValue);
             }

@@ -16,7 +16,7 @@ public class MenuHologram : MonoBehaviour
         LeanTween.cancel(gameObject);
         gameObject.SetActive(true);
         // Stretch and collapse each take half the duration, 0.15 seconds.
-        LTDescr td = LeanTween.value(0, 1, shiftDuration / 2);
+        LTDescr td = LeanTween.value(gameObject, 0, 1, shiftDuration / 2);
         td.setEaseInOutCubic();
         td.setOnUpdate(OnShiftUpdate);
         td.setOnComplete(OnShiftInComplete);
@@ -30,7 +30,7 @@ public class MenuHologram : MonoBehaviour
     void ShiftOut()
     {
         LeanTween.cancel(gameObject);
-        LTDescr td = LeanTween.value(1, 0, shiftDuration / 2);
+        LTDescr td = LeanTween.value(gameObject, 1, 0, shiftDuration / 2);
         td.setEaseInOutCubic();
         td.setOnUpdate(OnShiftUpdate);
         td.setOnComplete(OnShiftOutComplete);
