@@ -459,6 +459,7 @@ public class Projectile : Entity, IHittable
             this.rigidbody.WakeUp();
             this.rigidbody.velocity = this.lastVel;
             this.rigidbody.angularVelocity = this.lastTorque;
+            this.lastVel = this.lastTorque = Vector3.zero;
         }
     }
 

@@ -1632,6 +1632,7 @@ public class Ship : Entity, IHittable
       rigidbody.WakeUp();
       rigidbody.velocity = lastVel;
       rigidbody.angularVelocity = lastTorque;
+      lastVel = lastTorque = Vector3.zero;
     }
 
     UpdateTerrainModifier();
