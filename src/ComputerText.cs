@@ -18,6 +18,7 @@ public class ComputerText : MonoBehaviour
 	private float delayPerCharacter = 0.1f;
 
 	StringBuilder sb = new StringBuilder();
+	private Coroutine typing;
 
 	/// <summary>
 	/// The builder is cleared, so each new text replaces earlier ones.
@@ -27,7 +28,8 @@ public class ComputerText : MonoBehaviour
 		this.text = text;
 		curIndex = 0;
 		sb.Length = 0;
-		StartCoroutine(UpdateText());
+		if (typing != null) StopCoroutine(typing);
+		typing = StartCoroutine(UpdateText());
 	}
 	
 	IEnumerator UpdateText()
