@@ -66,7 +66,7 @@ public class HSummary : MonoBehaviour
                 case StatTypes.NumData: value = tracker.DataCollected; break;
                 // Percent of dropped data that was collected, e.g. 30 collected of 40 dropped
                 // gives 75.
-                case StatTypes.NumDataPercent: value = (tracker.DataCollected / tracker.DataDropped) * 100; break;
+                case StatTypes.NumDataPercent: if (tracker.DataDropped != 0) value = (tracker.DataCollected / tracker.DataDropped) * 100; break;
                 case StatTypes.NumTime: value = tracker.GameTime; break;
             }
 
