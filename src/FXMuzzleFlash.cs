@@ -52,7 +52,7 @@ public class FXMuzzleFlash : MonoBehaviour
 	}
 	private static FXMuzzleFlash Create(Vector3 pos, Quaternion rot, Transform parent)
 	{
-		FXMuzzleFlash fXMuzzleFlash = ((Component)PoolHelper.Get(PoolHelper.Types.MuzzleFlash).Spawn(PooledAssets.MuzzleFlash, pos, rot, parent)).GetComponent<FXMuzzleFlash>();
+		FXMuzzleFlash fXMuzzleFlash = PoolHelper.Get(PoolHelper.Types.MuzzleFlash).Spawn(PooledAssets.MuzzleFlash, pos, rot, parent).GetComponent<FXMuzzleFlash>();
 		// Captures the prefab's local scale at spawn so Play can scale the mesh relative to it;
 		// Load sets the scale to zero later, so this must run first.
 		fXMuzzleFlash.muzzleScale = fXMuzzleFlash.transform.localScale;

@@ -18,19 +18,19 @@ public class FXOneshot : MonoBehaviour
 		fXOneshot.SetColor(color);
 		// Child index 5 is assumed to be a particle system in the teleport prefab; changing the
 		// prefab's hierarchy order breaks this.
-		ParticleSystem component = ((Component)fXOneshot.transform.GetChild(5)).GetComponent<ParticleSystem>();
+		ParticleSystem component = fXOneshot.transform.GetChild(5).GetComponent<ParticleSystem>();
 		ParticleSystem.MainModule main = component.main;
 		if (!fXOneshot.teleportLifetime.HasValue)
 		{
 			fXOneshot.teleportLifetime = main.startLifetime.constant;
 		}
 		// Divides the lifetime by the speed; with speed 2 and lifetime 1 this gives 0.5.
-		main.startLifetime = (ParticleSystem.MinMaxCurve)(fXOneshot.teleportLifetime.Value / simulationSpeed);
+		main.startLifetime = fXOneshot.teleportLifetime.Value / simulationSpeed;
 		LightFX.Create(pos, new LightFX.Params(1.6f * simulationSpeed, size * 4f, 2f), Colors.Blast.Color, false, null, true);
 	}
 	private static FXOneshot CreateFX(Vector3 pos, FXOneshot prefab)
 	{
-		return ((Component)PoolHelper.Get(PoolHelper.Types.FX).Spawn(prefab.transform, pos, Quaternion.identity)).GetComponent<FXOneshot>();
+		return PoolHelper.Get(PoolHelper.Types.FX).Spawn(prefab.transform, pos, Quaternion.identity).GetComponent<FXOneshot>();
 	}
 	private void Awake()
 	{

@@ -10,19 +10,19 @@ public class FXOverload : MonoBehaviour
 
 	public static void Create(Vector3 pos, Transform parent, float size, float lifetime, Color color)
 	{
-		FXOverload fXOverload = ((Component)PoolHelper.Get(PoolHelper.Types.FX).Spawn(PooledAssets.Overload, pos, Quaternion.identity, parent)).GetComponent<FXOverload>();
+		FXOverload fXOverload = PoolHelper.Get(PoolHelper.Types.FX).Spawn(PooledAssets.Overload, pos, Quaternion.identity, parent).GetComponent<FXOverload>();
 		fXOverload.Init(size, lifetime, color);
 	}
 	private void Awake()
 	{
-		glow = ((Component)this).gameObject.GetComponent<ParticleSystem>();
+		glow = gameObject.GetComponent<ParticleSystem>();
 	}
 	private void Init(float size, float lifetime, Color color)
 	{
 		ParticleSystem.MainModule main = glow.main;
-		main.startSize = (ParticleSystem.MinMaxCurve)size;
-		main.startLifetime = (ParticleSystem.MinMaxCurve)lifetime;
-		main.startColor = (ParticleSystem.MinMaxGradient)color.SetAlpha(0.15f);
+		main.startSize = size;
+		main.startLifetime = lifetime;
+		main.startColor = color.SetAlpha(0.15f);
 		glow.Play();
 	}
 	/// <summary>
@@ -30,7 +30,7 @@ public class FXOverload : MonoBehaviour
 	/// </summary>
 	private void OnDetach()
 	{
-		((Component)this).transform.parent = null;
+		transform.parent = null;
 	}
 	private void OnDespawned()
 	{

@@ -23,7 +23,7 @@ public class FXParticles : MonoBehaviour
 		set
 		{
 			ParticleSystem.MainModule main = System.main;
-			main.startLifetime = (ParticleSystem.MinMaxCurve)value;
+			main.startLifetime = value;
 		}
 	}
 
@@ -36,7 +36,7 @@ public class FXParticles : MonoBehaviour
 		set
 		{
 			ParticleSystem.MainModule main = System.main;
-			main.startSize = (ParticleSystem.MinMaxCurve)value;
+			main.startSize = value;
 		}
 	}
 
@@ -68,7 +68,7 @@ public class FXParticles : MonoBehaviour
 		set
 		{
 			ParticleSystem.LimitVelocityOverLifetimeModule limitVelocityOverLifetime = System.limitVelocityOverLifetime;
-			limitVelocityOverLifetime.drag = (ParticleSystem.MinMaxCurve)value;
+			limitVelocityOverLifetime.drag = value;
 			// Drag of zero or less disables the limit-velocity module entirely.
 			limitVelocityOverLifetime.enabled = value > 0f;
 		}
@@ -83,7 +83,7 @@ public class FXParticles : MonoBehaviour
 		set
 		{
 			ParticleSystem.MainModule main = System.main;
-			main.startColor = (ParticleSystem.MinMaxGradient)value;
+			main.startColor = value;
 		}
 	}
 
@@ -143,7 +143,7 @@ public class FXParticles : MonoBehaviour
 		// stay where they are emitted.
 		main.playOnAwake = false;
 		main.loop = false;
-		main.startSpeed = (ParticleSystem.MinMaxCurve)0f;
+		main.startSpeed = 0f;
 		ParticleSystem.EmissionModule emission = System.emission;
 		emission.enabled = false;
 		ParticleSystem.ShapeModule shape = System.shape;

@@ -30,23 +30,23 @@ public class FXPulse : FXBase
 	public static FXPulse Create(Transform parent, PulseData data, float size, Color color)
 	{
 		FXPulse prefab = PooledAssets.Pulse;
-		FXPulse component = ((Component)PoolHelper.Get(prefab.Pool).Spawn(prefab.transform, parent)).GetComponent<FXPulse>();
+		FXPulse component = PoolHelper.Get(prefab.Pool).Spawn(prefab.transform, parent).GetComponent<FXPulse>();
 		component.Init(data, size, color);
 		return component;
 	}
 	private void Init(PulseData data, float size, Color color)
 	{
 		this.data = data;
-		((Renderer)renderer).material = data.material;
+		renderer.material = data.material;
 		ParticleSystem.SizeOverLifetimeModule sizeOverLifetime = system.sizeOverLifetime;
 		// Grows from 1 up to data.size over the lifetime, multiplied by the particle's start size.
 		sizeOverLifetime.size = new ParticleSystem.MinMaxCurve(1f, data.size);
 		ParticleSystem.MainModule main = system.main;
-		main.startColor = (ParticleSystem.MinMaxGradient)color;
+		main.startColor = color;
 		ParticleSystem.ColorOverLifetimeModule colorOverLifetime = system.colorOverLifetime;
-		colorOverLifetime.color = (ParticleSystem.MinMaxGradient)data.color;
+		colorOverLifetime.color = data.color;
 		ParticleSystem.RotationOverLifetimeModule rotationOverLifetime = system.rotationOverLifetime;
 		// Only the X axis is set; Y and Z keep their prefab values.
-		rotationOverLifetime.x = (ParticleSystem.MinMaxCurve)data.rotation;
+		rotationOverLifetime.x = data.rotation;
 	}
 }

@@ -23,9 +23,9 @@ public class FXRing : MonoBehaviour
 
 	private void Awake()
 	{
-		renderer = ((Component)this).gameObject.AddComponent<MeshRenderer>();
-		((Renderer)renderer).material = material;
-		MeshFilter component = ((Component)this).gameObject.AddComponent<MeshFilter>();
+		renderer = gameObject.AddComponent<MeshRenderer>();
+		renderer.material = material;
+		MeshFilter component = gameObject.AddComponent<MeshFilter>();
 		component.sharedMesh = mesh;
 	}
 	public static FXRing Create(Vector3 pos, Vector3 normal, Transform parent, Ring ring, float size, Color color)
@@ -33,7 +33,7 @@ public class FXRing : MonoBehaviour
 		// The mesh's forward axis is aligned with the surface normal; a zero normal gives no
 		// usable direction.
 		Quaternion rot = Quaternion.LookRotation(normal);
-		FXRing component = ((Component)PoolHelper.Get(PoolHelper.Types.Ring).Spawn(PooledAssets.Ring, pos, rot, parent)).GetComponent<FXRing>();
+		FXRing component = PoolHelper.Get(PoolHelper.Types.Ring).Spawn(PooledAssets.Ring, pos, rot, parent).GetComponent<FXRing>();
 		component.Init(ring, size, color);
 		return component;
 	}
@@ -41,9 +41,9 @@ public class FXRing : MonoBehaviour
 	{
 		this.ring = ring;
 		this.color = color;
-		((Renderer)renderer).material.SetTexture(ShaderHelper.MainTexID, ring.texture);
-		((Renderer)renderer).material.SetColor(ShaderHelper.TintColorID, color);
-		((Component)this).transform.localScale = Vector3.one * size;
+		renderer.material.SetTexture(ShaderHelper.MainTexID, ring.texture);
+		renderer.material.SetColor(ShaderHelper.TintColorID, color);
+		transform.localScale = Vector3.one * size;
 		// A lifetime of zero or less never counts down, so such a ring never despawns by itself.
 		lifetime = ring.lifetime;
 	}
@@ -61,8 +61,8 @@ public class FXRing : MonoBehaviour
 		// Quartic fade: at half of the lifetime left the alpha is 0.0625, so the ring stays bright
 		// and then drops off late.
 		float num = Mathf.Pow(lifetime / ring.lifetime, 4f);
-		((Renderer)renderer).material.SetColor(ShaderHelper.TintColorID, color.SetAlpha(num));
-		((Component)this).transform.localScale += Vector3.one * ring.expansionRate * Time.deltaTime;
+		renderer.material.SetColor(ShaderHelper.TintColorID, color.SetAlpha(num));
+		transform.localScale += Vector3.one * ring.expansionRate * Time.deltaTime;
 	}
 	public void Despawn()
 	{
@@ -73,6 +73,6 @@ public class FXRing : MonoBehaviour
 	/// </summary>
 	private void OnDespawned()
 	{
-		((Component)this).transform.parent = null;
+		transform.parent = null;
 	}
 }

@@ -17,11 +17,11 @@ public class FXRipple : MonoBehaviour
 	{
 		// Accessing .material makes a per-instance copy, so the colours set here do not touch the
 		// shared asset.
-		material = ((Renderer)base.GetComponent<MeshRenderer>()).material;
+		material = base.GetComponent<MeshRenderer>().material;
 	}
 	public static void Create(Vector3 pos, float size, float intensity, float lifetime, Color color1, Color color2)
 	{
-		FXRipple fXRipple = ((Component)PoolHelper.Get(PoolHelper.Types.FX).Spawn(PooledAssets.Ripple, pos, UnityEngine.Random.rotation)).GetComponent<FXRipple>();
+		FXRipple fXRipple = PoolHelper.Get(PoolHelper.Types.FX).Spawn(PooledAssets.Ripple, pos, UnityEngine.Random.rotation).GetComponent<FXRipple>();
 		fXRipple.Init(size, intensity, lifetime, color1, color2);
 	}
 	private void Init(float size, float intensity, float lifetime, Color color1, Color color2)

@@ -32,14 +32,14 @@ public class FXSparks : MonoBehaviour
 	public static FXSparks CreateCone(Vector3 pos, Vector3 dir, Transform parent, float speed, int count, Sparks sparks, Color color, bool loop = false)
 	{
 		Quaternion rot = Quaternion.LookRotation(dir);
-		FXSparks component = ((Component)PoolHelper.Get(PoolHelper.Types.Sparks).Spawn(PooledAssets.Sparks, pos, rot, parent)).GetComponent<FXSparks>();
+		FXSparks component = PoolHelper.Get(PoolHelper.Types.Sparks).Spawn(PooledAssets.Sparks, pos, rot, parent).GetComponent<FXSparks>();
 		component.SetCone();
 		component.Init(speed, count, sparks, color, loop);
 		return component;
 	}
 	public static FXSparks CreateSphere(Vector3 pos, Transform parent, float speed, int count, Sparks sparks, Color color, bool loop = false)
 	{
-		FXSparks component = ((Component)PoolHelper.Get(PoolHelper.Types.Sparks).Spawn(PooledAssets.Sparks, pos, Quaternion.identity, parent)).GetComponent<FXSparks>();
+		FXSparks component = PoolHelper.Get(PoolHelper.Types.Sparks).Spawn(PooledAssets.Sparks, pos, Quaternion.identity, parent).GetComponent<FXSparks>();
 		component.SetSphere();
 		component.Init(speed, count, sparks, color, loop);
 		return component;
@@ -63,9 +63,9 @@ public class FXSparks : MonoBehaviour
 		particles.Reset();
 		ParticleSystem.MainModule main = particles.System.main;
 		main.loop = loop;
-		main.startLifetime = (ParticleSystem.MinMaxCurve)sparks.lifetime;
-		main.gravityModifier = (ParticleSystem.MinMaxCurve)sparks.gravity;
-		main.startColor = (ParticleSystem.MinMaxGradient)color;
+		main.startLifetime = sparks.lifetime;
+		main.gravityModifier = sparks.gravity;
+		main.startColor = color;
 		// Speed varies between 0.66 and 1.33 times the given speed; 10 gives 6.6 to 13.3.
 		main.startSpeed = new ParticleSystem.MinMaxCurve(speed * 0.66f, speed * 1.33f);
 		main.startRotation = new ParticleSystem.MinMaxCurve(0, 360);
@@ -81,14 +81,14 @@ public class FXSparks : MonoBehaviour
 		ParticleSystem.SizeOverLifetimeModule sizeOverLifetime = particles.System.sizeOverLifetime;
 		sizeOverLifetime.size = new ParticleSystem.MinMaxCurve(1f, sparks.size);
 		ParticleSystem.ColorOverLifetimeModule colorOverLifetime = particles.System.colorOverLifetime;
-		colorOverLifetime.color = (ParticleSystem.MinMaxGradient)sparks.gradient;
+		colorOverLifetime.color = sparks.gradient;
 		ParticleSystem.EmissionModule emission = particles.System.emission;
 		emission.enabled = loop;
 		if (loop)
 		{
-			emission.rateOverTime = (ParticleSystem.MinMaxCurve)(float)count;
+			emission.rateOverTime = count;
 			// Integer division: a count of 5 gives 2 particles per unit of distance.
-			emission.rateOverDistance = (ParticleSystem.MinMaxCurve)(float)(count / 2);
+			emission.rateOverDistance = count / 2;
 			particles.System.Play();
 		}
 		else

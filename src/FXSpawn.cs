@@ -31,7 +31,7 @@ public class FXSpawn : FXBase
 	public static FXSpawn Create(Vector3 pos, Transform parent, float size, float duration, Color color)
 	{
 		FXSpawn spawnFX = Singleton<SharedAssets>.Instance.fx.spawnFX;
-		FXSpawn component = ((Component)PoolHelper.Get(PoolHelper.Types.FX).Spawn(spawnFX.transform, pos, Quaternion.identity, parent)).GetComponent<FXSpawn>();
+		FXSpawn component = PoolHelper.Get(PoolHelper.Types.FX).Spawn(spawnFX.transform, pos, Quaternion.identity, parent).GetComponent<FXSpawn>();
 		component.Init(size, duration, color);
 		return component;
 	}
@@ -44,7 +44,7 @@ public class FXSpawn : FXBase
 		lifetime = duration;
 		ParticleSystem.MainModule main = system.main;
 		main.simulationSpace = ParticleSystemSimulationSpace.Local;
-		((Renderer)renderer).material = material;
+		renderer.material = material;
 		ParticleSystem.EmitParams emitParams = default(ParticleSystem.EmitParams);
 		emitParams.startColor = color;
 		emitParams.startSize = size;
@@ -78,8 +78,8 @@ public class FXSpawn : FXBase
 		Vector3 position2 = new Vector3(0f - num4, 0f, 0f - num5);
 		FXBase.particleBuffer[0].position = position;
 		FXBase.particleBuffer[1].position = position2;
-		((Component)trails[0]).transform.localPosition = position;
-		((Component)trails[1]).transform.localPosition = position2;
+		trails[0].transform.localPosition = position;
+		trails[1].transform.localPosition = position2;
 		// The sparks grow from 1.5 to 3 times the size, following a cubic ease-in.
 		float num6 = (1f + Mathf.Pow(num / duration, 3f)) * size * 1.5f;
 		FXBase.particleBuffer[0].startSize = num6;
@@ -88,7 +88,7 @@ public class FXSpawn : FXBase
 		// Over the duration the centre grows from 2.5 to 5 times the size and fades in from
 		// transparent to opaque on the same cubic curve.
 		FXBase.particleBuffer[2].startSize = (0.5f + num3 / 2f) * size * 5f;
-		FXBase.particleBuffer[2].startColor = (Color32)color.SetAlpha(num3);
+		FXBase.particleBuffer[2].startColor = color.SetAlpha(num3);
 		SetBuffer();
 		UpdateLifetime();
 	}

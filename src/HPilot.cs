@@ -112,7 +112,7 @@ public class HPilot : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, 
 	/// </summary>
 	private void OnClicked()
 	{
-		if ((bool)selector)
+		if (selector)
 		{
 			// Closing the selector this way shows the portrait again without picking a pilot.
 			Object.Destroy(selector.gameObject);

@@ -33,32 +33,32 @@ public class Model : MonoBehaviour {
   public static Model Create(MeshData meshData, Vector3 pos, Quaternion rot, Transform parent, int layer) {
     // Every effect type is drawn from the same Model pool, so each Init method must reset the
     // state it relies on, such as type, material, mesh and scale.
-    var m = ((GameObject)PoolHelper.Get(PoolHelper.Types.Model).Spawn(SharedAssets.Instance.fx.model.transform, pos, rot, parent).gameObject).GetComponent<Model>();
+    var m = PoolHelper.Get(PoolHelper.Types.Model).Spawn(SharedAssets.Instance.fx.model.transform, pos, rot, parent).gameObject.GetComponent<Model>();
     m.Init(meshData);
     m.gameObject.layer = layer;
     return m;
   }
 
   public static Model CreateHitFlash(Model source, Transform parent) {
-    var flash = ((GameObject)PoolHelper.Get(PoolHelper.Types.Model).Spawn(SharedAssets.Instance.fx.model.transform, parent.position, parent.rotation, parent).gameObject).GetComponent<Model>();
+    var flash = PoolHelper.Get(PoolHelper.Types.Model).Spawn(SharedAssets.Instance.fx.model.transform, parent.position, parent.rotation, parent).gameObject.GetComponent<Model>();
     flash.InitHitFlash(source);
     return flash;
   }
 
   public static Model CreateSpawnFlash(Model source, Transform parent) {
-    var flash = ((GameObject)PoolHelper.Get(PoolHelper.Types.Model).Spawn(SharedAssets.Instance.fx.model.transform, parent.position, parent.rotation, parent).gameObject).GetComponent<Model>();
+    var flash = PoolHelper.Get(PoolHelper.Types.Model).Spawn(SharedAssets.Instance.fx.model.transform, parent.position, parent.rotation, parent).gameObject.GetComponent<Model>();
     flash.InitSpawnFlash(source);
     return flash;
   }
 
   public static Model CreateFreezeShell(Model source, Transform parent) {
-    var shell = ((GameObject)PoolHelper.Get(PoolHelper.Types.Model).Spawn(SharedAssets.Instance.fx.model.transform, parent.position, parent.rotation, parent).gameObject).GetComponent<Model>();
+    var shell = PoolHelper.Get(PoolHelper.Types.Model).Spawn(SharedAssets.Instance.fx.model.transform, parent.position, parent.rotation, parent).gameObject.GetComponent<Model>();
     shell.InitFreezeShell(source);
     return shell;
   }
 
   public static Model CreateCloakMesh(Model source, Color color, Transform parent) {
-    var cloak = ((GameObject)PoolHelper.Get(PoolHelper.Types.Model).Spawn(SharedAssets.Instance.fx.model.transform, parent.position, parent.rotation, parent).gameObject).GetComponent<Model>();
+    var cloak = PoolHelper.Get(PoolHelper.Types.Model).Spawn(SharedAssets.Instance.fx.model.transform, parent.position, parent.rotation, parent).gameObject.GetComponent<Model>();
     cloak.InitCloakMesh(source, color);
     return cloak;
   }
