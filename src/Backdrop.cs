@@ -17,8 +17,8 @@ public class Backdrop : MonoBehaviour
         Transform transform = new GameObject("Backdrop Root").transform;
         transform.parent = parent;
         // Placement count is density × radius × maxDist: radius 100 gives 30 tries.
-        float num = density * radius * maxDist;
-        for (int i = 0; i < num; i++)
+        float count = density * radius * maxDist;
+        for (int i = 0; i < count; i++)
         {
             Scenery randomElement = scenery.GetRandomElement();
             Mesh sharedMesh = randomElement.GetComponentInChildren<MeshFilter>(true).sharedMesh;
@@ -26,36 +26,36 @@ public class Backdrop : MonoBehaviour
             // Meshes are normalized to a size of about 50 from their prefab scale and mesh
             // extents, squashed to 75% height, then jittered by up to 35% per axis.
             Vector3 vector = localScale.normalized * 50f;
-            Vector3 vector2 = vector / sharedMesh.bounds.extents.magnitude;
-            vector2 = Vector3.Scale(vector2, new Vector3(1f, 0.75f, 1f));
-            vector2 = Vector3.Scale(vector2, (Vector3.one + UnityEngine.Random.onUnitSphere * 0.35f));
+            Vector3 scale = vector / sharedMesh.bounds.extents.magnitude;
+            scale = Vector3.Scale(scale, new Vector3(1f, 0.75f, 1f));
+            scale = Vector3.Scale(scale, (Vector3.one + UnityEngine.Random.onUnitSphere * 0.35f));
             // Half the larger horizontal scale serves as the footprint radius for spacing and the
             // clearance cast.
-            float num2 = Mathf.Max(vector2.x, vector2.z)/2;
+            float footprint = Mathf.Max(scale.x, scale.z)/2;
             // Each try gets an even angle slice around the ring; the random horizontal direction
             // then adds spread.
-            float num3 = 360f / num * i;
+            float angle = 360f / count * i;
             // Pushed beyond radius by the footprint plus maxDist, so nothing sits inside the play
             // area.
-            float d = radius + num2 + maxDist;
+            float d = radius + footprint + maxDist;
             Vector3 target = height * Vector3.up;
             Vector3 normalized = Vector3.ProjectOnPlane(UnityEngine.Random.onUnitSphere, Vector3.up).normalized;
-            Vector3 vector3 = target + normalized * d;
-            vector3 = Quaternion.Euler(0f, num3, 0f) * vector3;
-            vector3 += Vector3.up * UnityEngine.Random.Range(-1f, 0f);
-            vector3 += parent.position;
+            Vector3 position = target + normalized * d;
+            position = Quaternion.Euler(0f, angle, 0f) * position;
+            position += Vector3.up * UnityEngine.Random.Range(-1f, 0f);
+            position += parent.position;
             int layerMask = 1064960;
-            Ray ray = new Ray(new Vector3(vector3.x, 100f, vector3.z), Vector3.down);
+            Ray ray = new Ray(new Vector3(position.x, 100f, position.z), Vector3.down);
             // A downward sphere cast from height 100 skips spots where the mask hits something.
-            if (!Physics.SphereCast(ray, num2, float.PositiveInfinity, layerMask))
+            if (!Physics.SphereCast(ray, footprint, float.PositiveInfinity, layerMask))
             {
                 // Yaw snaps to multiples of 90°.
                 Quaternion quaternion = Quaternion.Euler(0f, UnityEngine.Random.Range(0, 4) * 90, 0f);
                 GameObject gameObject = new GameObject("Backdrop");
                 gameObject.transform.SetParent(transform);
-                gameObject.transform.SetPositionAndRotation(vector3, quaternion);
+                gameObject.transform.SetPositionAndRotation(position, quaternion);
                 gameObject.layer = 15;
-                gameObject.transform.localScale = vector2;
+                gameObject.transform.localScale = scale;
                 MeshRenderer meshRenderer = gameObject.AddComponent<MeshRenderer>();
                 meshRenderer.sharedMaterial = randomElement.GetComponentInChildren<MeshRenderer>(true).sharedMaterial;
                 MeshFilter meshFilter = gameObject.AddComponent<MeshFilter>();

@@ -52,46 +52,46 @@ public class FXMuzzleFlash : MonoBehaviour
 	}
 	private static FXMuzzleFlash Create(Vector3 pos, Quaternion rot, Transform parent)
 	{
-		FXMuzzleFlash fXMuzzleFlash = PoolHelper.Get(PoolHelper.Types.MuzzleFlash).Spawn(PooledAssets.MuzzleFlash, pos, rot, parent).GetComponent<FXMuzzleFlash>();
+		FXMuzzleFlash flash = PoolHelper.Get(PoolHelper.Types.MuzzleFlash).Spawn(PooledAssets.MuzzleFlash, pos, rot, parent).GetComponent<FXMuzzleFlash>();
 		// Captures the prefab's local scale at spawn so Play can scale the mesh relative to it;
 		// Load sets the scale to zero later, so this must run first.
-		fXMuzzleFlash.muzzleScale = fXMuzzleFlash.transform.localScale;
-		return fXMuzzleFlash;
+		flash.muzzleScale = flash.transform.localScale;
+		return flash;
 	}
 	public static FXMuzzleFlash CreateEnergy(Vector3 pos, Quaternion rot, Transform parent, Color color)
 	{
-		FXMuzzleFlash fXMuzzleFlash = FXMuzzleFlash.Create(pos, rot, parent);
-		fXMuzzleFlash.Load(fXMuzzleFlash.energy);
-		fXMuzzleFlash.SetColor(color);
-		return fXMuzzleFlash;
+		FXMuzzleFlash flash = FXMuzzleFlash.Create(pos, rot, parent);
+		flash.Load(flash.energy);
+		flash.SetColor(color);
+		return flash;
 	}
 	public static FXMuzzleFlash CreateKinetic(Vector3 pos, Quaternion rot, Transform parent, Color color)
 	{
-		FXMuzzleFlash fXMuzzleFlash = FXMuzzleFlash.Create(pos, rot, parent);
-		fXMuzzleFlash.Load(fXMuzzleFlash.kinetic);
-		fXMuzzleFlash.SetColor(color);
-		return fXMuzzleFlash;
+		FXMuzzleFlash flash = FXMuzzleFlash.Create(pos, rot, parent);
+		flash.Load(flash.kinetic);
+		flash.SetColor(color);
+		return flash;
 	}
 	public static FXMuzzleFlash CreateMunition(Vector3 pos, Quaternion rot, Transform parent, Color color)
 	{
-		FXMuzzleFlash fXMuzzleFlash = FXMuzzleFlash.Create(pos, rot, parent);
-		fXMuzzleFlash.Load(fXMuzzleFlash.munition);
-		fXMuzzleFlash.SetColor(color);
-		return fXMuzzleFlash;
+		FXMuzzleFlash flash = FXMuzzleFlash.Create(pos, rot, parent);
+		flash.Load(flash.munition);
+		flash.SetColor(color);
+		return flash;
 	}
 	public static FXMuzzleFlash CreateExotic(Vector3 pos, Quaternion rot, Transform parent, Color color)
 	{
-		FXMuzzleFlash fXMuzzleFlash = FXMuzzleFlash.Create(pos, rot, parent);
-		fXMuzzleFlash.Load(fXMuzzleFlash.exotic);
-		fXMuzzleFlash.SetColor(color);
-		return fXMuzzleFlash;
+		FXMuzzleFlash flash = FXMuzzleFlash.Create(pos, rot, parent);
+		flash.Load(flash.exotic);
+		flash.SetColor(color);
+		return flash;
 	}
 	public static FXMuzzleFlash CreateBiotech(Vector3 pos, Quaternion rot, Transform parent, Color color)
 	{
-		FXMuzzleFlash fXMuzzleFlash = FXMuzzleFlash.Create(pos, rot, parent);
-		fXMuzzleFlash.Load(fXMuzzleFlash.biotech);
-		fXMuzzleFlash.SetColor(color);
-		return fXMuzzleFlash;
+		FXMuzzleFlash flash = FXMuzzleFlash.Create(pos, rot, parent);
+		flash.Load(flash.biotech);
+		flash.SetColor(color);
+		return flash;
 	}
 	private void Load(MuzzleFlash mf)
 	{

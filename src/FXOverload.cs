@@ -10,8 +10,8 @@ public class FXOverload : MonoBehaviour
 
 	public static void Create(Vector3 pos, Transform parent, float size, float lifetime, Color color)
 	{
-		FXOverload fXOverload = PoolHelper.Get(PoolHelper.Types.FX).Spawn(PooledAssets.Overload, pos, Quaternion.identity, parent).GetComponent<FXOverload>();
-		fXOverload.Init(size, lifetime, color);
+		FXOverload overload = PoolHelper.Get(PoolHelper.Types.FX).Spawn(PooledAssets.Overload, pos, Quaternion.identity, parent).GetComponent<FXOverload>();
+		overload.Init(size, lifetime, color);
 	}
 	private void Awake()
 	{

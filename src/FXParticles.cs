@@ -161,8 +161,8 @@ public class FXParticles : MonoBehaviour
 			for (int i = 0; i < ParticleCount; i++)
 			{
 				// Shrinks linearly; size 1 with decay 2 vanishes after 0.5 s.
-				float num = particleBuffer[i].startSize - SizeDecay * Time.deltaTime;
-				if (num <= 0f)
+				float size = particleBuffer[i].startSize - SizeDecay * Time.deltaTime;
+				if (size <= 0f)
 				{
 					// A particle that would reach zero size is given zero lifetime instead, so it
 					// is removed.
@@ -170,7 +170,7 @@ public class FXParticles : MonoBehaviour
 				}
 				else
 				{
-					particleBuffer[i].startSize = num;
+					particleBuffer[i].startSize = size;
 				}
 			}
 		}

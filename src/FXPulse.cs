@@ -30,9 +30,9 @@ public class FXPulse : FXBase
 	public static FXPulse Create(Transform parent, PulseData data, float size, Color color)
 	{
 		FXPulse prefab = PooledAssets.Pulse;
-		FXPulse component = PoolHelper.Get(prefab.Pool).Spawn(prefab.transform, parent).GetComponent<FXPulse>();
-		component.Init(data, size, color);
-		return component;
+		FXPulse pulse = PoolHelper.Get(prefab.Pool).Spawn(prefab.transform, parent).GetComponent<FXPulse>();
+		pulse.Init(data, size, color);
+		return pulse;
 	}
 	private void Init(PulseData data, float size, Color color)
 	{

@@ -25,17 +25,17 @@ public class FXRing : MonoBehaviour
 	{
 		renderer = gameObject.AddComponent<MeshRenderer>();
 		renderer.material = material;
-		MeshFilter component = gameObject.AddComponent<MeshFilter>();
-		component.sharedMesh = mesh;
+		MeshFilter filter = gameObject.AddComponent<MeshFilter>();
+		filter.sharedMesh = mesh;
 	}
 	public static FXRing Create(Vector3 pos, Vector3 normal, Transform parent, Ring ring, float size, Color color)
 	{
 		// The mesh's forward axis is aligned with the surface normal; a zero normal gives no
 		// usable direction.
 		Quaternion rot = Quaternion.LookRotation(normal);
-		FXRing component = PoolHelper.Get(PoolHelper.Types.Ring).Spawn(PooledAssets.Ring, pos, rot, parent).GetComponent<FXRing>();
-		component.Init(ring, size, color);
-		return component;
+		FXRing fx = PoolHelper.Get(PoolHelper.Types.Ring).Spawn(PooledAssets.Ring, pos, rot, parent).GetComponent<FXRing>();
+		fx.Init(ring, size, color);
+		return fx;
 	}
 	private void Init(Ring ring, float size, Color color)
 	{
@@ -60,8 +60,8 @@ public class FXRing : MonoBehaviour
 		}
 		// Quartic fade: at half of the lifetime left the alpha is 0.0625, so the ring stays bright
 		// and then drops off late.
-		float num = Mathf.Pow(lifetime / ring.lifetime, 4f);
-		renderer.material.SetColor(ShaderHelper.TintColorID, color.SetAlpha(num));
+		float alpha = Mathf.Pow(lifetime / ring.lifetime, 4f);
+		renderer.material.SetColor(ShaderHelper.TintColorID, color.SetAlpha(alpha));
 		transform.localScale += Vector3.one * ring.expansionRate * Time.deltaTime;
 	}
 	public void Despawn()

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 /// <summary>
@@ -21,8 +20,8 @@ public class FXRipple : MonoBehaviour
 	}
 	public static void Create(Vector3 pos, float size, float intensity, float lifetime, Color color1, Color color2)
 	{
-		FXRipple fXRipple = PoolHelper.Get(PoolHelper.Types.FX).Spawn(PooledAssets.Ripple, pos, UnityEngine.Random.rotation).GetComponent<FXRipple>();
-		fXRipple.Init(size, intensity, lifetime, color1, color2);
+		FXRipple ripple = PoolHelper.Get(PoolHelper.Types.FX).Spawn(PooledAssets.Ripple, pos, UnityEngine.Random.rotation).GetComponent<FXRipple>();
+		ripple.Init(size, intensity, lifetime, color1, color2);
 	}
 	private void Init(float size, float intensity, float lifetime, Color color1, Color color2)
 	{
@@ -34,13 +33,13 @@ public class FXRipple : MonoBehaviour
 		material.SetColor("_TintColorB", color2);
 		material.SetFloat("_Mult", intensity);
 		base.transform.localScale = Vector3.zero;
-		LTDescr lTDescr = LeanTween.scale(base.gameObject, Vector3.one * size, lifetime);
-		lTDescr.setOnUpdate((Action<float>)OnUpdate);
-		lTDescr.setOnComplete((Action)Despawn);
+		LTDescr tween = LeanTween.scale(base.gameObject, Vector3.one * size, lifetime);
+		tween.setOnUpdate(OnUpdate);
+		tween.setOnComplete(Despawn);
 	}
 	private void Update()
 	{
-		base.transform.Rotate(0f, 360f * Time.deltaTime, 0f);
+		base.transform.Rotate(0f, rotationRate * Time.deltaTime, 0f);
 	}
 	private void OnUpdate(float val)
 	{

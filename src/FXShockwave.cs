@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 /// <summary>
@@ -41,8 +40,8 @@ public class FXShockwave : MonoBehaviour
 	}
 	public static void Create(Vector3 pos, Transform parent, float size, float lifetime, Color color)
 	{
-		FXShockwave component = PoolHelper.Get(PoolHelper.Types.Ring).Spawn(PooledAssets.Shockwave, pos, Quaternion.identity, parent).GetComponent<FXShockwave>();
-		component.Init(size, lifetime, color);
+		FXShockwave shockwave = PoolHelper.Get(PoolHelper.Types.Ring).Spawn(PooledAssets.Shockwave, pos, Quaternion.identity, parent).GetComponent<FXShockwave>();
+		shockwave.Init(size, lifetime, color);
 	}
 	private void Init(float size, float lifetime, Color color)
 	{
@@ -52,9 +51,9 @@ public class FXShockwave : MonoBehaviour
 		renderer.material.SetColor(ShaderHelper.TintColorID, color);
 		transform.rotation = Quaternion.LookRotation(Vector3.up);
 		transform.localScale = Vector3.one * size / 100f;
-		LTDescr lTDescr = LeanTween.scale(gameObject, Vector3.one * size, lifetime);
-		lTDescr.setOnUpdate((Action<float>)OnAlphaUpdate);
-		lTDescr.setOnComplete((Action)Despawn);
+		LTDescr tween = LeanTween.scale(gameObject, Vector3.one * size, lifetime);
+		tween.setOnUpdate(OnAlphaUpdate);
+		tween.setOnComplete(Despawn);
 		ParticleSystem.MainModule main = glow.main;
 		main.startLifetime = lifetime;
 		main.startSize = 2f;
@@ -64,8 +63,8 @@ public class FXShockwave : MonoBehaviour
 	private void OnAlphaUpdate(float val)
 	{
 		// Fades from the colour's own alpha down to zero.
-		float num = (1f - val) * color.a;
-		renderer.material.SetColor(ShaderHelper.TintColorID, color.SetAlpha(num));
+		float alpha = (1f - val) * color.a;
+		renderer.material.SetColor(ShaderHelper.TintColorID, color.SetAlpha(alpha));
 	}
 	private void OnDetach()
 	{

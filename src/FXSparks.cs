@@ -32,17 +32,17 @@ public class FXSparks : MonoBehaviour
 	public static FXSparks CreateCone(Vector3 pos, Vector3 dir, Transform parent, float speed, int count, Sparks sparks, Color color, bool loop = false)
 	{
 		Quaternion rot = Quaternion.LookRotation(dir);
-		FXSparks component = PoolHelper.Get(PoolHelper.Types.Sparks).Spawn(PooledAssets.Sparks, pos, rot, parent).GetComponent<FXSparks>();
-		component.SetCone();
-		component.Init(speed, count, sparks, color, loop);
-		return component;
+		FXSparks fx = PoolHelper.Get(PoolHelper.Types.Sparks).Spawn(PooledAssets.Sparks, pos, rot, parent).GetComponent<FXSparks>();
+		fx.SetCone();
+		fx.Init(speed, count, sparks, color, loop);
+		return fx;
 	}
 	public static FXSparks CreateSphere(Vector3 pos, Transform parent, float speed, int count, Sparks sparks, Color color, bool loop = false)
 	{
-		FXSparks component = PoolHelper.Get(PoolHelper.Types.Sparks).Spawn(PooledAssets.Sparks, pos, Quaternion.identity, parent).GetComponent<FXSparks>();
-		component.SetSphere();
-		component.Init(speed, count, sparks, color, loop);
-		return component;
+		FXSparks fx = PoolHelper.Get(PoolHelper.Types.Sparks).Spawn(PooledAssets.Sparks, pos, Quaternion.identity, parent).GetComponent<FXSparks>();
+		fx.SetSphere();
+		fx.Init(speed, count, sparks, color, loop);
+		return fx;
 	}
 	private void SetCone()
 	{

@@ -31,9 +31,9 @@ public class FXSpawn : FXBase
 	public static FXSpawn Create(Vector3 pos, Transform parent, float size, float duration, Color color)
 	{
 		FXSpawn spawnFX = Singleton<SharedAssets>.Instance.fx.spawnFX;
-		FXSpawn component = PoolHelper.Get(PoolHelper.Types.FX).Spawn(spawnFX.transform, pos, Quaternion.identity, parent).GetComponent<FXSpawn>();
-		component.Init(size, duration, color);
-		return component;
+		FXSpawn spawn = PoolHelper.Get(PoolHelper.Types.FX).Spawn(spawnFX.transform, pos, Quaternion.identity, parent).GetComponent<FXSpawn>();
+		spawn.Init(size, duration, color);
+		return spawn;
 	}
 	private void Init(float size, float duration, Color color)
 	{
@@ -66,25 +66,25 @@ public class FXSpawn : FXBase
 	private void Update()
 	{
 		GetBuffer();
-		float num = Time.time - startTime;
+		float elapsed = Time.time - startTime;
 		// The orbit radius shrinks linearly from 4 times the size to zero at the end of the
 		// duration.
-		float num2 = (1f - num / duration) * size * 4f;
+		float radius = (1f - elapsed / duration) * size * 4f;
 		// Angle in radians at 10 per second; adding startTime only offsets the phase.
 		float num3 = (Time.time + startTime) * 10f;
-		float num4 = Mathf.Sin(num3) * num2;
-		float num5 = Mathf.Cos(num3) * num2;
-		Vector3 position = new Vector3(num4, 0f, num5);
-		Vector3 position2 = new Vector3(0f - num4, 0f, 0f - num5);
+		float x = Mathf.Sin(num3) * radius;
+		float z = Mathf.Cos(num3) * radius;
+		Vector3 position = new Vector3(x, 0f, z);
+		Vector3 position2 = new Vector3(0f - x, 0f, 0f - z);
 		FXBase.particleBuffer[0].position = position;
 		FXBase.particleBuffer[1].position = position2;
 		trails[0].transform.localPosition = position;
 		trails[1].transform.localPosition = position2;
 		// The sparks grow from 1.5 to 3 times the size, following a cubic ease-in.
-		float num6 = (1f + Mathf.Pow(num / duration, 3f)) * size * 1.5f;
-		FXBase.particleBuffer[0].startSize = num6;
-		FXBase.particleBuffer[1].startSize = num6;
-		num3 = Mathf.Pow(num / duration, 3f);
+		float sparkSize = (1f + Mathf.Pow(elapsed / duration, 3f)) * size * 1.5f;
+		FXBase.particleBuffer[0].startSize = sparkSize;
+		FXBase.particleBuffer[1].startSize = sparkSize;
+		num3 = Mathf.Pow(elapsed / duration, 3f);
 		// Over the duration the centre grows from 2.5 to 5 times the size and fades in from
 		// transparent to opaque on the same cubic curve.
 		FXBase.particleBuffer[2].startSize = (0.5f + num3 / 2f) * size * 5f;
@@ -98,8 +98,7 @@ public class FXSpawn : FXBase
 		// The light and flash are placed at the position before the trails are released.
 		LightFX.Create(base.transform.position, new LightFX.Params(0.5f, size * 8f, 4f), color, false, null, true);
 		FXFlash.Create(base.transform.position, Vector3.zero, null, size * 4f, color);
-		TrailFX[] array = trails;
-		foreach (TrailFX trailFX in array)
+		foreach (TrailFX trailFX in trails)
 		{
 			trailFX.Despawn();
 		}

@@ -320,14 +320,14 @@ public class HPickup : MonoBehaviour
 	private string GetRelativeValue(float val)
 	{
 		// Reads val as a ratio to 1: 1.25 gives "+25%", 0.8 gives "-20%", exactly 1 gives "-".
-		int num = Mathf.Abs(Mathf.RoundToInt((val - 1f) * 100f));
+		int percent = Mathf.Abs(Mathf.RoundToInt((val - 1f) * 100f));
 		if (val > 1f)
 		{
-			return "+" + num + "%";
+			return "+" + percent + "%";
 		}
 		if (val < 1f)
 		{
-			return "-" + num + "%";
+			return "-" + percent + "%";
 		}
 		return "-";
 	}

@@ -66,25 +66,21 @@ public class HPilot : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, 
 		HScanlines.Create(base.transform, new Vector2(50f, 50f), HScanlines.Types.Static);
 		labelName = HLabel.CreateLabel(base.transform, string.Empty, HLabel.Alignments.Center);
 		labelName.transform.localPosition += Vector3.down * 30f;
-		string text = Singleton<StringPool>.Instance.Get("UI", "tagLevelModifier");
-		modifierLabel = HLabel.CreateLabel(base.transform, text, HLabel.Alignments.Left);
+		modifierLabel = HLabel.CreateLabel(base.transform, Singleton<StringPool>.Instance.Get("UI", "tagLevelModifier"), HLabel.Alignments.Left);
 		// Each section title sits two steps of 5 below the previous block, and its text one step
 		// below the title.
 		modifierLabel.transform.localPosition = labelName.transform.localPosition + Vector3.down * 5f * 2f + Vector3.left * 50f / 2f;
 		modifierDesc = HLabel.CreateText(base.transform, string.Empty, HLabel.Alignments.Left);
 		modifierDesc.transform.localPosition = modifierLabel.transform.localPosition + Vector3.down * 5f;
-		string text2 = Singleton<StringPool>.Instance.Get("UI", "tagPassive");
-		passiveLabel = HLabel.CreateLabel(base.transform, text2, HLabel.Alignments.Left);
+		passiveLabel = HLabel.CreateLabel(base.transform, Singleton<StringPool>.Instance.Get("UI", "tagPassive"), HLabel.Alignments.Left);
 		passiveLabel.transform.localPosition = modifierDesc.transform.localPosition + Vector3.down * 5f * 2f;
 		passiveDesc = HLabel.CreateText(base.transform, string.Empty, HLabel.Alignments.Left);
 		passiveDesc.transform.localPosition = passiveLabel.transform.localPosition + Vector3.down * 5f;
-		string text3 = Singleton<StringPool>.Instance.Get("UI", "tagPrimary");
-		labelPrimary = HLabel.CreateLabel(base.transform, text3, HLabel.Alignments.Left);
+		labelPrimary = HLabel.CreateLabel(base.transform, Singleton<StringPool>.Instance.Get("UI", "tagPrimary"), HLabel.Alignments.Left);
 		labelPrimary.transform.localPosition = passiveDesc.transform.localPosition + Vector3.down * 5f * 2f;
 		namePrimary = HLabel.CreateText(base.transform, string.Empty, HLabel.Alignments.Left);
 		namePrimary.transform.localPosition = labelPrimary.transform.localPosition + Vector3.down * 5f;
-		string text4 = Singleton<StringPool>.Instance.Get("UI", "tagSecondary");
-		labelSecondary = HLabel.CreateLabel(base.transform, text4, HLabel.Alignments.Left);
+		labelSecondary = HLabel.CreateLabel(base.transform, Singleton<StringPool>.Instance.Get("UI", "tagSecondary"), HLabel.Alignments.Left);
 		labelSecondary.transform.localPosition = namePrimary.transform.localPosition + Vector3.down * 5f * 2f;
 		nameSecondary = HLabel.CreateText(base.transform, string.Empty, HLabel.Alignments.Left);
 		nameSecondary.transform.localPosition = labelSecondary.transform.localPosition + Vector3.down * 5f;
@@ -92,8 +88,8 @@ public class HPilot : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, 
 		button.onClick.AddListener(OnClicked);
 		// With no pilot stored on the player, one is picked at random, which also assigns it to
 		// the player. A stored pilot missing from the list gives -1 and fails the lookup.
-		int num = ((!player.PilotData) ? Random.Range(0, pilots.Count) : pilots.IndexOf(player.PilotData));
-		OnPilotSelected(num);
+		int index = ((!player.PilotData) ? Random.Range(0, pilots.Count) : pilots.IndexOf(player.PilotData));
+		OnPilotSelected(index);
 	}
 
 	private void SetPilot(PilotData pd)

@@ -33,11 +33,11 @@ public class HomingWarning : UIObject
 			// Scale follows distance over ten, clamped to 0.2..3; at distance 5 the image scale is
 			// 0.5.
 			image.transform.localScale = Vector3.one * Mathf.Clamp(closestHomingProjectileDistance / 10f, 0.2f, 3f);
-			float num = Mathf.Sin(Time.time / closestHomingProjectileDistance * 20f / 120f) / 2f + 0.5f;
+			float blink = Mathf.Sin(Time.time / closestHomingProjectileDistance * 20f / 120f) / 2f + 0.5f;
 			// Rounding turns the sine wave into an on/off blink, so alpha is only ever 0 or 1.
-			num = Mathf.RoundToInt(num);
-			image.color = image.color.SetAlpha(num);
-			label.color = label.color.SetAlpha(num);
+			blink = Mathf.RoundToInt(blink);
+			image.color = image.color.SetAlpha(blink);
+			label.color = label.color.SetAlpha(blink);
 		}
 		else
 		{
