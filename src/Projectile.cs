@@ -599,7 +599,7 @@ public class Projectile : Entity, IHittable
             }
             else
             {
-                var canPenetrate = true;
+                var detonates = true;
 
                 if (Weapon.CanBounce(this.weaponData.bounceData, this.bounceCount, this.Lifetime, this.transform.forward, ip.Point, ip.Normal))
                 {
@@ -609,7 +609,7 @@ public class Projectile : Entity, IHittable
                         case 16:
                         case 28:
                             this.Bounce(ip.Point, ip.Normal);
-                            canPenetrate = false;
+                            detonates = false;
                             break;
                     }
                 }
@@ -618,8 +618,8 @@ public class Projectile : Entity, IHittable
 
                 // A bounced projectile survives. Otherwise terrain always stops the projectile,
                 // and a non-penetrating weapon always detonates.
-                canPenetrate = canPenetrate && (!weaponData.damageFlags.penetrate || ip.Layer == Layers.ValueToID[Layers.Value.Terrain]);
-                if (canPenetrate) this.hasDetonated = true;
+                detonates = detonates && (!weaponData.damageFlags.penetrate || ip.Layer == Layers.ValueToID[Layers.Value.Terrain]);
+                if (detonates) this.hasDetonated = true;
 
                 Weapon.SplashDamage(ip.Point, this.weaponPacket, 0.25f);
 
@@ -651,9 +651,9 @@ public class Projectile : Entity, IHittable
                 if (this.weaponData.decalData)
                     FXDecal.Create(this.transform.position + Singleton<LevelGenerator>.Instance.FloorOffset, Vector3.up, this.weaponData.decalData, this.Color);
 
-                if (!canPenetrate) this.lastHittable = hittable;
+                if (!detonates) this.lastHittable = hittable;
 
-                if (canPenetrate) DestroySelf(ip.Point, true);
+                if (detonates) DestroySelf(ip.Point, true);
             }
         }
         else if (hittable == null) // hit a wall or terrain
