@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 13, the end of a level and of a run: Tracker and Score, the level and session summaries,
+/// The end of a level and of a run: Tracker and Score, the level and session summaries,
 /// the upload of the stats and the score (SteamStats), the restart or the return to the main
 /// menu; and the Pause menu.
 /// </summary>
@@ -123,7 +123,7 @@ public class EndOfRunTests : GameTest, IDisposable
 		Assert.NotNull(Ready());
 	}
 
-	// The job: an enemy destroys the player's ship, the Composer takes the run for lost: the
+	// An enemy destroys the player's ship, the Composer takes the run for lost: the
 	// level fails, the run is uploaded, the session summary offers Restart and Exit, and Exit
 	// returns to the main menu.
 	[Fact]

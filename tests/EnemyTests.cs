@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 9, enemies: the Spawner, AIShip with its network, and the agents' A* paths.
+/// Enemies: the Spawner, AIShip with its network, and the agents' A* paths.
 /// </summary>
 public class EnemyTests : GameTest
 {

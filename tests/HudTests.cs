@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Job 14, the HUD: ShipHud and its bars as SetupPlayer creates it, the level intro, the ship stat
+/// The HUD: ShipHud and its bars as SetupPlayer creates it, the level intro, the ship stat
 /// rows.
 /// </summary>
 public class HudTests : GameTest

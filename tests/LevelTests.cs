@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 6: the level choice with its map previews, the level's generation behind the loading
+// The level choice with its map previews, the level's generation behind the loading
 // screen, the intro.
 public class LevelTests : GameTest, IDisposable
 {

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 10, loot and pickups: drops of destroyed ships, data sprays, pickups and the pickup
+/// Loot and pickups: drops of destroyed ships, data sprays, pickups and the pickup
 /// detector, orbitors, keys with keypads and padlocks, doors and barricades, buffs,
 /// consumables, drones and drives.
 /// </summary>

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 14, music and ambience: MusicController's "Level" playlist as Composer drives it
+/// Music and ambience: MusicController's "Level" playlist as Composer drives it
 /// (selected, started, cleared), the camera's DynamicReverb and the level's Soundscape.
 /// </summary>
 public class MusicTests : GameTest

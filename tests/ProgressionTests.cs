@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Job 11, pilot progression: XP from data pickups, level-ups and their bonuses, the LevelBuffer
+/// Pilot progression: XP from data pickups, level-ups and their bonuses, the LevelBuffer
 /// and the Perk menu.
 /// </summary>
 public class ProgressionTests : GameTest

@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 5: Play (Normal / Daily / Weekly), the loadout, the run's start in scene 1.
+// Play (Normal / Daily / Weekly), the loadout, the run's start in scene 1.
 public class RunTests : GameTest, IDisposable
 {
 	public void Dispose() { Host.sceneBuilder = null; }

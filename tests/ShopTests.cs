@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Job 12, the shop after an elite level: Composer's flow from the level summary, Shop's stock,
+/// The shop after an elite level: Composer's flow from the level summary, Shop's stock,
 /// HShopItem and the purchases handed over on the next teleport.
 /// </summary>
 public class ShopTests : GameTest
