@@ -18,7 +18,7 @@ public class AIDanger : MonoBehaviour
     {
         // The layer is set before the collider is added, so the trigger only meets layers that
         // collide with 11.
-        gameObject.layer = 11;
+        gameObject.layer = LayerHelper.danger;
 
         collider = gameObject.AddComponent<SphereCollider>();
         collider.isTrigger = true;

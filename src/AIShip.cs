@@ -3892,7 +3892,7 @@ public class AIShip : MonoBehaviour
     {
         if (!enabled) return;
 
-        if (collision.collider.gameObject.layer == 9)
+        if (collision.collider.gameObject.layer == LayerHelper.ship)
         {
             var s = collision.collider.GetComponent<Ship>();
             if (s.Team != Ship.Team)
@@ -3917,7 +3917,7 @@ public class AIShip : MonoBehaviour
                     Ship.KillSelf();
                 }
             }
-            else if (layer == 23 && !aiData.flags.weaponKnowledge)
+            else if (layer == LayerHelper.projectile && !aiData.flags.weaponKnowledge)
             {
                 var p = collision.collider.GetComponent<Projectile>();
                 if (p.Team != Ship.Team)
@@ -3933,7 +3933,7 @@ public class AIShip : MonoBehaviour
         {
             RestrictMovement(collision);
         }
-        else if (collision.gameObject.layer == 9)
+        else if (collision.gameObject.layer == LayerHelper.ship)
         {
             var ship = collision.gameObject.GetComponent<Ship>();
             // Bumping a non-AI ship, or an AI ship with a larger radius, restricts movement like a

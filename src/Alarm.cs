@@ -17,7 +17,7 @@ public class Alarm : MonoBehaviour
 
     private void Awake()
     {
-        this.gameObject.layer = 25;
+        this.gameObject.layer = LayerHelper.shipTrigger;
 
         this.klaxon = GetComponentInChildren<Klaxon>(true);
     }

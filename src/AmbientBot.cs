@@ -21,7 +21,7 @@ public class AmbientBot : MonoBehaviour
 	
 	private void Awake()
 	{
-		gameObject.layer = 16;
+		gameObject.layer = LayerHelper.dynamicLevel;
 		
 		rb = GetComponent<Rigidbody>();
 		rb.useGravity = false;

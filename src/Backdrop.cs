@@ -44,7 +44,7 @@ public class Backdrop : MonoBehaviour
             position = Quaternion.Euler(0f, angle, 0f) * position;
             position += Vector3.up * UnityEngine.Random.Range(-1f, 0f);
             position += parent.position;
-            int layerMask = 1064960;
+            int layerMask = LayerHelper.floorMask | LayerHelper.roomMask;
             Ray ray = new Ray(new Vector3(position.x, 100f, position.z), Vector3.down);
             // A downward sphere cast from height 100 skips spots where the mask hits something.
             if (!Physics.SphereCast(ray, footprint, float.PositiveInfinity, layerMask))
@@ -54,7 +54,7 @@ public class Backdrop : MonoBehaviour
                 GameObject gameObject = new GameObject("Backdrop");
                 gameObject.transform.SetParent(transform);
                 gameObject.transform.SetPositionAndRotation(position, quaternion);
-                gameObject.layer = 15;
+                gameObject.layer = LayerHelper.backdrop;
                 gameObject.transform.localScale = scale;
                 MeshRenderer meshRenderer = gameObject.AddComponent<MeshRenderer>();
                 meshRenderer.sharedMaterial = randomElement.GetComponentInChildren<MeshRenderer>(true).sharedMaterial;

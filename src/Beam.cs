@@ -121,7 +121,7 @@ public class Beam : Entity
 
 		bool hitShield = false;
 		Vector3 dir = Vector3.ProjectOnPlane(transform.forward, Vector3.up).normalized;
-        int layerMask = 8389376;
+        int layerMask = LayerHelper.hittableMask;
 		// Colliders already overlapping the origin are handled first, and the beam's end stays at
 		// the origin.
 		int overlapCount = Projectile.CollisionCast(WorldOrigin, 0, PhysicsHelper.cBuffers[0], layerMask);
@@ -136,7 +136,7 @@ public class Beam : Entity
 				int lm = c.transform.gameObject.layer;
 
 				// Layer 8 is treated as a shield: it always stops the beam.
-				if (lm == 8)
+				if (lm == LayerHelper.level)
 				{
 					if (damageTick)
 					{
@@ -196,7 +196,7 @@ public class Beam : Entity
 				beamPositions[1] = hit.point;
 				int lm = hit.transform.gameObject.layer;
 
-				if (lm == 8)
+				if (lm == LayerHelper.level)
 				{
 					if (damageTick)
 					{

@@ -28,7 +28,7 @@ public class Blast : MonoBehaviour
 		material = GetComponent<MeshRenderer>().material;
 		// Shells share one copied material so they can be tinted dimmer than the core.
 		shellMaterial = new Material(material);
-		gameObject.layer = 27;
+		gameObject.layer = LayerHelper.fx;
 		
 		for (int i = 0; i < shellCount; i++)
 		{

@@ -22,7 +22,7 @@ public class Bulletcasing : MonoBehaviour {
 	{
 		// Layer 12 is also passed to Model.Create in Init, so the visible mesh shares the casing's
 		// layer.
-		this.gameObject.layer = 12;
+		this.gameObject.layer = LayerHelper.debris;
 		collider = this.gameObject.AddComponent<BoxCollider> ();
 		collider.sharedMaterial = physicsMaterial;
 		// One solver iteration each keeps many casings cheap; they only need to bounce, not stack.

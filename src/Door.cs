@@ -53,8 +53,8 @@ public class Door : MonoBehaviour
         rigidbody.isKinematic = true;
         rigidbody.interpolation = RigidbodyInterpolation.Interpolate;
 
-        this.gameObject.layer = 8;
-        door.gameObject.layer = 8;
+        this.gameObject.layer = LayerHelper.level;
+        door.gameObject.layer = LayerHelper.level;
     }
 
     public static Door Create(Vector3 pos, Quaternion rot, Transform parent, GameObject doorPrefab, RoomEnvironment env)

@@ -39,7 +39,7 @@ public class Fire : Entity
 
         areaLight = gameObject.AddComponent<AlloyAreaLight>();
 
-        gameObject.layer = 26;
+        gameObject.layer = LayerHelper.fire;
 
         collider = gameObject.AddComponent<SphereCollider>();
         collider.radius = 0.5f;

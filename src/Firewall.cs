@@ -32,7 +32,7 @@ public class Firewall : MonoBehaviour {
   //--Private Methods---------------------------------
   private void Awake() {
     Padlock = new Padlock(OnLocked, OnUnlocked);
-    gameObject.layer = 8;
+    gameObject.layer = LayerHelper.level;
   }
 
   /// <summary>

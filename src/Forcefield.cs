@@ -35,7 +35,7 @@ public class Forcefield : MonoBehaviour, IHittable {
   private void Awake() {
     Padlock = new Padlock(OnLocked, OnUnlocked);
     collider = gameObject.AddComponent<BoxCollider>();
-    gameObject.layer = 8;
+    gameObject.layer = LayerHelper.level;
 
     ambience = gameObject.AddComponent<AudioSource>();
     ambience.clip = ambientSound;
@@ -170,13 +170,13 @@ public class Forcefield : MonoBehaviour, IHittable {
   /// layer 13 as pickups.
   /// </summary>
   private void OnCollisionEnter(Collision collision) {
-    if (collision.gameObject.layer == 9) {
+    if (collision.gameObject.layer == LayerHelper.ship) {
       var ship = collision.gameObject.GetComponent<Ship>();
       ship.ForcefieldKnockback(collision.contacts[0].point, collision.contacts[0].normal, collision.relativeVelocity);
-    } else if (collision.gameObject.layer == 23) {
+    } else if (collision.gameObject.layer == LayerHelper.projectile) {
       var projectile = collision.gameObject.GetComponent<Projectile>();
       projectile.ForcefieldKnockback(collision.contacts[0].point, -collision.contacts[0].normal, collision.relativeVelocity);
-    } else if (collision.gameObject.layer == 13) {
+    } else if (collision.gameObject.layer == LayerHelper.pickup) {
       var pickup = collision.gameObject.GetComponent<Pickup>();
       pickup.ForcefieldKnockback(collision.contacts[0].point, collision.contacts[0].normal, collision.relativeVelocity);
     }

@@ -112,7 +112,7 @@ public class Graph : ScriptableObject
 
         // cBuffers[0] is shared with Node.GetNearbyNodes, so its contents are only valid until the
         // next query that uses it.
-        int hits = Physics.OverlapSphereNonAlloc(searchPos, searchRadius, PhysicsHelper.cBuffers[0], 1 << 19);
+        int hits = Physics.OverlapSphereNonAlloc(searchPos, searchRadius, PhysicsHelper.cBuffers[0], LayerHelper.nodeMask);
         for (int i = 0; i < hits; i++)
         {
             Node node = PhysicsHelper.cBuffers[0][i].GetComponent<Node>();
@@ -133,7 +133,7 @@ public class Graph : ScriptableObject
     /// </summary>
     public Node[] GetNearbyNodes(Vector3 searchPos, float minDist, float maxDist, bool mustBeVisible)
     {
-        int searchHits = Physics.OverlapSphereNonAlloc(searchPos, maxDist, searchBuffer, 1 << 19);
+        int searchHits = Physics.OverlapSphereNonAlloc(searchPos, maxDist, searchBuffer, LayerHelper.nodeMask);
         float minDistSQR = minDist * minDist;
         float maxDistSQR = maxDist * maxDist;
         int buffer = 0;

@@ -24,13 +24,13 @@ public class GravityWell : Entity
     /// <summary>
     /// Layer 9 is ships and layer 23 is projectiles, matching the checks in Pull.
     /// </summary>
-    const int shipMask = 1 << 9;
-    const int projectileMask = 1 << 23;
+    const int shipMask = LayerHelper.shipMask;
+    const int projectileMask = LayerHelper.projectileMask;
 
     void Awake()
     {
         // The well is put on layer 27, outside both pull masks, so it never pulls itself.
-        gameObject.layer = 27;
+        gameObject.layer = LayerHelper.fx;
         light = GetComponent<Light>();
         areaLight = GetComponent<AlloyAreaLight>();
         danger = gameObject.AddComponent<AIDanger>();

@@ -52,7 +52,7 @@ public class Greeble : MonoBehaviour, IHittable
     #region Core
     private void Awake()
     {
-        this.gameObject.layer = 8;
+        this.gameObject.layer = LayerHelper.level;
 
         // Health grows 25% per difficulty step, so difficulty 2 gives 20 × 1.5 = 30.
         this.health = Greeble.baseHealth * (1.0f + Singleton<Composer>.Instance.Session.Difficulty * 0.25f);

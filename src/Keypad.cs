@@ -23,7 +23,7 @@ public class Keypad : Interactable
     #region Core
     private void Awake()
     {
-        this.gameObject.layer = 28;
+        this.gameObject.layer = LayerHelper.interactable;
     }
 
     public void Init(Padlock padlock)

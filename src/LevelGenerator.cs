@@ -268,7 +268,7 @@ public class LevelGenerator : Singleton<LevelGenerator>
             pos.Set(pos.x, 0, pos.z);
             node.position = new Int3(pos);
             RaycastHit hit;
-            if (Physics.Raycast(pos, Vector3.down, out hit, Mathf.Abs(FloorHeight), 1 << 14))
+            if (Physics.Raycast(pos, Vector3.down, out hit, Mathf.Abs(FloorHeight), LayerHelper.floorMask))
             {
                 Scenery s = hit.collider.GetComponent<Scenery>();
                 if (s.type == SceneryTypes.Hole)
@@ -453,7 +453,7 @@ public class LevelGenerator : Singleton<LevelGenerator>
         room.Id = level.rooms.Count;
         room.roomEnv = level.environment.roomEnv;
         // Disable for now, we'll move this to a gizmo thing later
-        room.gameObject.layer = 20;
+        room.gameObject.layer = LayerHelper.room;
         room.name = "Room " + level.rooms.Count + " " + size.x + "x" + size.y;
         room.tileSize = size;
         room.transform.parent = level.roomRoot;
@@ -549,7 +549,7 @@ public class LevelGenerator : Singleton<LevelGenerator>
 
                 // Rooms carry trigger boxes on layer 20. Touching the previous room is expected,
                 // because they share an edge. Any other room in the box rejects the spot.
-                int count = Physics.OverlapBoxNonAlloc(placement, extents, PhysicsHelper.cBuffers[0], Quaternion.identity, 1 << 20);
+                int count = Physics.OverlapBoxNonAlloc(placement, extents, PhysicsHelper.cBuffers[0], Quaternion.identity, LayerHelper.roomMask);
                 for (int k = 0; k < count; k++)
                 {
                     Collider col = PhysicsHelper.cBuffers[0][k];
@@ -1377,7 +1377,7 @@ public class LevelGenerator : Singleton<LevelGenerator>
                     pos += rot * Vector3.left * LevelScale / 2;
                 if (p.Key.size.y % 2 == 0)
                     pos += rot * Vector3.back * LevelScale / 2;
-                int count = Physics.OverlapBoxNonAlloc(pos, extents, PhysicsHelper.cBuffers[0], rot, 1 << 19);
+                int count = Physics.OverlapBoxNonAlloc(pos, extents, PhysicsHelper.cBuffers[0], rot, LayerHelper.nodeMask);
                 // Every cell under the footprint must hold a node on layer 19, and every one must
                 // match the piece's type. An edge or a mixed area rejects this rotation.
                 if (count == (size.x * size.y))
@@ -1512,7 +1512,7 @@ public class LevelGenerator : Singleton<LevelGenerator>
     {
         GameObject go = new GameObject("Wall Collider");
         go.transform.position = pos;
-        go.layer = 8;
+        go.layer = LayerHelper.level;
         go.transform.localScale = Vector3.one * LevelScale;
         go.transform.parent = r.ColliderRoot.transform;
         BoxCollider b = go.AddComponent<BoxCollider>();
@@ -1524,7 +1524,7 @@ public class LevelGenerator : Singleton<LevelGenerator>
         go.transform.position = pos + FloorOffset;
         // Layer 14 is the layer the navigation raycast reads. The Scenery component gives the
         // raycast the Floor or Hole type.
-        go.layer = 14;
+        go.layer = LayerHelper.floor;
         go.transform.localScale = new Vector3(1, 0.01f, 1) * LevelScale;
         go.transform.parent = r.ColliderRoot.transform;
         Scenery s = go.AddComponent<Scenery>();
@@ -1536,7 +1536,7 @@ public class LevelGenerator : Singleton<LevelGenerator>
     {
         GameObject go = new GameObject("Hole Collider");
         go.transform.position = pos + FloorOffset;
-        go.layer = 14;
+        go.layer = LayerHelper.floor;
         go.transform.localScale = new Vector3(1, 0.01f, 1) * LevelScale;
         go.transform.parent = r.ColliderRoot.transform;
         Scenery s = go.AddComponent<Scenery>();
@@ -1836,7 +1836,7 @@ public class LevelGenerator : Singleton<LevelGenerator>
             validSpot = false;
         }
         else {
-            int count = Physics.OverlapBoxNonAlloc(placement.position, extents, PhysicsHelper.cBuffers[0], placement.rotation, 1 << 20);
+            int count = Physics.OverlapBoxNonAlloc(placement.position, extents, PhysicsHelper.cBuffers[0], placement.rotation, LayerHelper.roomMask);
             for (int i = 0; i < count; i++)
             {
                 Collider col = PhysicsHelper.cBuffers[0][i];
@@ -1877,7 +1877,7 @@ public class LevelGenerator : Singleton<LevelGenerator>
         room.roomEnv = level.environment.roomEnv;
         Rooms.Add(room);
         // Disable for now, we'll move this to a gizmo thing later
-        room.gameObject.layer = 20;
+        room.gameObject.layer = LayerHelper.room;
         room.name = "Room " + Rooms.Count;
         return room;
     }

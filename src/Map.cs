@@ -15,7 +15,7 @@ public class Map : MonoBehaviour
         map.data = data;
         map.level = level;
 
-        map.gameObject.layer = 5;
+        map.gameObject.layer = LayerHelper.ui;
         map.gameObject.AddComponent<RectTransform>();
         return map;
     }
@@ -47,7 +47,7 @@ public class Map : MonoBehaviour
     public void Scan(Room room)
     {
         var obj = new GameObject(room.name);
-        obj.layer = 5;
+        obj.layer = LayerHelper.ui;
         obj.transform.SetParent(transform, false);
         // One texel per tile, so the texture matches the room's tile grid.
         var size = new Vector2Int(room.tileSize.x, room.tileSize.y); // tex resolution

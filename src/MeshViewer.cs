@@ -46,7 +46,7 @@ public class MeshViewer : MonoBehaviour
 		camera.transform.parent = transform;
 		camera.fieldOfView = 90;
 		// Sees only layer 9, so every object shown here must be put on that layer.
-		camera.cullingMask = 1 << 9;
+		camera.cullingMask = LayerHelper.shipMask;
 
 		// Create AA layer
 		var aaLayer = camera.gameObject.AddComponent<AntiAliasing>();
@@ -91,11 +91,11 @@ public class MeshViewer : MonoBehaviour
 		if (gridPrefab)
 		{
 			var gridObj = Instantiate(gridPrefab, meshRoot.transform.position, meshRoot.transform.rotation, meshRoot.transform);
-			gridObj.layer = 9;
+			gridObj.layer = LayerHelper.ship;
 			// Only direct children are moved to layer 9; deeper children keep their layer.
 			for (int i = 0; i < gridObj.transform.childCount; i++)
 			{
-				gridObj.transform.GetChild(i).gameObject.layer = 9;
+				gridObj.transform.GetChild(i).gameObject.layer = LayerHelper.ship;
 			}
 		}
         #endregion
@@ -168,7 +168,7 @@ public class MeshViewer : MonoBehaviour
 		rotationForces = Vector3.zero;
 
 		var meshObj = new GameObject("Mesh");
-		meshObj.layer = 9;
+		meshObj.layer = LayerHelper.ship;
 		meshObj.transform.position = meshRoot.transform.position;
 		meshObj.transform.rotation = meshRoot.transform.rotation;
 		meshObj.transform.parent = meshRoot.transform;

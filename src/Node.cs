@@ -39,7 +39,7 @@ public class Node : MonoBehaviour
 
         // The search radius of one LevelScale finds the node's immediate grid neighbours but not
         // its diagonal ones.
-        int nearHits = Physics.OverlapSphereNonAlloc(transform.position, Singleton<LevelGenerator>.Instance.LevelScale, PhysicsHelper.cBuffers[0], 1 << 19);
+        int nearHits = Physics.OverlapSphereNonAlloc(transform.position, Singleton<LevelGenerator>.Instance.LevelScale, PhysicsHelper.cBuffers[0], LayerHelper.nodeMask);
         for (int i = 0; i < nearHits; i++)
         {
             Node other = PhysicsHelper.cBuffers[0][i].GetComponent<Node>();
@@ -54,7 +54,7 @@ public class Node : MonoBehaviour
     public virtual void Init(Room room)
     {
         // Layer 19 is the node layer that every overlap query in Graph masks for.
-        gameObject.layer = 19;
+        gameObject.layer = LayerHelper.node;
 
         SphereCollider trigger = gameObject.AddComponent<SphereCollider>();
         Room = room;

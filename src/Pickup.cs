@@ -44,7 +44,7 @@ public class Pickup : Entity
     private void Awake()
     {
         // Layer is set in code so detectors and physics filters find pickups without prefab setup.
-        gameObject.layer = 13;
+        gameObject.layer = LayerHelper.pickup;
 
         // - PHYSICS - //
         Rigidbody = gameObject.AddComponent<Rigidbody>();

@@ -20,7 +20,7 @@ public class PickupDetector : MonoBehaviour
     {
         // Layer is set in code so this trigger's collisions are governed by the physics layer
         // settings.
-        gameObject.layer = 10;
+        gameObject.layer = LayerHelper.pickupTrigger;
 
         SphereCollider collider = gameObject.AddComponent<SphereCollider>();
         collider.isTrigger = true;

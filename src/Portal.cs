@@ -38,7 +38,7 @@ public class Portal : MonoBehaviour
 		collider.radius = 0.5f;
 		light = GetComponent<Light>();
 
-		gameObject.layer = 21;
+		gameObject.layer = LayerHelper.portal;
 		RScenery.UpdateMaterial(platform, Composer.Level.environment.roomEnv);
 		particles = teleportFx.GetComponentsInChildren<ParticleSystem>();
 
@@ -136,7 +136,7 @@ public class Portal : MonoBehaviour
 	void OnCollisionEnter(Collision collision)
 	{
 		// Layer 9 is for ships. The ship itself handles the move through OnEnteredPortal.
-		if (collision.gameObject.layer == 9)
+		if (collision.gameObject.layer == LayerHelper.ship)
 		{
 			var ship = collision.collider.GetComponent<Ship>();
 
@@ -159,7 +159,7 @@ public class Portal : MonoBehaviour
 				}
 			}
 		} 
-		else if (collision.gameObject.layer == 23) // Projectile
+		else if (collision.gameObject.layer == LayerHelper.projectile) // Projectile
 		{
 			var proj = collision.collider.GetComponent<Projectile>();
 

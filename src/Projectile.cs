@@ -605,9 +605,9 @@ public class Projectile : Entity, IHittable
                 {
                     switch (impactTransform.gameObject.layer)
                     {
-                        case 8:
-                        case 16:
-                        case 28:
+                        case LayerHelper.level:
+                        case LayerHelper.dynamicLevel:
+                        case LayerHelper.interactable:
                             this.Bounce(ip.Point, ip.Normal);
                             detonates = false;
                             break;

@@ -32,7 +32,7 @@ public class RDetailer : MonoBehaviour
 			pos -= transform.forward * transform.lossyScale.z;
 			pos -= transform.right * transform.lossyScale.x / 2;
 			pos += transform.right * length;
-			var envLayers = 1 << 8;
+			var envLayers = LayerHelper.levelMask;
 
 			if (!Physics.Raycast(pos, transform.forward, out backHit, transform.lossyScale.z * 2, envLayers))
 			{

@@ -13,7 +13,7 @@ public class RTriggerZone : MonoBehaviour
     {
         // Layer and isTrigger are forced at wake, so the prefab's own settings for them are
         // overridden.
-        gameObject.layer = 25;
+        gameObject.layer = LayerHelper.shipTrigger;
         GetComponent<Collider>().isTrigger = true;
     }
 

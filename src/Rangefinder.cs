@@ -66,7 +66,7 @@ public class Rangefinder : MonoBehaviour
 	{
 		// Hits are sought on layers 8, 9 and 16; blockMask adds 1 to 4 but leaves out 9, so layer
 		// 9 can be hit but never hides the beam.
-		int layerMask = (1 << 8) | (1 << 9) | (1 << 16);
+		int layerMask = LayerHelper.levelMask | LayerHelper.shipMask | LayerHelper.dynamicLevelMask;
 		int blockMask = (1 << 1) | (1 << 2) | (1 << 3) | (1 << 4) | (1 << 8) | (1 << 16);
 
 		// First, do a basic overlap check in case we're clipped into something

@@ -27,7 +27,7 @@ public class Roof : MonoBehaviour
 
 	void Awake()
 	{
-		gameObject.layer = 29;
+		gameObject.layer = LayerHelper.viewer;
 		transparentMaterials = transparent.GetComponent<MeshRenderer>().materials;
 	}
 

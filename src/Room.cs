@@ -398,7 +398,7 @@ public class Room : MonoBehaviour
     {
         // A zero-radius sphere returns only colliders on layer 20 that contain pos. The nearest is
         // chosen by the distance to each collider's transform position, not to its bounds.
-        int count = Physics.OverlapSphereNonAlloc(pos, 0, PhysicsHelper.cBuffers[0], 1 << 20);
+        int count = Physics.OverlapSphereNonAlloc(pos, 0, PhysicsHelper.cBuffers[0], LayerHelper.roomMask);
         Collider nearest = null;
         float minDist = float.MaxValue;
         for (int n = 0; n < count; n++)
@@ -817,7 +817,7 @@ public class RoomCuller : MonoBehaviour
     /// </summary>
     public void Init(Vector2 size)
     {
-        gameObject.layer = 25;
+        gameObject.layer = LayerHelper.shipTrigger;
         var col = gameObject.AddComponent<BoxCollider>();
         col.isTrigger = true;
         size *= Singleton<LevelGenerator>.Instance.LevelScale;
@@ -908,7 +908,7 @@ public class RoomTraveller : MonoBehaviour {
 	private void Start () {
         roomCollider = new GameObject("Room Collider");
         roomCollider.transform.SetParent(transform, false);
-        roomCollider.layer = 20;
+        roomCollider.layer = LayerHelper.room;
 
         //Enemies (Trigger)
         var enemyCollider = roomCollider.AddComponent<SphereCollider>();
@@ -996,13 +996,13 @@ public class RScenery : MonoBehaviour
                     case Types.Wall:
                         foreach (var col in cols)
                         {
-                            col.gameObject.layer = 8;
+                            col.gameObject.layer = LayerHelper.level;
                         }
                         break;
                     case Types.Floor:
                         foreach (var col in cols)
                         {
-                            col.gameObject.layer = 14;
+                            col.gameObject.layer = LayerHelper.floor;
                         }
                         break;
                 }

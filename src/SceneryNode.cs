@@ -15,7 +15,7 @@ public class SceneryNode : MonoBehaviour
     /// </summary>
     void Awake()
     {
-        gameObject.layer = 19;
+        gameObject.layer = LayerHelper.node;
         gameObject.AddComponent<SphereCollider>().radius = LevelGenerator.Instance.LevelScale / 2f;
         // info is always replaced by a freshly added SceneryInfo, so any value assigned before
         // Awake is lost.

@@ -58,7 +58,7 @@ public class ScreenShaker : MonoBehaviour
 		if (shakeParams.duration != -1f && localTime > shakeParams.duration)
 			return;
 
-		int layerMask = 1 << 24;
+		int layerMask = LayerHelper.cameraMask;
 		// Layer 24 is searched as camera colliders, with 12 added to the radius to give a wider
 		// reach.
 		int numColliders = Physics.OverlapSphereNonAlloc(transform.position, shakeParams.radius + 12, PhysicsHelper.cBuffers[0], layerMask);

@@ -1161,7 +1161,7 @@ public class Ship : Entity, IHittable
       Collider.radius = 0f;
     }
 
-    gameObject.layer = 9;
+    gameObject.layer = LayerHelper.ship;
     rigidbody.constraints = PhysicsConstraints;
     rigidbody.isKinematic = FreezePhysics;
 
@@ -1280,7 +1280,7 @@ public class Ship : Entity, IHittable
     AI = gameObject.AddComponent<AIShip>();
     Trigger = new Trigger();
 
-    gameObject.layer = 9;
+    gameObject.layer = LayerHelper.ship;
     Collider = gameObject.AddComponent<SphereCollider>();
     rigidbody = gameObject.AddComponent<Rigidbody>();
     rigidbody.drag = 0f;
@@ -2583,7 +2583,7 @@ public class Ship : Entity, IHittable
     }
     else
     {
-      gameObject.layer = 27;
+      gameObject.layer = LayerHelper.fx;
       deathTimer = 2f;
       FireballMode = false;
       ResetOrbitors();
@@ -3440,7 +3440,7 @@ public class Ship : Entity, IHittable
     float closeLimit = radius * 0.5f;
 
     // Layer 9 is the ship layer, so every ship in range, including this one, gets the flash.
-    int overlapCount = Physics.OverlapSphereNonAlloc(transform.position, radius, PhysicsHelper.cBuffers[0], 1 << 9);
+    int overlapCount = Physics.OverlapSphereNonAlloc(transform.position, radius, PhysicsHelper.cBuffers[0], LayerHelper.shipMask);
 
     for (int i = 0; i < overlapCount; i++)
     {
@@ -3923,7 +3923,7 @@ public class Ship : Entity, IHittable
   #region Statics
   public static int GetNearbyShips(Vector3 sourcePos, float searchRadius)
   {
-    int overlapCount = Physics.OverlapSphereNonAlloc(sourcePos, searchRadius, PhysicsHelper.cBuffers[0], 1 << 9);
+    int overlapCount = Physics.OverlapSphereNonAlloc(sourcePos, searchRadius, PhysicsHelper.cBuffers[0], LayerHelper.shipMask);
     return overlapCount;
   }
 
@@ -4020,7 +4020,7 @@ public class Ship : Entity, IHittable
   {
     int layer = collision.collider.gameObject.layer;
 
-    if (layer == 8)
+    if (layer == LayerHelper.level)
     {
       ResetDodge();
     }
@@ -4065,7 +4065,7 @@ public class Ship : Entity, IHittable
       }
 
       // Player ramming pushes the other ship away and applies a reaction force scaled by its mass.
-      if (ShipClass == ShipClasses.Player && collision.collider.gameObject.layer == 9)
+      if (ShipClass == ShipClasses.Player && collision.collider.gameObject.layer == LayerHelper.ship)
       {
         Ship other = collision.collider.GetComponent<Ship>();
 
@@ -4291,7 +4291,7 @@ public class Ship : Entity, IHittable
     // Pickups within 8 units (more with the modifier) drift in at up to 15 units/s, fastest when
     // close. Keys and blocked pickups are skipped.
     float radius = 8f * (1f + ShipModifier.pickupAttractionRadius);
-    int overlapCount = Physics.OverlapSphereNonAlloc(transform.position, radius, PhysicsHelper.cBuffers[0], 1 << 13);
+    int overlapCount = Physics.OverlapSphereNonAlloc(transform.position, radius, PhysicsHelper.cBuffers[0], LayerHelper.pickupMask);
 
     for (int i = 0; i < overlapCount; i++)
     {
@@ -4317,7 +4317,7 @@ public class Ship : Entity, IHittable
 
   public Interactable GetClosestInteractable()
   {
-    int mask = 1 << 28;
+    int mask = LayerHelper.interactableMask;
     int overlapCount = Physics.OverlapSphereNonAlloc(transform.position, 3f, PhysicsHelper.cBuffers[0], mask);
     float targetingDist = float.MaxValue;
     Interactable target = null;
@@ -4804,7 +4804,7 @@ public class Ship : Entity, IHittable
   #region Room Events
   private void OnTriggerEnter(Collider other)
   {
-    if (other.gameObject.layer == 20)
+    if (other.gameObject.layer == LayerHelper.room)
     {
       // Entering a second room only records it; leaving the current room switches to it.
       if (!Room)
@@ -4820,7 +4820,7 @@ public class Ship : Entity, IHittable
 
   private void OnTriggerExit(Collider other)
   {
-    if (other.gameObject.layer == 20)
+    if (other.gameObject.layer == LayerHelper.room)
     {
       if (Room && other == Room.Collider)
       {
@@ -4833,7 +4833,7 @@ public class Ship : Entity, IHittable
   void RefreshRoom()
   {
     // This takes the first room the point is inside, or none when the point is in no room.
-    int overlapCount = Physics.OverlapSphereNonAlloc(transform.position, 0f, PhysicsHelper.cBuffers[0], 1 << 20);
+    int overlapCount = Physics.OverlapSphereNonAlloc(transform.position, 0f, PhysicsHelper.cBuffers[0], LayerHelper.roomMask);
     Room room = overlapCount > 0 ? PhysicsHelper.cBuffers[0][0].GetComponent<Room>() : null;
     Room = room;
     nextRoom = null;

@@ -120,7 +120,7 @@ public class ShipCamera : MonoBehaviour
 		if(player.Ship.gameObject.activeSelf){
 			RaycastHit hit;
 			playerLook = player.Ship.transform.position;
-			if (Physics.Raycast(ray, out hit, Mathf.Infinity, 1 << 18))
+			if (Physics.Raycast(ray, out hit, Mathf.Infinity, LayerHelper.gamePlaneMask))
 			{
 				playerLook = hit.point;
 			}

@@ -111,7 +111,7 @@ public class ShipControls : MonoBehaviour
             ray = Camera.main.ViewportPointToRay(player.ui.CursorPosition);
             // Only layer 18 is hit, so the aim point lies on that surface. If the ray misses, the
             // previous look target stays.
-            if (Physics.Raycast(ray, out mouseRay, float.PositiveInfinity, 1 << 18))
+            if (Physics.Raycast(ray, out mouseRay, float.PositiveInfinity, LayerHelper.gamePlaneMask))
             {
                 Ship.RegisterLookAt(mouseRay.point, mouseRayLength);
             }

@@ -534,7 +534,7 @@ public class TextPopup : MonoBehaviour {
     {
         rigidbody = PoolHelper.Get(PoolHelper.Types.UI).Spawn(Singleton<SharedAssets>.Instance.fx.popupRigidbody.transform, pos, Quaternion.identity).GetComponent<Rigidbody>();
         // Layer 5 is Unity's built-in UI layer.
-        rigidbody.gameObject.layer = 5;
+        rigidbody.gameObject.layer = LayerHelper.ui;
         rigidbody.velocity = Vector3.zero;
     }
 

@@ -1192,13 +1192,13 @@ public partial class Weapon : Entity
             return false;
 
         // It's a projectile
-        if (e.gameObject.layer == 23)
+        if (e.gameObject.layer == LayerHelper.projectile)
         {
             Projectile p = (e as Projectile);
             if(!p.AttractsHoming || p.Team == sourceTeam)
                 return false;
         }
-        else if (e.gameObject.layer == 9)
+        else if (e.gameObject.layer == LayerHelper.ship)
         {
             Ship s = (e as Ship);
             if (s.Team == sourceTeam || s.State != Ship.StateTypes.Alive || !s.IsValidHomingTarget)
@@ -1237,7 +1237,7 @@ public partial class Weapon : Entity
             }
         }
 
-        if (e.gameObject.layer == 9)
+        if (e.gameObject.layer == LayerHelper.ship)
         {
             Ship s = (e as Ship);
             if (!s.IsValidHomingTarget)
@@ -1271,7 +1271,7 @@ public partial class Weapon : Entity
             Collider col = PhysicsHelper.cBuffers[(int)PhysicsHelper.cBufferTypes.Default][i];
             int layer = col.gameObject.layer;
 
-            if (layer == 8)
+            if (layer == LayerHelper.level)
                 continue;
 
             IHittable hittable = col.GetComponent<IHittable>();

@@ -100,7 +100,7 @@ public class WRay : Entity
 			
 			// Layer 8 stops the ray with effects only and no direct damage, even for penetrating
 			// weapons.
-			if (layer == 8)
+			if (layer == LayerHelper.level)
 			{
 				// Damage any targets within secondary radius
 				Weapon.SplashDamage(transform.position, weaponPacket, WeaponData.splashFactor);
@@ -153,7 +153,7 @@ public class WRay : Entity
 			{
 				beamPositions[1] = hit2.point;
 				
-				if (hit2.transform.gameObject.layer == 8)
+				if (hit2.transform.gameObject.layer == LayerHelper.level)
 				{
 					// Damage any targets within secondary radius
 					Weapon.SplashDamage(hit2.point, weaponPacket, WeaponData.splashFactor);
