@@ -740,7 +740,7 @@ public class AIShip : MonoBehaviour
     void CheckForSplashDamage()
     {
         if (!ThinkThisFrame || !TargetData.IsValid) return;
-        if (!Ship.Primary || !Ship.Primary.IsSplashWeapon || !Ship.Secondary || !Ship.Secondary.IsSplashWeapon) return;
+        if ((!Ship.Primary || !Ship.Primary.IsSplashWeapon) && (!Ship.Secondary || !Ship.Secondary.IsSplashWeapon)) return;
 
         float r = Ship.CollisionRadius + 16f;
         int mask = 256;
@@ -764,6 +764,10 @@ public class AIShip : MonoBehaviour
 
         if (!Ship.IsBlinded)
         {
+            if (Ship.Primary)
+            {
+                PrimarySplashDamage = Ship.Primary.IsSplashWeapon && GetSplashRadius(Ship.Primary) >= minDist;
+            }
             if (Ship.Secondary)
             {
                 SecondarySplashDamage = Ship.Secondary.IsSplashWeapon && GetSplashRadius(Ship.Secondary) >= minDist;
@@ -936,7 +940,7 @@ public class AIShip : MonoBehaviour
                 var updateStale = false;
                 if (HasSatelliteLink)
                 {
-                    satelliteLinkTimer -= Time.deltaTime;
+                    satelliteLinkTimer -= ThinkTime;
                     if (satelliteLinkTimer <= 0f)
                     {
                         updateStale = true;

@@ -32,8 +32,8 @@ public class HSetting : MonoBehaviour
 
 
     /// <summary>
-    /// No bounds check and no wrap: the index must be inside settings. The callback must be set
-    /// before this runs.
+    /// No bounds check and no wrap: the index must be inside settings. The callback, when set,
+    /// hears the new index.
     /// </summary>
     public void Set(int index)
     {
@@ -41,7 +41,7 @@ public class HSetting : MonoBehaviour
 
         label.SetValue(settings[index]);
 
-        callback(index);
+        callback?.Invoke(index);
     }
 
     private void OnRightClicked()

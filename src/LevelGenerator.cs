@@ -1379,7 +1379,8 @@ public class LevelGenerator : Singleton<LevelGenerator>
                     pos += rot * Vector3.back * LevelScale / 2;
                 int count = Physics.OverlapBoxNonAlloc(pos, extents, PhysicsHelper.cBuffers[0], rot, LayerHelper.nodeMask);
                 // Every cell under the footprint must hold a node on layer 19, and every one must
-                // match the piece's type. An edge or a mixed area rejects this rotation.
+                // match the piece's type and be free. An edge, a mixed area or a placed piece
+                // rejects this rotation.
                 if (count == (size.x * size.y))
                 {
                     bool isValid = true;
@@ -1388,7 +1389,7 @@ public class LevelGenerator : Singleton<LevelGenerator>
                     {
                         Collider hit = PhysicsHelper.cBuffers[0][j];
                         SceneryNode sn = hit.GetComponent<SceneryNode>();
-                        if (p.Key.type != sn.info.type)
+                        if (p.Key.type != sn.info.type || sn.isOccupied)
                         {
                             isValid = false;
                             break;

@@ -40,9 +40,9 @@ public class Pilot : ScriptableObject
                value -= XPToNextLevel;
                LevelUp();
             }
-
-            _xp = value;
          }
+
+         _xp = value;
       }
    }
 

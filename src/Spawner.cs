@@ -408,7 +408,7 @@ public class Spawner : MonoBehaviour
             {
                 Room tRoom = roomBuffer.GetRandomElement();
                 Ship container = SpawnTreasure(tRoom, enemyPool.ContainerPower);
-                container.AddDrop(Loot.Instance.powerPrefab);
+                if (container) container.AddDrop(Loot.Instance.powerPrefab);
             }
         }
 
@@ -1079,6 +1079,7 @@ public class Spawner : MonoBehaviour
     {
         //Find a position NOT inside a structure
         SpawnPoint spawn = GetTreasurePoint(r);
+        if (spawn == null) return null;
         float circleRadius = Singleton<LevelGenerator>.Instance.LevelScale * 2.0f;
         int raycasts = 4;
         treasureSpawnBuffer.Clear();
@@ -1181,12 +1182,11 @@ public class Spawner : MonoBehaviour
     }
 
     /// <summary>
-    /// Dequeue throws when the room has no unused static point left; each call rebuilds the room's
-    /// queue.
+    /// Null when the room has no unused static point left; each call rebuilds the room's queue.
     /// </summary>
     private SpawnPoint GetStaticPoint(Room r)
     {
-        SpawnPoint s = staticMap[r].Dequeue();
+        if (!staticMap[r].TryDequeue(out SpawnPoint s)) return null;
 
         statics[r].Add(s);
 
@@ -1246,7 +1246,9 @@ public class Spawner : MonoBehaviour
         for (int i = 0; i < 2; i++)
         {
             SpawnPoint s = GetSpawnPoint(r);
-            if (s != null)
+            // GetSpawnPoint leaves the room's free points in the buffer, and the followers take
+            // its first two, so two must be free.
+            if (s != null && spawnPointBuffer.Count > 1)
             {
                 spawnPointBuffer.Add(s);
             }
@@ -1411,7 +1413,7 @@ public class Spawner : MonoBehaviour
                 int rivalspawnValue = bosses.Count + bossPool.Count;
                 if (rivalPool.Count > rivalspawnValue)
                 {
-                    rivalSpawnBuffer += rivalPool.Count - rivalspawnValue;
+                    rivalSpawnBuffer = rivalPool.Count - rivalspawnValue;
                 }
             }
         }

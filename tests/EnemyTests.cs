@@ -248,12 +248,17 @@ public class EnemyTests : GameTest
 	}
 
 	// A level without treasure is cleared once its enemies are gone too (its progress counts
-	// the treasure share as none left, where 0 / 0 used to make the budget NaN for good).
-	[Fact]
-	public void Spawner_completes_a_level_without_treasure()
+	// the treasure share as none left, where 0 / 0 used to make the budget NaN for good). So is a
+	// level whose treasure room has no point for its containers or its key: they are left out
+	// (the spawner used to stop at them and never start).
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void Spawner_completes_a_level_without_treasure(bool treasureRoomWithoutPoints)
 	{
-		var level = Arena(Enemy(), out Room arena, out Ship player);
-		arena.layout.treasure = false;
+		var level = Arena(Enemy(), out Room arena, out Ship player, points: treasureRoomWithoutPoints ? 0 : 16);
+		arena.layout.treasure = treasureRoomWithoutPoints;
+		if (treasureRoomWithoutPoints) arena.layout.doorKeys.Add(0);
 		bool completed = false;
 		var spawner = StartSpawner(level, () => completed = true);
 		for (int i = 0; i < 5 && !completed; i++)
@@ -326,6 +331,49 @@ public class EnemyTests : GameTest
 		var rivalShip = Assert.Single(Enemies(), e => e.ShipClass == ShipClasses.Rival);
 		Assert.Same(rival, rivalShip.Pilot.Data);
 		Assert.Same(arena, rivalShip.Room);
+	}
+
+	// Two bosses and three rivals: the first boss to go queues two rivals and the second the
+	// third, though one queued rival still waits its turn; all three come, and when they and the
+	// rest are gone the level is cleared (the waiting rival used to be queued again, so the queue
+	// never emptied).
+	[Fact]
+	public void Spawner_queues_each_rival_once_though_a_boss_goes_while_one_waits()
+	{
+		var level = Arena(Enemy(), out Room arena, out Ship player, points: 40, density: 0.05f);
+		arena.layout.treasure = false;
+		level.eliteCount = 1;
+		level.bosses.AddRange(new[] { Enemy(), Enemy() });
+		var library = ScriptableObject.CreateInstance<PickupLibrary>();
+		Get<List<WeaponData>>(library, "weapons").AddRange(new[] { AiGun(WeaponClass.Primary), AiGun(WeaponClass.Secondary) });
+		level.pickupPool = new PickupPool(library);
+		foreach (var name in new[] { "Rex", "Vex", "Hex" })
+		{
+			var rival = Content.PilotType(name, AiGun(WeaponClass.Primary), AiGun(WeaponClass.Secondary));
+			rival.aiData = Brain(AIProfiles.Hunter);
+			level.rivals.Add(rival);
+		}
+		var ships = ScriptableObject.CreateInstance<ShipPool>();
+		Get<List<ShipData>>(ships, "ships").AddRange(new[] { Enemy(), Enemy(), Enemy() });
+		level.shipPool = ShipPool.Create(ships);
+		bool completed = false;
+		StartSpawner(level, () => completed = true);
+		Step(0.1f, level);
+
+		Hit(Assert.Single(Enemies(), e => e.ShipClass == ShipClasses.Elite), player, 10000);
+		Step(10f, level);
+		var bosses = Enemies().FindAll(e => e.ShipClass == ShipClasses.Boss);
+		Assert.Equal(2, bosses.Count);
+		foreach (var boss in bosses) Hit(boss, player, 100000);
+		Step(15f, level);
+		Assert.Equal(3, Enemies().FindAll(e => e.ShipClass == ShipClasses.Rival).Count);
+
+		for (int i = 0; i < 10 && !completed; i++)
+		{
+			foreach (var ship in Enemies()) Hit(ship, player, 100000);
+			Step(3f, level);
+		}
+		Assert.True(completed);
 	}
 
 	// A room's objectives go to the floor point farthest by path from its exits: a key lies at the
@@ -496,6 +544,25 @@ public class EnemyTests : GameTest
 		Assert.Equal(target.ID, reader.AI.TargetData.id);
 		Assert.False(reader.AI.TargetData.IsVisible);
 		Assert.True(Vector3.Distance(target.transform.position, reader.AI.TargetData.LastPosition) < 0.1f, "at " + reader.AI.TargetData.LastPosition);
+	}
+
+	// In a room a player has found, a satellite link shows the AI its unseen target every 2 to 6
+	// seconds (12 / searchTime 3, give or take half; it used to take twelve times as long).
+	[Fact]
+	public void AI_satellite_link_shows_an_unseen_target_every_few_seconds()
+	{
+		MakeLevel();
+		var room = MakeRoom(1, new Vector3(50, 0, 0), 0, 0, 0);
+		room.Collider.size = new Vector3(200, 4, 200);
+		var target = Player(room);
+		var ai = Spawn(Enemy(), Vector3.zero, Vector3.left, Composer.EnemyTeam, room);
+
+		Host.Run(1f);
+		Assert.Equal(target.ID, ai.AI.TargetData.id);
+		target.transform.position = new Vector3(100, 0, 20);
+		Host.Run(6f);
+		Assert.False(ai.AI.TargetData.IsVisible);
+		Assert.True(Vector3.Distance(target.transform.position, ai.AI.TargetData.LastPosition) < 0.1f, "at " + ai.AI.TargetData.LastPosition);
 	}
 
 	// From the second level on, each option draws its bosses from the pool's wildcards that are

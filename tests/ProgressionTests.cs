@@ -103,6 +103,10 @@ public class ProgressionTests : GameTest
 		Assert.Equal(new[] { 2, 3 }, ship.Pilot.LevelBuffer);
 		// Two level bonuses of +10% and the ship's own +1.65% a level.
 		Assert.Equal(0.2f + 2 * 0.0165f, ship.ShipModifier.moveSpeed, 4);
+		// XP set to zero drops what was gathered toward the next level and keeps the level.
+		ship.Pilot.XP = 0;
+		Assert.Equal(0, ship.Pilot.XP);
+		Assert.Equal(2, ship.Level);
 	}
 
 	// The menu's offer holds four distinct perks, one or two of them specialties; a chosen perk is
